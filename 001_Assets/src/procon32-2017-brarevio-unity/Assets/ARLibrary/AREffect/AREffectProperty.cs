@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AREffectProperty : MonoBehaviour
+{
+    public bool m_DisableRotation;
+}
