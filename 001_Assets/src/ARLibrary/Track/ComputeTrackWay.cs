@@ -127,6 +127,7 @@ public class ComputeTrackWay {
             outprogress = 0.0f;
             forward = Vector3.forward;
             norm = Vector3.up;
+            return 0.0f;
         }
 
         float _mindis = 1e16f;

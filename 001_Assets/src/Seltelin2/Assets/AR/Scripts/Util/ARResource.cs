@@ -214,7 +214,7 @@ public class ARResource : MonoBehaviour
 
         if (systemResUtil.m_AssetBundleHash.Count <= 0 || systemResUtil.m_Initialized == false)
         {
-            obj = Resources.Load(name);
+            obj = Resources.Load(name, type);
         }
         else
         {

@@ -26,6 +26,7 @@ public class ARSerialize
             Debug.Log("Underconstruction(only primitives or string) : IDictionary" +
                 "(" + otype.FullName + ", " + fieldname + ")");
             Dictionary<object, object> idictobj = new Dictionary<object, object>();
+            dict.Add(fieldname, idictobj);
 
 
             {

@@ -1,0 +1,12 @@
+// Stand-in for Unity's UnityEngine.UI.RawImage (see README): only what the project calls.
+namespace UnityEngine.UI
+{
+	public class RawImage : MaskableGraphic
+	{
+		Texture m_Texture;
+		Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
+
+		public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
+		public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; } }
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for Unity's UnityEngine.UI.Text (see README): only what the project calls.
+namespace UnityEngine.UI
+{
+	public class Text : MaskableGraphic
+	{
+		string m_Text = string.Empty;
+
+		public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
+	}
+}
