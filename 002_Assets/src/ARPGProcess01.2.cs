@@ -1,9 +1,6 @@
 using UnityEngine;
 using System;
 using System.Linq;
-using D = AR.ARDebug;
-using DT = AR.ARDebug.Note;
-using ARLib;
 
 public partial class ARPGProcess01 : MonoBehaviour
 {

@@ -564,7 +564,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 			}
 		}
 		
-		ch.SetAIStatus( Character01.AISTATUS.APPROACH, 0.25f );
+		ch.SetAIStatus( Character01.AISTATUS.APPROACH, 0.25f, null );
 		return true;
 	}
 
@@ -612,7 +612,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 		case 3:
 		case 4:
 		default:
-			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f );
+			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f, null );
 			break;
 		case 5:
 		case 6:
@@ -659,7 +659,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 		switch( rval )
 		{
 		case 0:
-			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f );
+			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f, null );
 			break;
 		default:
 			Character01 opponent;
@@ -691,7 +691,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 		switch( rval )
 		{
 		case 0:
-			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f );
+			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f, null );
 			break;
 		default:
 			Character01 opponent;

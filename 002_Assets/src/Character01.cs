@@ -1519,7 +1519,7 @@ public class Character01
                     string casteffectstring = (this.SkillDefault.Length > m_SkillDefaultMotionCount + 1 ? DB.GetDBString(this.SkillDefault[m_SkillDefaultMotionCount + 1], "casteffect") : string.Empty);
                     if (null != casteffectstring && casteffectstring.Length > 0)
                     {
-                        AREffect.CreateInstance(casteffectstring, GetCenterPosition());
+                        AREffect.CreateInstance(casteffectstring, GetCenterPosition(), m_TryAttackDir);
                     }
 
                     //tracing destroy
@@ -1571,7 +1571,7 @@ public class Character01
             string casteffectstring = DB.GetDBString(hintSkillCID, "casteffect");
             if (null != casteffectstring && casteffectstring.Length > 0)
             {
-                AREffect.CreateInstance(casteffectstring, GetCenterPosition());
+                AREffect.CreateInstance(casteffectstring, GetCenterPosition(), m_TrySkillDir);
             }
 
             //tracing destroy

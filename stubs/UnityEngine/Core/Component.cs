@@ -7,8 +7,8 @@ namespace UnityEngine
 {
 	public class Component : Object
 	{
-		internal GameObject m_GameObject;
-		internal bool m_DidAwake;
+		internal GameObject m_GameObject { get; set; }
+		internal bool m_DidAwake { get; set; }
 
 		public GameObject gameObject { get { return m_GameObject; } }
 		public Transform transform { get { return m_GameObject.transform; } }
@@ -30,9 +30,9 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		internal bool m_Enabled = true;
-		internal bool m_DidStart;
-		internal bool m_IsActiveAndEnabled;
+		internal bool m_Enabled { get; set; } = true;
+		internal bool m_DidStart { get; set; }
+		internal bool m_IsActiveAndEnabled { get; set; }
 
 		public bool enabled
 		{

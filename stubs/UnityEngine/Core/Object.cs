@@ -6,8 +6,8 @@ namespace UnityEngine
 	public class Object
 	{
 		string m_Name = string.Empty;
-		internal bool m_Destroyed;
-		internal bool m_DontDestroyOnLoad;
+		internal bool m_Destroyed { get; set; }
+		internal bool m_DontDestroyOnLoad { get; set; }
 
 		public virtual string name { get { return m_Name; } set { m_Name = value; } }
 

@@ -30,6 +30,12 @@ public class ARPGNetwork : MonoBehaviour {
 		MAXCOUNT
 	}
 	
+	public enum TUTORIAL
+	{
+		EQUIPMENT = 30035,
+		EQUIP_DETAIL = 30036
+	}
+	
 	public const int MaxActiveSkillSelectionCount = 3;
 #endregion
 	

@@ -36,7 +36,6 @@ public partial class ARPGProcess01 : MonoBehaviour
 	{
 		return m_AvatarContact != null && m_AvatarContact.ClassID == classid;
 	}
-	Character01 m_AvatarContact = null;
 	float GetContactableDistance(Character01 a, Character01 b)
 	{
 		return a.GetSizeRadius() + b.GetSizeRadius() + 1.0f/*native min distance*/;
@@ -412,7 +411,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 		{
 			if (!ARPGNetwork.IsQuestCompleted(m_StageClassID) && !m_UIConversationVisible && m_ListEventPathway.Count > 0 && m_ListEventPathway[0].TimeStart + m_TimeStageStarted < Time.time)
 			{
-				ARPGStage_CameraWorkTimeLine data = m_ListEventPathway[0];
+				TestGameRuleCarrier.EventPathway data = m_ListEventPathway[0];
 				m_CurrentEventPathway.Reset(data, this, m_CM);
 				m_ListEventPathway.RemoveAt(0);
 				if (!m_UIEventPathwayVisible)
@@ -530,7 +529,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 			SetWidgetText(GetGUIHash("panel_rewarditem/name"), m_RewardLevel + " Level");
 			m_LatestTimeRewardItemNotificated = Mathf.Max(m_LatestTimeRewardItemNotificated, Time.time);
 			m_RewardLevel = 0;
-			AREffect.CreateInstance("Effects/ftme04/FTME04_Circle11_1shot", Avatar.GetPosition());
+			AREffect.CreateInstance("Effects/ftme04/FTME04_Circle11_1shot", Avatar.GetPosition(), Quaternion.identity);
 		}
 		else if (m_RewardScore > 0)
 		{

@@ -14,6 +14,8 @@ public class ARMaterialSwap : MonoBehaviour
 		FIXED,
 		ALPHAFLOW,
 		BLINK,
+		CE,
+		AMPLITUDE,
 	};
 
     public void SwapMaterial(float duration, Color color, ARMaterialSwap.TYPE alphaflow, float alpha)
@@ -62,6 +64,15 @@ public class ARMaterialSwap : MonoBehaviour
 
 		if( _MaterialSwapEnabled && _MaterialSwapType == TYPE.ALPHAFLOW ) {
 			float a = _MaterialSwapMaxAlphaValue - _MaterialSwapMaxAlphaValue * (Time.time - _MaterialSwapStart) / _MaterialSwapDuration;
+			foreach( MaterialSwap sm in _MaterialSwap ) {
+				Color col = sm._CustomMaterials.color;
+				col.a = a;
+				sm._CustomMaterials.color = col;
+			}
+		}
+
+		if( _MaterialSwapEnabled && _MaterialSwapType == TYPE.AMPLITUDE ) {
+			float a = _MaterialSwapMaxAlphaValue * Mathf.Abs(Mathf.Sin((Time.time - _MaterialSwapStart) * Mathf.PI * 4f));
 			foreach( MaterialSwap sm in _MaterialSwap ) {
 				Color col = sm._CustomMaterials.color;
 				col.a = a;

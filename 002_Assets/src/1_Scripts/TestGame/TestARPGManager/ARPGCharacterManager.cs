@@ -322,7 +322,7 @@ public class ARPGCharacterManager
             if (obj == gim || gim.IsDead() || gim.IsInvinciblePermanently())
                 continue;
 
-            if (!IsRelatedAsEnemy(obj, gim))
+            if (!IsRelatedAsAlly(obj, gim))
                 continue;
 
             Vector3 diff = pos - gim.GetPosition();
@@ -533,7 +533,7 @@ public class ARPGCharacterManager
         for (int i = 0; i < m_CharacterList.Count; i++)
         {
             Character01 gim = m_CharacterList[i];
-            if (type != Character01.CHARTYPE.NONE)
+            if (type != Character01.CHARTYPE.none)
             {
                 if (type != gim.Type)
                     continue;
@@ -738,7 +738,7 @@ public class ARPGCharacterManager
         Character01 caster = GetCharacter(shot.CasterID);
         if (caster == null)
         {
-            GameObject.Destroy(shot);
+            GameObject.Destroy(shot.gameObject);
             return;
         }
 
@@ -991,7 +991,7 @@ public class ARPGCharacterManager
             return null;
 
         Vector3 newPos = new Vector3((int)testpos.x + UnityEngine.Random.value * 0.99999f, 0, (int)testpos.z + UnityEngine.Random.value * 0.99999f);
-        float rotation = attacker != null ? attacker.GetRotation() : _imp.transform.rotation.y;
+        float rotation = attacker != null ? attacker.GetRotation() : _imp.transform.rotation.eulerAngles.y;
         Character01 partyLeader = Create(summonclassID, _gim.GroupID, newPos.x, newPos.z, rotation);
         partyLeader.SetBattleFormationOrder(_gim, -1);
         partyLeader.UpdateCharacterLevel(_gim.m_StatusLevel, 0, true);
@@ -1010,7 +1010,7 @@ public class ARPGCharacterManager
                     newPos = new Vector3((int)testpos.x + UnityEngine.Random.value * 0.99999f, 0, (int)testpos.z + UnityEngine.Random.value * 0.99999f);
                     SpawnBuffer buffer = new SpawnBuffer();
                     buffer.position = newPos;
-                    buffer.rotation = _imp.transform.rotation.y;
+                    buffer.rotation = _imp.transform.rotation.eulerAngles.y;
                     buffer.classid = minion_classid;
                     buffer.groupid = _gim.GroupID;
                     buffer.partyLeaderID = partyLeader != null ? partyLeader.ID : -1;

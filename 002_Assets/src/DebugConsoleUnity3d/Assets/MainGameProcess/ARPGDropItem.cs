@@ -26,6 +26,7 @@ public class ARPGDropItem
         npi.StartPosition = new Vector3(pos.x, 0.0f, pos.z);
         npi.FinishPosition = new Vector3(pos.x, 0.0f, pos.z);
         npi.Position = npi.StartPosition;
+        npi.PerformTime = -timegap;
         
         bool prev_active = original.gameObject.activeSelf;
         original.gameObject.SetActive(true);

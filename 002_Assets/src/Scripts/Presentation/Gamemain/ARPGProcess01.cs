@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -191,7 +192,7 @@ public partial class ARPGProcess01 : MonoBehaviour {
                 }
             }
 
-            if (!Avatar.IsRigid() && !m_UIButtonAttackPreviously) {
+            if (Avatar.IsRigid() == Character01.RIGIDTYPE.NONE && !m_UIButtonAttackPreviously) {
                 IsActionKeyJustTrigged = true;
             }
         }
@@ -262,7 +263,7 @@ public partial class ARPGProcess01 : MonoBehaviour {
     private void ClearAll(bool remove_all_characters = false) {
         // 포탈 초기화
         for (int i = 0; i < 5; i++) {
-            GUIPortalIndicator(i);
+            GUIPortalIndicator(i, false, false, false, Vector3.zero);
         }
 
         for (int i = 0; i < m_ListRewardItemsDropped.Count; i++) {
@@ -291,7 +292,7 @@ public partial class ARPGProcess01 : MonoBehaviour {
         m_GameRule = null;
 
         if (m_Stage != null) {
-            UnityEngine.Object.Destroy(m_Stage);
+            ARPGObjectManager.GetManager().UnloadBGObject();
         }
 
         m_Stage = null;
@@ -522,6 +523,60 @@ public partial class ARPGProcess01 : MonoBehaviour {
         Debug.Log("castle & avatar & *beforehand completed");
     }
 
+    private void ResetStageObject() {
+        // 스테이지의 게임룰 : PACKET_GAMERULE 에서 게임룰 이름으로 찾는다
+        m_StageGamerulePrefabName = DB.GetDBString(m_StageClassID, "gamerule");
+        Dictionary<string, object> gamerules = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(ARPGNetwork.KEY_PACKET_GAMERULE)) as Dictionary<string, object>;
+        m_GameRule = TestGameRuleCarrier.Deserialize((Dictionary<string, object>)gamerules[m_StageGamerulePrefabName]).GetComponent<TestGameRuleCarrier>();
+        m_GameRule.Reset();
+
+        // 스테이지 배경 (BGPrefab/)
+        m_StagePrefabName = m_GameRule.IntegratedStageName;
+        m_Stage = ARPGObjectManager.GetManager().GetBGObject(m_StagePrefabName);
+        m_StageInfo = m_Stage.GetComponent<TestStageInfo>();
+        m_StageInfo.m_RenderSetting.ApplyEnvironmentToUnity();
+
+        m_StageDisplayName = DB.GetDBString(m_StageClassID, "name" + SceneLobby03.OptionLanguageSurfix);
+        m_PortalStageIDAtJustFinish = DB.GetDBInteger(m_StageClassID, "portal_stagefinish");
+
+        // 트리거, 포탈, 패스웨이
+        m_ListTrigger.Clear();
+        m_ListPortal.Clear();
+        m_ListPathway.Clear();
+        for (int i = 0; i < m_GameRule.transform.childCount; i++) {
+            Transform child = m_GameRule.transform.GetChild(i);
+
+            TestTriggerCarrier trigger = child.GetComponent<TestTriggerCarrier>();
+            if (trigger != null) {
+                m_ListTrigger.Add(trigger);
+                if (trigger.m_TriggerProcess == TestTriggerCarrier.TriggerProcess.Portal) {
+                    m_ListPortal.Add(ARPGStagePortalInfo.Create(DB, m_StageClassID, trigger));
+                }
+            }
+
+            TestPathwayCarrier pathway = child.GetComponent<TestPathwayCarrier>();
+            if (pathway != null) {
+                m_ListPathway.Add(pathway);
+            }
+        }
+
+        // 대화, 토크박스, 이벤트 패스웨이
+        m_ListConversation.Clear();
+        foreach (int classid in m_GameRule.m_ListConversation) {
+            m_ListConversation.Add(ARPGConversationData.Create(DB, classid));
+        }
+        m_ListTalkBox.Clear();
+        foreach (int classid in m_GameRule.m_ListTalkBox) {
+            m_ListTalkBox.Add(ARPGTalkBoxData.Create(DB, classid));
+        }
+        m_ListEventPathway.Clear();
+        m_ListEventPathway.AddRange(m_GameRule.m_ListEventPathway);
+        m_EventPathwayCount = m_ListEventPathway.Count;
+
+        // 그룹간 관계
+        m_CM.ResetFactionTable(m_GameRule.FactionTable);
+    }
+
     private void UpdateGameruleSpawn() {
         List<TestGameRuleCarrier.SpawnItem> list_spawn_items = m_GameRule.GetSpawn(Time.time - Time.deltaTime, Time.time);
 
@@ -573,7 +628,7 @@ public partial class ARPGProcess01 : MonoBehaviour {
             float rotation_prev = m_ListAvatar[m_AvatarSelectedPrev].GetRotation();
             for (int i = 0; i < m_ListAvatar.Count; i++) {
                 m_ListAvatar[i].SetRotation(rotation_prev);
-                AREffect.CreateInstance((m_AvatarSelected == i) ? "Effects/mh2statusicon/icon_offense01" : "Effects/mh2statusicon/icon_defense01", m_ListAvatar[i].GetHeadTransform(), Vector3.up);
+                AREffect.CreateInstance((m_AvatarSelected == i) ? "Effects/mh2statusicon/icon_offense01" : "Effects/mh2statusicon/icon_defense01", m_ListAvatar[i].GetHeadTransform(), Vector3.up, 0f);
 
                 if (m_AvatarSelected != i) {
                     m_ListAvatar[i].SetBattleFormationOrder(m_ListAvatar[m_AvatarSelected], 1);
@@ -763,4 +818,167 @@ public partial class ARPGProcess01 : MonoBehaviour {
             ProcUIConversationStack(false, true);
         }
     }
+
+    public TestPathwayCarrier GetPathway(int index) {
+        return (index >= 0 && index < m_ListPathway.Count) ? m_ListPathway[index] : null;
+    }
+
+    #region [GRID]
+    private bool IsOpenPlace(Vector3 pos) {
+        return m_PathFinding.IsOpenPlace(pos);
+    }
+
+    private bool IsOpenRoute(Vector3 from, Vector3 to) {
+        return m_PathFinding.IsOpenRoute(from, to);
+    }
+
+    private bool IsOpenRoute(Character01 from, Character01 to) {
+        return IsOpenRoute(from.GetPosition(), to.GetPosition());
+    }
+
+    private bool IsEqualGrid(Vector3 p1, Vector3 p2) {
+        return m_PathFinding.IsEqualGrid(p1, p2);
+    }
+
+    private int GetGridIndexX(float x) {
+        return m_StageInfo.GetGridIndexX(x);
+    }
+
+    private int GetGridIndexY(float y) {
+        return m_StageInfo.GetGridIndexY(y);
+    }
+    #endregion
+
+    #region [SOUND]
+    private void PlaySoundClip(string name, float vol = 1f) {
+        if (string.IsNullOrEmpty(name) || !SceneLobby03.OptionUseSound || m_CameraObject == null) {
+            return;
+        }
+
+        ARSound.Play(m_CameraObject.GetComponent<AudioSource>(), name, vol);
+    }
+
+    private void PlaySoundClipRandom(string[] names, float vol) {
+        if (names == null || names.Length <= 0) {
+            return;
+        }
+
+        PlaySoundClip(names[(int)(UnityEngine.Random.value * names.Length * 0.99999f)], vol);
+    }
+    #endregion
+
+    #region [WIDGET]
+    private static Transform FindTransform(Transform p, string name) {
+        if (p == null) {
+            return null;
+        }
+
+        foreach (Transform child in p.GetComponentsInChildren<Transform>(true)) {
+            if (child.name == name) {
+                return child;
+            }
+        }
+        return null;
+    }
+
+    // "a/b" 경로 : 첫 이름은 p 자신이어도 된다
+    private static RectTransform FindRectTransform(Transform p, string path) {
+        Transform found = p;
+        foreach (string name in path.Split('/')) {
+            found = FindTransform(found, name);
+        }
+        return found as RectTransform;
+    }
+
+    // GUI 좌표 (좌상단 원점)
+    private Rect GetRectTransformRect(RectTransform rt) {
+        Vector2 pivot = RectTransformUtility.WorldToScreenPoint(m_Canvas.worldCamera, rt.position);
+        Vector2 center = pivot + rt.rect.center * m_Canvas.scaleFactor;
+        float width = rt.rect.width * m_Canvas.scaleFactor;
+        float height = rt.rect.height * m_Canvas.scaleFactor;
+        return new Rect(center.x - width * 0.5f, Screen.height - center.y - height * 0.5f, width, height);
+    }
+
+    private bool IsInside(RectTransform rt, Vector2 screen_pos) {
+        if (rt == null) {
+            return false;
+        }
+
+        return GetRectTransformRect(rt).Contains(new Vector2(screen_pos.x, Screen.height - screen_pos.y));
+    }
+
+    private bool IsMouseClicked(RectTransform rt) {
+        return Input.GetMouseButton(0) && IsInside(rt, Input.mousePosition);
+    }
+
+    private void SetWidgetImage(RectTransform rt, string path, string alter_path = null) {
+        if (rt == null) {
+            return;
+        }
+        RawImage ui = rt.GetComponent<RawImage>();
+        if (ui == null) {
+            return;
+        }
+
+        Texture2D image = ARResource.Load(path, typeof(Texture2D)) as Texture2D;
+        if (image == null && !string.IsNullOrEmpty(alter_path)) {
+            image = ARResource.Load(alter_path, typeof(Texture2D)) as Texture2D;
+        }
+        ui.texture = image;
+        ui.color = image != null ? Color.white : new Color(0f, 0f, 0f, 0f);
+    }
+
+    private void SetWidgetText(RectTransform rt, string text) {
+        if (rt == null) {
+            return;
+        }
+        Text ui = rt.GetComponent<Text>();
+        if (ui != null) {
+            ui.text = text;
+        }
+    }
+
+    // 아이템은 icon_id, 스킬은 game_icon_id
+    private void SetWidgetIcon(RectTransform rt, int classid) {
+        string icon_id = DB.GetDBString(classid, "icon_id");
+        if (string.IsNullOrEmpty(icon_id)) {
+            icon_id = DB.GetDBString(classid, "game_icon_id");
+        }
+        SetWidgetImage(rt, "gui/_ui/pro_UI/OBJ_icon__" + icon_id, "gui/_icon/" + icon_id);
+    }
+
+    private void SetWidgetDBText(RectTransform rt, int classid, string db_field) {
+        SetWidgetText(rt, DB.GetDBString(classid, db_field));
+    }
+    #endregion
+
+    #region [SCREEN EFFECT]
+    // 피격 직후 0.5초 동안, 또는 체력이 30% 미만이면 피격 표시
+    private void ProcUIStatusDamaged(float hp_ratio, float time_damaged_latest) {
+        RectTransform damage_indicator = GetGUIHash("damage_indicator");
+        if (damage_indicator == null) {
+            return;
+        }
+
+        bool show = !m_OptionGamePaused && hp_ratio > 0f && (time_damaged_latest + 0.5f > Time.time || hp_ratio < 0.3f);
+        damage_indicator.localScale = show ? Vector3.one : Vector3.zero;
+    }
+
+    // 시간이 느려진 만큼 화면을 어둡게 한다
+    private void ProcUIScreenEffect(float time_scale_current, float time_scale_target) {
+        if (!Event.current.type.Equals(EventType.Repaint) || m_OptionGamePaused || m_UIConversationVisible) {
+            return;
+        }
+
+        float ax = Mathf.Clamp01(1f - Mathf.Min(time_scale_current, time_scale_target));
+        if (ax > 0f) {
+            ARUtil.DrawImage(Rect.MinMaxRect(0f, 0f, Screen.width, Screen.height), null, new Color(0f, 0f, 0f, 0.5f * ax));
+        }
+    }
+
+    // 스테이지 렌더 설정의 카메라 방향을 따른다
+    private void UpdateStageRenderOption() {
+        m_CameraLookAtYaw = m_StageInfo.m_RenderSetting.m_CameraLookAtYaw;
+    }
+    #endregion
 }

@@ -314,7 +314,7 @@ public partial class ARPGProcess01 : MonoBehaviour
         }
 
         bool is_dungeon_portal  = DB.GetDBInteger(quest_class_id, "dungeon") != 0;
-        bool is_low_level       = ARPGProcess01.IsQuestLowLevel(max_level, quest_class_id);
+        bool is_low_level       = IsQuestLowLevel(max_level, quest_class_id);
         if(is_dungeon_portal == true && is_siege_quest == false && is_low_level == true && quest_indices.Count > 1) {
           continue;
         }

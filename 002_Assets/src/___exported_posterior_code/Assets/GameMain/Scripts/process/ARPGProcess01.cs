@@ -492,7 +492,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 		{
 			if (!avatar.IsDead())
 			{
-				m_CM.ContactDroppedItem(Avatar);
+				m_CM.ContactDroppedItem(avatar);
 			}
 		}
 		float t = Mathf.Clamp01((Time.time - m_AvatarSelectionChanged) * 2f);

@@ -96,6 +96,20 @@ public partial class SceneLobby03 : MonoBehaviour
 		return FindObjectOfType(typeof(SceneLobby03)) as SceneLobby03;
 	}
 
+	// requests after a stage: the app review (once a version) and a nickname (while none is set)...
+	public bool CheckRequestReviewAvailable(int stage_classid)
+	{
+		if(stage_classid != REQUEST_REVIEW_STAGECLASSID)	return false;
+		if(PlayerPrefs.HasKey(KEY_APPREVIEW_VERSION) && PlayerPrefs.GetString(KEY_APPREVIEW_VERSION) == AppVersion)	return false;
+		PlayerPrefs.SetString(KEY_APPREVIEW_VERSION, AppVersion);
+		return true;
+	}
+	public bool CheckNewNicknameRequire(int stage_classid)
+	{
+		if(stage_classid != REQUEST_NICKNAME_STAGECLASSID)	return false;
+		return string.IsNullOrEmpty(ARPGNetwork.Nickname) || ARPGNetwork.Nickname.Contains("??");
+	}
+
 	// member methods...
 	IEnumerator Start()
 	{
@@ -406,21 +420,21 @@ public partial class SceneLobby03 : MonoBehaviour
 		return null;
 	}
 
-	public Component FindWidget<T>(string name)
+	public T FindWidget<T>(string name) where T : Component
 	{
 		return FindWidget<T>(m_WindowPresent, name);
 	}
-	public Component FindWidget<T>(Transform panel, string name)
+	public T FindWidget<T>(Transform panel, string name) where T : Component
 	{
 		Component[] finder	= panel.GetComponentsInChildren(typeof(T), true);
 		foreach(var child in finder)	{
 			if(child.transform.name != name)	continue;
-			return child;
+			return child as T;
 		}
 
 		GameObject goDefatult	= GameObject.Find(name);
 		if(goDefatult != null)	{
-			return goDefatult.GetComponentInChildren(typeof(T));
+			return goDefatult.GetComponentInChildren(typeof(T)) as T;
 		}
 		return null;
 	}
