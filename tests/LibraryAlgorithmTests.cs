@@ -25,7 +25,7 @@ public class LibraryAlgorithmTests
 	}
 
 	[Fact]
-	public void ARSerialize_round_trips_an_object_through_json()
+	public void ARSerializeRoundTripsAnObjectThroughJson()
 	{
 		var saved = new SaveData { id = 7, speed = 2.5f, title = "hero", kind = SaveData.Kind.SLOW, names = new[] { "a", "b" } };
 		saved.inner.level = 3;
@@ -47,7 +47,7 @@ public class LibraryAlgorithmTests
 	}
 
 	[Fact]
-	public void ARCompression_Decompress_restores_gzip_data()
+	public void ARCompressionDecompressRestoresGzipData()
 	{
 		byte[] original = Encoding.UTF8.GetBytes(new string('a', 5000) + "end");
 		var packed = new MemoryStream();
@@ -68,7 +68,7 @@ public class LibraryAlgorithmTests
 	}
 
 	[Fact]
-	public void GridPathFinding_tests_cells_and_lines_on_the_grid()
+	public void GridPathFindingTestsCellsAndLinesOnTheGrid()
 	{
 		var pf = new GridPathFinding();
 		pf.SetGridInfo(30, 20, WalledGrid());
@@ -87,7 +87,7 @@ public class LibraryAlgorithmTests
 	}
 
 	[Fact]
-	public void GatePathFinding_finds_a_way_round_the_wall()
+	public void GatePathFindingFindsAWayRoundTheWall()
 	{
 		var pf = new GatePathFinding();
 		pf.SetGridInfo(30, 20, WalledGrid());
@@ -113,7 +113,7 @@ public class LibraryAlgorithmTests
 	}
 
 	[Fact]
-	public void ComputeTrackWay_follows_the_route_and_finds_the_nearest_progress()
+	public void ComputeTrackWayFollowsTheRouteAndFindsTheNearestProgress()
 	{
 		var track = new ComputeTrackWay();
 		float progress;

@@ -24,7 +24,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void ARDBAccess2_reads_values_by_class_and_column_name()
+	public void ARDBAccess2ReadsValuesByClassAndColumnName()
 	{
 		var db = new GameObject("db").AddComponent<ARDBAccess2>();
 		db.LoadDB("library/db");
@@ -48,7 +48,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void ARResource_Load_honours_the_type_and_the_image_carrier()
+	public void ARResourceLoadHonoursTheTypeAndTheImageCarrier()
 	{
 		Assert.IsType<Texture2D>(ARResource.Load("library/res/same", typeof(Texture)));
 		Assert.IsType<TextAsset>(ARResource.Load("library/res/same", typeof(TextAsset)));
@@ -62,7 +62,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void ARGUIUtil_LoadGUIPSD_places_layers_and_their_motions()
+	public void ARGUIUtilLoadGUIPSDPlacesLayersAndTheirMotions()
 	{
 		var gui = new Dictionary<string, ARGUITexture>();
 		ARGUIUtil.LoadGUIPSD(gui, "library/gui/", "panel", 1164f, 640f);
@@ -87,7 +87,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void AREffect_places_pools_and_releases_prefab_effects()
+	public void AREffectPlacesPoolsAndReleasesPrefabEffects()
 	{
 		Assert.Null(AREffect.CreateInstance("library/effects/missing", Vector3.zero, 0f));
 
@@ -113,7 +113,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void ARSound_plays_and_caches_clips_by_lower_case_name()
+	public void ARSoundPlaysAndCachesClipsByLowerCaseName()
 	{
 		var source = new GameObject("listener").AddComponent<AudioSource>();
 		ARSound.Play(source, "Library/Beep", 0.5f);
@@ -133,7 +133,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void ARMaterialSwap_flashes_a_silhouette_and_reverts()
+	public void ARMaterialSwapFlashesASilhouetteAndReverts()
 	{
 		var body = new GameObject("body");
 		var skin = new GameObject("skin");
@@ -172,7 +172,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void ARAnimationResumeHelper_resumes_an_interrupted_attack()
+	public void ARAnimationResumeHelperResumesAnInterruptedAttack()
 	{
 		var hero = new GameObject("hero");
 		var anim = hero.AddComponent<Animation>();
@@ -203,7 +203,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void ARFadeScreen_grabs_the_camera_and_fades_out()
+	public void ARFadeScreenGrabsTheCameraAndFadesOut()
 	{
 		var cam = new GameObject("eye").AddComponent<Camera>();
 		ARFadeScreen.Grab(cam.gameObject);
@@ -219,7 +219,7 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
-	public void ARUtil_maps_screen_points_to_the_design_layout()
+	public void ARUtilMapsScreenPointsToTheDesignLayout()
 	{
 		ARUtil.GetManager();
 		// 1164 x 640 is wide: scale 1, margin (1164 - 360) / 9 = 89
