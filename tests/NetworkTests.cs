@@ -44,7 +44,7 @@ public class NetworkTests : IClassFixture<GameServerFixture>
 		Flush();
 	}
 
-	static void Flush()
+	internal static void Flush()
 	{
 		Stopwatch watch = Stopwatch.StartNew();
 		while (ARPGNetwork.IsNetworkBusy && watch.Elapsed.TotalSeconds < 20)
