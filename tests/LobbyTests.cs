@@ -63,7 +63,7 @@ public class LobbyTests : IClassFixture<GameServerFixture>
 		string screen = Play("click btn_japanese; wait 3; screen");
 		Assert.Equal(1, PlayerPrefs.GetInt("SETUP_VERSION"));
 		Assert.True(PlayerPrefs.HasKey("PACKET_GAMERULE"));
-		Assert.Equal("[splash2]\n  title_text: Mobile ARPG\n  subtitle_text: 伝説の始まり\n"
+		Assert.Equal("[splash2]\n  subtitle_text: 伝説の始まり\n"
 			+ "  NoticeText: Welcome back, adventurer! New quests wait beyond the forest.\n  label: つづける\n", screen);
 	}
 
@@ -110,7 +110,7 @@ public class LobbyTests : IClassFixture<GameServerFixture>
 	public void NextStartGoesStraightToTheTitleAndDownloadsAgain()
 	{
 		NextStart();
-		Assert.Equal("[splash2]\n  title_text: Mobile ARPG\n  subtitle_text: The legend begins\n"
+		Assert.Equal("[splash2]\n  subtitle_text: The legend begins\n"
 			+ "  NoticeText: Welcome back, adventurer! New quests wait beyond the forest.\n  label: Continue\n", Start("wait 3; screen"));
 		Assert.Equal(500, ARPGNetwork.MoneySilver);
 	}
@@ -120,7 +120,7 @@ public class LobbyTests : IClassFixture<GameServerFixture>
 	{
 		NextStart();
 		Environment.SetEnvironmentVariable("http_proxy", ClosedProxy());
-		Assert.Equal("[splash2]\n  title_text: Mobile ARPG\n  subtitle_text: The legend begins\n  label: Continue\n"
+		Assert.Equal("[splash2]\n  subtitle_text: The legend begins\n  label: Continue\n"
 			+ "errormessage_text: Network connection error!!! [Requires internet accessibility]\n", Start("wait 2; screen"));
 
 		Environment.SetEnvironmentVariable("http_proxy", m_Server.Url);

@@ -200,7 +200,7 @@ public partial class SceneLobby03 : MonoBehaviour
 		ApplyPreservedUIScene(ARPGNetwork.LatestPacketIsSucceeded);
 		string temp	= string.IsNullOrEmpty(m_DownloadingPacketMessage) ? ARPGNetwork.LatestPacketMessage : m_DownloadingPacketMessage;
 		if(m_MessageBox.text != temp)	m_MessageBox.text	= temp;
-		if(ShowMessageBox && ARPGNetwork.LatestPacketMessage != null && 0 < ARPGNetwork.LatestPacketMessage.Length)	{
+		if(ShowMessageBox && temp != null && 0 < temp.Length)	{
 			m_MessageBox.transform.localScale	= Vector3.one;
 		}	else	{
 			m_MessageBox.transform.localScale	= Vector3.zero;
