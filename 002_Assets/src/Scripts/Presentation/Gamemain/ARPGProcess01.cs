@@ -558,6 +558,17 @@ public partial class ARPGProcess01 : MonoBehaviour {
             if (pathway != null) {
                 m_ListPathway.Add(pathway);
             }
+
+            // 승리, 패배 조건 : STAGE 프로퍼티 (클래스 아이디 목록은 ; 문자열)
+            TestPropertyCarrier property = child.GetComponent<TestPropertyCarrier>();
+            if (property != null && property.m_Subject == TestPropertyCarrier.SUBJECT.STAGE) {
+                m_ToWinHoleOut = System.Convert.ToSingle(property.Get("ToWinHoleOut"));
+                m_ToWinKillClassIDs = GetStageClassIDs(property, "ToWinKillClassIDs");
+                m_ToWinKillCount = System.Convert.ToInt32(property.Get("ToWinKillCount"));
+                m_ToWinTalkClassIDs = GetStageClassIDs(property, "ToWinTalkClassIDs");
+                m_ToDefeatTimeOut = System.Convert.ToSingle(property.Get("ToDefeatTimeOut"));
+                m_ToDefeatProtectClassIDs = GetStageClassIDs(property, "ToDefeatProtectClassIDs");
+            }
         }
 
         // 대화, 토크박스, 이벤트 패스웨이
@@ -575,6 +586,11 @@ public partial class ARPGProcess01 : MonoBehaviour {
 
         // 그룹간 관계
         m_CM.ResetFactionTable(m_GameRule.FactionTable);
+    }
+
+    private static int[] GetStageClassIDs(TestPropertyCarrier property, string name) {
+        string ids = property.Get(name) as string;
+        return ids == null ? null : System.Array.ConvertAll(ARDBAccess2.ParseMultiString(ids), int.Parse);
     }
 
     private void UpdateGameruleSpawn() {
