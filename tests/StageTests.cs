@@ -83,23 +83,21 @@ public class StageTests : IClassFixture<GameServerFixture>
 		Assert.Equal(new[] { 32001 }, process.m_ToWinKillClassIDs);
 		Assert.Equal("field", process.m_JukeBox.clip.name);
 		string screen = Run("wait 0.1\nscreen\nquit");
-		File.WriteAllText("/tmp/screen.txt", screen);
 		Assert.Contains("[game_UI]", screen);
 	}
 
 	[Fact]
-	public void TheAvatarMovesOnOpenCellsAttacksCastsHealsAndPlaysByAI()
+	public void TheAvatarMovesOnOpenCellsAndAWallBlocksIt()
 	{
 		ARPGProcess01 process = Play(111520);
 		Character01 avatar = process.Avatar;
 		Assert.Equal(new Vector3(10, 0, 3), avatar.GetPosition());
 		Run("axis 0 1 0.5\nquit");
-		File.WriteAllText("/tmp/pos.txt", avatar.GetPosition() + " ts=" + Time.timeScale + " t=" + Time.time + " mov=" + avatar.IsMovable() + " rigid=" + avatar.IsRigid() + " speed=" + avatar.GetBaseSpeed() + " dead=" + avatar.IsDead() + " paused=" + process.m_OptionGamePaused +  " conv=" + Get<bool>(process, "m_UIConversationVisible") + " next=" + Get<float>(process, "m_NextStageSequenceStarted") + " x=" + avatar.GetPosition().x + " z=" + avatar.GetPosition().z);
 		Assert.True(avatar.GetPosition().z > 4f);
 		// the wall at z = 9, x = 2..7
 		avatar.ResetPosition(new Vector3(4.5f, 0, 7.5f));
 		Run("axis 0 1 0.5\nquit");
-		File.WriteAllText("/tmp/pos2.txt", " x=" + avatar.GetPosition().x + " z=" + avatar.GetPosition().z);
 		Assert.True(avatar.GetPosition().z < 9f);
+
 	}
 }
