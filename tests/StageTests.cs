@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -18,53 +15,37 @@ public class StageTests : IClassFixture<GameServerFixture>
 		EngineLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
-	}
-
-	static void Flush()
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (ARPGNetwork.IsNetworkBusy && watch.Elapsed.TotalSeconds < 20)
-		{
-			EngineLoop.Frame(Player.FrameTime);
-			Thread.Sleep(1);
-		}
-		Assert.False(ARPGNetwork.IsNetworkBusy, "the packet never finished");
-	}
-
-	// the lobby's part up to the licence check (login, game rules, the new-stage packet), then LoadGameScene's part after it
-	static ARPGProcess01 Play(int stage)
-	{
-		Player.BuildScene0();
-		EngineLoop.Frame(Player.FrameTime);
-		ARPGNetwork.SendPacket_GameServerURL();
-		Flush();
 		ARPGNetwork.SendPacket_ResetGame();
-		Flush();
-		ARPGNetwork.SendPacket_Login("tester", "none", null, null);
-		Flush();
-		WWW www = new WWW(ARPGNetwork.ServerURL + "json/_gamerule.bin.txt");
-		SpinWait.SpinUntil(() => www.isDone, 20000);
-		PlayerPrefs.SetString("PACKET_GAMERULE", Encoding.ASCII.GetString(ARCompression.Decompress(www.bytes)));
+		NetworkTests.Flush();
+	}
+
+	// the lobby's part up to the licence check (a next start: the download, then the new-stage packet), then LoadGameScene's part after it
+	internal static ARPGProcess01 Play(int stage)
+	{
+		PlayerPrefs.SetInt("SETUP_VERSION", 1);
+		PlayerPrefs.SetInt("LANGUAGE", (int)SystemLanguage.English);
+		Player.BuildScene0();
+		Run("wait 2");
 		ARPGNetwork.SendPacket_NewStage(stage);
-		Flush();
+		NetworkTests.Flush();
+		SceneLobby03 lobby = UnityEngine.Object.FindObjectOfType<SceneLobby03>();
 		PlayerPrefs.SetInt("StageIndex", stage);
 		PlayerPrefs.SetInt("Hero1ClassID", ARPGNetwork.GetPartyHero(0));
 		PlayerPrefs.SetInt("Hero2ClassID", ARPGNetwork.GetPartyHero(1));
-		ARPGProcess01 process = UnityEngine.Object.FindObjectOfType<SceneLobby03>().m_Process01;
-		process.gameObject.SetActive(true);
-		process.Restart();
-		EngineLoop.Frame(Player.FrameTime);
-		return process;
+		lobby.CloseUIScene();
+		lobby.m_Process01.gameObject.SetActive(true);
+		lobby.m_Process01.Restart();
+		return lobby.m_Process01;
 	}
 
-	static string Run(string commands)
+	internal static string Run(string commands)
 	{
 		StringWriter output = new StringWriter();
 		Player.Run(new StringReader(commands), output);
 		return output.ToString();
 	}
 
-	static T Get<T>(object target, string field)
+	internal static T Get<T>(object target, string field)
 	{
 		return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 	}
