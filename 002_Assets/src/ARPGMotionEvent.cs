@@ -16,6 +16,13 @@ public class ARPGMotionEvent : MonoBehaviour
         return (null != curve) ? curve.Evaluate(t) : t;
     }
 
+    // animation event of the attack and skill motions: the motion reaches its hit, and the skill it performs is cast
+    void InvokeSkill()
+    {
+        if (null != Character)
+        {   ARPGCharacterManager.InvokeSkill(Character.DB, Character, Character.SkillInMotion);   }
+    }
+
     public Vector3 GetMovement(float t0, float t1, AnimationCurve curve)
     {
         return (Progress(t1, curve) - Progress(t0, curve)) * m_SkillMovement;

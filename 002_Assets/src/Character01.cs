@@ -299,6 +299,8 @@ public class Character01
     }
     public ARPGCoolDownStatus CoolDown
     {   get { return m_CoolDown; }  }
+    public int SkillInMotion
+    {   get { return m_PreviousSkillCID; }  }
     public bool CheckCoolDownSkillFromDB()
     {
         for (int i = 0; i < SkillSpecialSelection.Length; i++)

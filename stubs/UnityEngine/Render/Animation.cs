@@ -11,13 +11,22 @@ namespace UnityEngine
 		ClampForever = 8,
 	}
 
+	// A function of the animated object's components, called when the clip's time passes time.
+	public sealed class AnimationEvent
+	{
+		public float time { get; set; }
+		public string functionName { get; set; }
+	}
+
 	public sealed class AnimationClip : Object
 	{
 		[SerializeField] float m_Length = 0f;
 		[SerializeField] WrapMode m_WrapMode;
+		[SerializeField] AnimationEvent[] m_Events = new AnimationEvent[0];
 
 		public float length { get { return m_Length; } }
 		public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
+		public AnimationEvent[] events { get { return m_Events; } set { m_Events = value; } }
 	}
 
 	public sealed class AnimationState
@@ -170,14 +179,31 @@ namespace UnityEngine
 			state.time = 0f;
 		}
 
-		// Advances the playing clips by scaled time; a clip that does not loop stops at its end.
+		// As Unity's SendMessage: every behaviour of this object that has the method, private ones too.
+		void SendEvent(string functionName)
+		{
+			foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+			{
+				System.Reflection.MethodInfo m = EngineLoop.FindMethod(b.GetType(), functionName);
+				if (m != null)
+					m.Invoke(b, null);
+			}
+		}
+
+		// Advances the playing clips by scaled time, calling the events passed; a clip that does not loop stops at its end.
 		void Update()
 		{
 			foreach (AnimationState state in States.Values)
 			{
 				if (!state.m_Playing)
 					continue;
+				float from = state.time;
 				state.time += Time.deltaTime * state.speed;
+				foreach (AnimationEvent e in state.clip.events)
+				{
+					if (e.time >= from && e.time < state.time)
+						SendEvent(e.functionName);
+				}
 				WrapMode mode = state.clip.wrapMode;
 				if (mode == WrapMode.Loop || state.time < state.length)
 					continue;
