@@ -244,7 +244,8 @@ public class NetworkTests : IClassFixture<GameServerFixture>
 		Assert.Equal(60011, ARPGNetwork.GetCharacterEquip(30001, ARPGNetwork.EQUIPMENT.ARMOR));
 		Assert.Equal(1, ARPGNetwork.GetInventoryItemCount(60011));
 		Assert.Equal(5f, ARPGNetwork.GetCharacterEquipDefensePower(DB, 30001));
-		Assert.Equal(20f, ARPGNetwork.GetCharacterEquipHitpoint(DB, 30001));
+		// Leather Armor's 20 hit points and the Potion's 10, the relic a new account starts with.
+		Assert.Equal(30f, ARPGNetwork.GetCharacterEquipHitpoint(DB, 30001));
 		ARPGNetwork.SendPacket_ChangeEquip(30001, new List<int> { 60021 });
 		Flush();
 		Assert.Equal("the hero cannot wear the item 60021", ARPGNetwork.LatestPacketMessage);

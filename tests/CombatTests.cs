@@ -1,0 +1,149 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Play inside a stage, behind the licence check as StageTests begins it: attack, skills, relic, emotion, AI, spawns, drops.
+[Collection("engine")]
+public class CombatTests : IClassFixture<GameServerFixture>
+{
+	public CombatTests(GameServerFixture server)
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", server.Persistent);
+		Environment.SetEnvironmentVariable("http_proxy", server.Url);
+		EngineLoop.Reset();
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
+		ARPGNetwork.SendPacket_ResetGame();
+		NetworkTests.Flush();
+	}
+
+	static ARPGCharacterManager Characters(ARPGProcess01 process)
+	{
+		return StageTests.Get<ARPGCharacterManager>(process, "m_CM");
+	}
+
+	// the town has no spawns: a goblin put at an offset from the avatar, with the avatar facing away from it (it stands by the portal, z = 17)
+	static Character01 GoblinBeside(ARPGProcess01 process, Vector3 offset)
+	{
+		Character01 goblin = Characters(process).Create(31001, 2, process.Avatar.GetPosition().x + offset.x, process.Avatar.GetPosition().z + offset.z, 0f);
+		process.Avatar.SetRotation(Mathf.Atan2(-offset.x, -offset.z) * Mathf.Rad2Deg);
+		return goblin;
+	}
+
+	[Fact]
+	public void TheAttackKeyTurnsToTheNearestEnemyAndHitsIt()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		Character01 goblin = GoblinBeside(process, new Vector3(1.2f, 0f, 0f));
+		StageTests.Run("key V 1");
+		Assert.True(goblin.m_StatusHP < goblin.MaxHitPoint);
+		Assert.True(process.Avatar.HitComboCount > 0);
+		Assert.Contains(ARPGTextMesh.GetShowingItems(), item => item.anchor == null);
+	}
+
+	[Fact]
+	public void ASkillCastsAndItsCoolDownRefusesItUntilItEnds()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		Character01 goblin = GoblinBeside(process, new Vector3(0f, 0f, -1.5f));
+		StageTests.Run("key C 0.7");
+		float hurt = goblin.m_StatusHP;
+		Assert.True(hurt < goblin.MaxHitPoint);
+		Assert.False(process.Avatar.CoolDown.CheckCoolDown(50001));
+
+		// within its five seconds the skill is refused; the other buttons hold no skill
+		StageTests.Run("key C 0.7\nkey X 0.7\nkey Z 0.7");
+		Assert.Equal(hurt, goblin.m_StatusHP);
+	}
+
+	[Fact]
+	public void ThePotionHealsAndTheEmotionPlays()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		Character01 avatar = process.Avatar;
+		avatar.m_StatusHP = 100;
+		StageTests.Run("key A 0.5");
+		Assert.True(avatar.m_StatusHP > 100);
+
+		StageTests.Run("key B 0.1");
+		Assert.True(avatar.GetTransform().GetComponentInChildren<Animation>().IsPlaying("event01"));
+	}
+
+	[Fact]
+	public void WithTheAIOptionTheAvatarFightsByItself()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		Character01 goblin = GoblinBeside(process, new Vector3(3f, 0f, -3f));
+		process.m_OptionAIAvatar = true;
+		StageTests.Run("wait 4");
+		Assert.True(goblin.m_StatusHP < goblin.MaxHitPoint);
+	}
+
+	[Fact]
+	public void MonstersSpawnInWavesOnTheirPathwaysApproachAndAttack()
+	{
+		ARPGProcess01 process = StageTests.Play(111510);
+		ARPGCharacterManager characters = Characters(process);
+		Assert.DoesNotContain(characters.CharacterList, c => c.Type == Character01.CHARTYPE.monster);
+
+		// the first wave starts the path at its far end; the second stands on each point of its pathway
+		StageTests.Run("wait 1.2");
+		Character01 first = characters.CharacterList.Single(c => c.ClassID == 31001);
+		Assert.True(first.GetPosition().z > 12f);
+		StageTests.Run("wait 1.2");
+		Assert.Equal(new[] { 6f, 14f }, characters.CharacterList.Where(c => c.ClassID == 31002).Select(c => (float)Math.Round(c.GetPosition().x)).OrderBy(x => x));
+
+		StageTests.Run("wait 6");
+		Assert.True(process.Avatar.m_StatusHP < process.Avatar.MaxHitPoint);
+		Assert.True((first.GetPosition() - process.Avatar.GetPosition()).magnitude < 3f);
+	}
+
+	[Fact]
+	public void TheBossChangesPhaseByItsHitPoints()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		Character01 boss = Characters(process).Create(32001, 2, 10f, 12f, 180f);
+		StageTests.Run("wait 0.5");
+		Assert.Equal(3, boss.AIPhaseParameter);
+		boss.Damage(boss.MaxHitPoint * 0.5f, 0f, 0);
+		StageTests.Run("wait 0.5");
+		Assert.Equal(1, boss.AIPhaseParameter);
+	}
+
+	[Fact]
+	public void TheDeadDropTheirItemsAndTheAvatarPicksThemUp()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		ARPGCharacterManager characters = Characters(process);
+		Character01 goblin = GoblinBeside(process, new Vector3(0f, 0f, -3f));
+		goblin.Damage(goblin.MaxHitPoint, 0f, 0);
+		StageTests.Run("wait 3");
+		Assert.DoesNotContain(goblin, characters.CharacterList);
+		Character01 drop = characters.CharacterList.Single(c => c.ClassID == 60201);
+
+		process.Avatar.ResetPosition(drop.GetPosition());
+		StageTests.Run("wait 1");
+		Assert.DoesNotContain(drop, characters.CharacterList);
+	}
+
+	[Fact]
+	public void TheFactionTableSetsAlliesNeutralsAndEnemies()
+	{
+		ARPGProcess01 process = StageTests.Play(111510);
+		ARPGCharacterManager characters = Characters(process);
+		Character01 avatar = process.Avatar;
+		Character01 goblin = characters.Create(31001, 2, 12f, 4f, 0f);
+		Character01 merchant = characters.Create(33002, 4, 8f, 4f, 0f);
+		Character01 stray = characters.Create(31002, 0, 10f, 5f, 0f);
+		Assert.True(characters.IsRelatedAsEnemy(avatar, goblin));
+		Assert.True(characters.IsRelatedAsAlly(avatar, merchant));
+		Assert.False(characters.IsRelatedAsEnemy(avatar, stray) || characters.IsRelatedAsAlly(avatar, stray));
+
+		// the nearest one is the neutral: the nearest enemy is the goblin
+		Character01 nearest;
+		float distance;
+		Assert.True(characters.GetNearestEnemy(avatar, 0f, 20f, false, out nearest, out distance));
+		Assert.Same(goblin, nearest);
+	}
+}
