@@ -189,7 +189,7 @@ public class WinTests : IClassFixture<GameServerFixture>
 		process.m_ToWinKillClassIDs = null;
 		process.m_ToWinKillCount = 0;
 		process.m_ToWinHoleOut = 0.1f;
-		StageTests.Run("wait 1.5\naxis 0 1 0.6\nquit");
+		StageTests.Run("wait 1.5\naxis 0 1 0.6\nwait 0.3\nquit");
 		Assert.True(process.StageGameFinishedWin);
 		Assert.True(ARPGStagePortalInfo.IsStageEntryWithQuest(process.DB, 111520));
 		int level;
