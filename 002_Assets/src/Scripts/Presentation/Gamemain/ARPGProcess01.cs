@@ -586,6 +586,10 @@ public partial class ARPGProcess01 : MonoBehaviour {
 
         // 그룹간 관계
         m_CM.ResetFactionTable(m_GameRule.FactionTable);
+
+        // 갈 수 있는 스테이지와 퀘스트, 미션 텍스트
+        FindQuest(out m_ListReachableStage, out m_ListQuest);
+        UpdateGUIMissionObjectives(DB.GetDBInteger(m_StageClassID, "dungeon") == 0 && DB.GetDBInteger(m_StageClassID, "siege") == 0, !ARPGNetwork.IsQuestCompleted(m_StageClassID));
     }
 
     private static int[] GetStageClassIDs(TestPropertyCarrier property, string name) {
