@@ -63,8 +63,10 @@ public class StageTests : IClassFixture<GameServerFixture>
 		Assert.Equal(300f, process.m_ToDefeatTimeOut);
 		Assert.Equal(new[] { 32001 }, process.m_ToWinKillClassIDs);
 		Assert.Equal("field", process.m_JukeBox.clip.name);
-		string screen = Run("wait 0.1\nscreen\nquit");
-		Assert.Contains("[game_UI]", screen);
+		// the HUD: the stage name on the minimap button and, from the second second, on the banner; the mission; the time limit
+		string screen = Run("wait 2.5\nscreen\nquit");
+		Assert.StartsWith("[game_UI]\n  minimap_text: Forest\n  text: Forest\n  quest_panel: <color=lightblue>Mission Objectives</color>\n<color=orange>  Forest</color>\n", screen);
+		Assert.Contains("  title_text: Time limit\n", screen);
 	}
 
 	[Fact]

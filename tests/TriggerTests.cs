@@ -38,7 +38,7 @@ public class TriggerTests : IClassFixture<GameServerFixture>
 	public void TheActionKeyAtTheElderQueuesHisConversationWhichStopsTheGameUntilItEnds()
 	{
 		ARPGProcess01 process = PlayTownAtTheElder();
-		Assert.DoesNotContain("minimap_text", StageTests.Run("screen"));
+		Assert.Contains("<color=yellow>  Talk to Elder</color>", StageTests.Run("screen"));
 
 		string screen = StageTests.Run("key V\nscreen");
 		Assert.Contains("[talk_waiting]", screen);
@@ -54,7 +54,7 @@ public class TriggerTests : IClassFixture<GameServerFixture>
 		Assert.DoesNotContain("[talk_waiting]", screen);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(new[] { 33001 }, StageTests.Get<List<int>>(process, "m_ListTalkCharInStage"));
-		Assert.Contains("minimap_text: Village", screen);
+		Assert.DoesNotContain("Talk to Elder", screen);
 		NetworkTests.Flush();	// talking to him won the town: its defeatstage packet
 	}
 
