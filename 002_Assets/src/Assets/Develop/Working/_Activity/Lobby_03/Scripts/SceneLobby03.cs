@@ -689,4 +689,49 @@ public partial class SceneLobby03 : MonoBehaviour
 		}
 		yield return null;
 	}
+
+	//====================================================================================
+	// 장비 강화 처리...
+	//====================================================================================
+
+	private IEnumerator ShowWindow_warning_forgeitem_ui()
+	{
+		m_ForgeFinished			= false;
+		ChangeIconImage("icon", m_ForgeClassID);
+		ChangeWidgetDBText("name_text", m_ForgeClassID, "name" + OptionLanguageSurfix);
+		yield return null;
+	}
+	private IEnumerator TouchWindow_warning_forgeitem_ui()
+	{
+		if(!ARPGNetwork.IsNetworkBusy && !m_ForgeFinished && m_ButtonInputLatest.name == "btn_forge")	{
+			ARPGNetwork.SendPacket_UpgradeItem(m_ForgeClassID);
+			while(ARPGNetwork.IsNetworkBusy)	
+				yield return null;
+
+			m_ForgeFinished			= ARPGNetwork.LatestPacketIsSucceeded;
+			m_ForgeResultClassID	= m_ForgeFinished ? DB.GetDBInteger(m_ForgeClassID, "upgrade_value") : m_ForgeClassID;
+			ChangeIconImage("icon", m_ForgeResultClassID);
+			ChangeWidgetDBText("name_text", m_ForgeResultClassID, "name" + OptionLanguageSurfix);
+		}
+		if(!ARPGNetwork.IsNetworkBusy && m_ButtonInputLatest.name == "btn_cancel" && !ReturnUIScene())	{
+			CloseUIScene();
+		}
+		yield return null;
+	}
+
+	//====================================================================================
+	// 평가 요청 처리...
+	//====================================================================================
+
+	private IEnumerator TouchWindow_warning_ratequest_ui()
+	{
+		if(!ARPGNetwork.IsNetworkBusy && m_ButtonInputLatest.name == "btn_rate")	{
+			GotoReviewApp();
+			if(!ReturnUIScene())	CloseUIScene();
+		}
+		if(!ARPGNetwork.IsNetworkBusy && m_ButtonInputLatest.name == "btn_cancel" && !ReturnUIScene())	{
+			CloseUIScene();
+		}
+		yield return null;
+	}
 }
