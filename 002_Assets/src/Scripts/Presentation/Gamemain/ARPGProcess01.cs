@@ -519,6 +519,7 @@ public partial class ARPGProcess01 : MonoBehaviour {
         m_ListEventStacked.Clear();
         m_ListUITalkBoxStacked.Clear();
         m_AvatarContact = null;
+        FindQuest(out m_ListReachableStage, out m_ListQuest);
 
         Debug.Log("castle & avatar & *beforehand completed");
     }
