@@ -79,10 +79,11 @@ public class MenuTests : IClassFixture<GameServerFixture>
 	}
 
 	[Fact]
-	public void TheEquipmentShowsTheHeroEquipsSellsAndUpgradesAndLeavingSendsTheSale()
+	public void TheEquipmentShowsTheHeroEquipsUpgradesAndSellsAndLeavingSendsTheSale()
 	{
 		ARPGProcess01 process = StageTests.Play(111510);
 		float defense = process.Avatar.DefensePower;
+		float attack = process.Avatar.AttackPower;
 		string screen = StageTests.Run("click btn_stop\nclick btn_talkbox_lobby\nscreen\nquit");
 		Assert.Contains("[Equip_Info_UI]\n  name_text: Knight\n  level_text: Level 1 / 20\n  job_text: Warrior\n  money_text: 500\n"
 			+ "  attack_text: 45\n  hitrate_text: 90%\n  critical_text: 9%\n  speed_text: 100%\n  defense_text: 12\n", screen);
@@ -93,32 +94,37 @@ public class MenuTests : IClassFixture<GameServerFixture>
 		// the compare popup: nothing worn of that part on the left, the armor on the right; put it on
 		StageTests.Run("click 60011/btn_view\nquit");
 		Assert.Equal(Vector3.zero, Widget<RectTransform>("Equip_Info_UI", "item_left").localScale);
-		Assert.Equal("Leather Armor", Widget<Text>("item_right", "name_text").text);
-		Assert.Equal("Defense", Widget<Text>("item_right", "stat1_label").text);
+		Assert.Equal("Leather Armor", TextOf("Equip_Info_UI/item_right/name_text"));
+		Assert.Equal("Defense", TextOf("Equip_Info_UI/item_right/stat1_label"));
 		StageTests.Run("click item_right/btn_puton\nwait 1\nquit");
 		Assert.Equal(60011, ARPGNetwork.GetCharacterEquip(30001, ARPGNetwork.EQUIPMENT.ARMOR));
-		Assert.Equal("17", Widget<Text>("panel_status", "defense_text").text);
+		Assert.Equal("17", TextOf("Equip_Info_UI/panel_status/defense_text"));
 
-		// the last weapon the archer can wear: the warning, then sold on leaving
-		screen = StageTests.Run("click 60021/btn_view\nclick item_right/btn_sell\nscreen\nclick btn_extract\nscreen\nquit");
-		Assert.Contains("[warning_lastitem_UI]\n  description: This is the last item of its kind. Sell it anyway?\n", screen);
-		Assert.Contains("money_text: 545\n", screen);
-
-		// the bronze sword, taken off, becomes a steel sword
+		// the bronze sword, taken off, becomes a steel sword for its price
 		StageTests.Run("click slot_weapon\nclick item_left/btn_takeoff\nwait 1\nclick 60001/btn_view\nclick item_right/btn_upgrade\nwait 1\nquit");
-		Assert.Equal(0, ARPGNetwork.GetInventoryItemCount(60021));
-		Assert.Equal(545, ARPGNetwork.MoneySilver);
 		Assert.Equal(1, ARPGNetwork.GetInventoryItemCount(60001));
-		Assert.Equal("Bronze Sword", Widget<Text>("warning_forgeitem_UI", "name_text").text);
+		Assert.Equal("Bronze Sword", TextOf("warning_forgeitem_UI/name_text"));
 		screen = StageTests.Run("click btn_forge\nwait 1\nscreen\nclick btn_cancel\nscreen\nquit");
 		Assert.Contains("[warning_forgeitem_UI]\n  description: Upgrade this item? It costs the price of the upgraded item.\n  name_text: Steel Sword\n", screen);
-		Assert.Equal(545 - 160, ARPGNetwork.MoneySilver);
+		Assert.Equal(500 - 160, ARPGNetwork.MoneySilver);
 		Assert.Equal(1, ARPGNetwork.GetInventoryItemCount(60002));
 		Assert.Equal(0, ARPGNetwork.GetInventoryItemCount(60001));
 		Assert.Contains("  name_text: Steel Sword\n  item_count_text: 1\n", screen.Substring(screen.LastIndexOf("[Equip_Info_UI]")));
 
+		// the steel sword put on, the bow is the last weapon in the bag: the sale asks first, and the server hears of it on leaving
+		StageTests.Run("click 60002/btn_view\nclick item_right/btn_puton\nwait 1\nclick 60021/btn_view\nquit");
+		Assert.Equal("Steel Sword", TextOf("Equip_Info_UI/item_left/name_text"));
+		Assert.Equal("Short Bow", TextOf("Equip_Info_UI/item_right/name_text"));
+		screen = StageTests.Run("click item_right/btn_sell\nscreen\nclick btn_extract\nquit");
+		Assert.Contains("[warning_lastitem_UI]\n  description: This is the last item of its kind. Sell it anyway?\n", screen);
+		Assert.Equal("385", TextOf("Equip_Info_UI/panel_status/money_text"));
+		Assert.Equal(340, ARPGNetwork.MoneySilver);
+
 		StageTests.Run("click btn_close2\nwait 1\nquit");
+		Assert.Equal(385, ARPGNetwork.MoneySilver);
+		Assert.Equal(0, ARPGNetwork.GetInventoryItemCount(60021));
 		Assert.Equal(defense + 5, process.Avatar.DefensePower);
+		Assert.Equal(attack + 8, process.Avatar.AttackPower);
 	}
 
 	[Fact]
