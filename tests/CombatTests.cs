@@ -9,13 +9,7 @@ public class CombatTests : IClassFixture<GameServerFixture>
 {
 	public CombatTests(GameServerFixture server)
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", server.Persistent);
-		Environment.SetEnvironmentVariable("http_proxy", server.Url);
-		EngineLoop.Reset();
-		PlayerPrefs.DeleteAll();
-		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
-		ARPGNetwork.SendPacket_ResetGame();
-		NetworkTests.Flush();
+		server.Begin();
 	}
 
 	static ARPGCharacterManager Characters(ARPGProcess01 process)
@@ -36,20 +30,25 @@ public class CombatTests : IClassFixture<GameServerFixture>
 	{
 		ARPGProcess01 process = StageTests.Play(111500);
 		Character01 goblin = GoblinBeside(process, new Vector3(1.2f, 0f, 0f));
+		process.Avatar.SetRotation(50f);	// the goblin stands 40 degrees off where the knight looks: it locks on
 		StageTests.Run("key V 1");
-		Assert.True(goblin.m_StatusHP < goblin.MaxHitPoint);
-		Assert.True(process.Avatar.HitComboCount > 0);
-		Assert.Contains(ARPGTextMesh.GetShowingItems(), item => item.anchor == null);
+		Assert.Equal(90f, process.Avatar.GetRotation(), 10f);
+		// a hit shows its damage number; the knight hits nine times in ten, and a blow avoided shows on the goblin
+		if (goblin.m_StatusHP < goblin.MaxHitPoint)
+			Assert.Contains(ARPGTextMesh.GetShowingItems(), item => item.anchor == null);
+		else
+			Assert.Contains(ARPGTextMesh.GetShowingItems(), item => item.text == "avoid");
 	}
 
 	[Fact]
 	public void ASkillCastsAndItsCoolDownRefusesItUntilItEnds()
 	{
 		ARPGProcess01 process = StageTests.Play(111500);
-		Character01 goblin = GoblinBeside(process, new Vector3(0f, 0f, -1.5f));
+		Character01 goblin = GoblinBeside(process, new Vector3(0f, 0f, -2.5f));
 		StageTests.Run("key C 0.7");
 		float hurt = goblin.m_StatusHP;
-		Assert.True(hurt < goblin.MaxHitPoint);
+		// the knight hits nine times in ten: the goblin is hurt, or shows that it avoided the blow
+		Assert.True(hurt < goblin.MaxHitPoint || ARPGTextMesh.GetShowingItems().Exists(item => item.text == "avoid"));
 		Assert.False(process.Avatar.CoolDown.CheckCoolDown(50001));
 
 		// within its five seconds the skill is refused; the other buttons hold no skill

@@ -15,15 +15,8 @@ public class LobbyTests : IClassFixture<GameServerFixture>
 	public LobbyTests(GameServerFixture server)
 	{
 		m_Server = server;
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", server.Persistent);
-		Environment.SetEnvironmentVariable("http_proxy", server.Url);
-		EngineLoop.Reset();
-		PlayerPrefs.DeleteAll();
-		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
+		server.Begin();
 		SceneManager.RegisterScene(0, Player.BuildScene0);
-		// Empties what an earlier test left in the client, as a new start of the game would.
-		ARPGNetwork.SendPacket_ResetGame();
-		NetworkTests.Flush();
 	}
 
 	static string Play(string commands)

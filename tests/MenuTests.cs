@@ -11,13 +11,7 @@ public class MenuTests : IClassFixture<GameServerFixture>
 {
 	public MenuTests(GameServerFixture server)
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", server.Persistent);
-		Environment.SetEnvironmentVariable("http_proxy", server.Url);
-		EngineLoop.Reset();
-		PlayerPrefs.DeleteAll();
-		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
-		ARPGNetwork.SendPacket_ResetGame();
-		NetworkTests.Flush();
+		server.Begin();
 	}
 
 	// Stages won on the server before the stage starts, as by a player who played them.

@@ -19,6 +19,19 @@ public sealed class GameServerFixture : IDisposable
 	readonly string m_Proxy = Environment.GetEnvironmentVariable("http_proxy");
 	public string Url { get { return App.Urls.First(); } }
 
+	// Each test starts afresh: the engine, PlayerPrefs in this run's folder with a new device id, the game reaching this server,
+	// and the client emptied of what an earlier test left (the server refuses the new device, which the reset does not check).
+	public void Begin()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Persistent);
+		Environment.SetEnvironmentVariable("http_proxy", Url);
+		EngineLoop.Reset();
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
+		ARPGNetwork.SendPacket_ResetGame();
+		NetworkTests.Flush();
+	}
+
 	public void Dispose()
 	{
 		Environment.SetEnvironmentVariable("http_proxy", m_Proxy);
@@ -34,14 +47,7 @@ public class NetworkTests : IClassFixture<GameServerFixture>
 {
 	public NetworkTests(GameServerFixture server)
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", server.Persistent);
-		Environment.SetEnvironmentVariable("http_proxy", server.Url);
-		EngineLoop.Reset();
-		PlayerPrefs.DeleteAll();
-		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
-		// Empties what an earlier test left in the client (the server refuses the new device, which the reset does not check).
-		ARPGNetwork.SendPacket_ResetGame();
-		Flush();
+		server.Begin();
 	}
 
 	internal static void Flush()

@@ -10,13 +10,7 @@ public class StageTests : IClassFixture<GameServerFixture>
 {
 	public StageTests(GameServerFixture server)
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", server.Persistent);
-		Environment.SetEnvironmentVariable("http_proxy", server.Url);
-		EngineLoop.Reset();
-		PlayerPrefs.DeleteAll();
-		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
-		ARPGNetwork.SendPacket_ResetGame();
-		NetworkTests.Flush();
+		server.Begin();
 	}
 
 	// the lobby's part up to the licence check (a next start: the download, then the new-stage packet), then LoadGameScene's part after it

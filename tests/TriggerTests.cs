@@ -11,13 +11,7 @@ public class TriggerTests : IClassFixture<GameServerFixture>
 {
 	public TriggerTests(GameServerFixture server)
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", server.Persistent);
-		Environment.SetEnvironmentVariable("http_proxy", server.Url);
-		EngineLoop.Reset();
-		PlayerPrefs.DeleteAll();
-		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
-		ARPGNetwork.SendPacket_ResetGame();
-		NetworkTests.Flush();
+		server.Begin();
 	}
 
 	static List<Character01> Created(ARPGProcess01 process, int classid)

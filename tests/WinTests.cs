@@ -11,13 +11,7 @@ public class WinTests : IClassFixture<GameServerFixture>
 {
 	public WinTests(GameServerFixture server)
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", server.Persistent);
-		Environment.SetEnvironmentVariable("http_proxy", server.Url);
-		EngineLoop.Reset();
-		PlayerPrefs.DeleteAll();
-		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
-		ARPGNetwork.SendPacket_ResetGame();
-		NetworkTests.Flush();
+		server.Begin();
 	}
 
 	static bool Call(ARPGProcess01 process, string method)
