@@ -31,7 +31,7 @@ public class CombatTests : IClassFixture<GameServerFixture>
 		ARPGProcess01 process = StageTests.Play(111500);
 		Character01 goblin = GoblinBeside(process, new Vector3(1.2f, 0f, 0f));
 		process.Avatar.SetRotation(50f);	// the goblin stands 40 degrees off where the knight looks: it locks on
-		StageTests.Run("key V 1");
+		StageTests.Run("wait 0.1\nkey V 1");
 		Assert.Equal(90f, process.Avatar.GetRotation(), 10f);
 		// a hit shows its damage number; the knight hits nine times in ten, and a blow avoided shows on the goblin
 		if (goblin.m_StatusHP < goblin.MaxHitPoint)
