@@ -169,8 +169,9 @@ public static class Player
 			}
 		}
 		GameObject goMessage	= GameObject.Find("errormessage_text");
-		if(goMessage != null && IsShown(goMessage.transform) && goMessage.GetComponent<Text>().text.Length > 0)	{
-			output.WriteLine("errormessage_text: " + goMessage.GetComponent<Text>().text);
+		Text message			= goMessage != null ? goMessage.GetComponent<Text>() : null;
+		if(message != null && IsShown(message.transform) && message.text.Length > 0)	{
+			output.WriteLine("errormessage_text: " + message.text);
 		}
 	}
 }

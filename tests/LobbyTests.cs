@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -21,9 +20,7 @@ public class LobbyTests : IClassFixture<GameServerFixture>
 
 	static string Play(string commands)
 	{
-		StringWriter output = new StringWriter();
-		Player.Run(new StringReader(commands.Replace("; ", "\n")), output);
-		return output.ToString();
+		return StageTests.Run(commands.Replace("; ", "\n"));
 	}
 
 	static string Start(string commands)
@@ -42,7 +39,7 @@ public class LobbyTests : IClassFixture<GameServerFixture>
 		return url;
 	}
 
-	static void NextStart()
+	internal static void NextStart()
 	{
 		PlayerPrefs.SetInt("SETUP_VERSION", 1);
 		PlayerPrefs.SetInt("LANGUAGE", (int)SystemLanguage.English);
@@ -141,11 +138,7 @@ public class LobbyTests : IClassFixture<GameServerFixture>
 	public void ContinueAfterTheFirstQuestStartsTheLatestTownWithoutTheOpening()
 	{
 		NextStart();
-		ARPGNetwork.SendPacket_Login("tester", "none", null, null);
-		NetworkTests.Flush();
-		ARPGNetwork.SendPacket_NewStage(111510);
-		ARPGNetwork.SendPacket_DefeatStage(true, 111510);
-		NetworkTests.Flush();
+		MenuTests.Win(111510);
 
 		Assert.StartsWith("[warning_licensing_failed]", Start("wait 3; click btn_continue; wait 3; screen"));
 		Assert.Equal(111510, PlayerPrefs.GetInt("StageIndex"));

@@ -15,7 +15,7 @@ public class MenuTests : IClassFixture<GameServerFixture>
 	}
 
 	// Stages won on the server before the stage starts, as by a player who played them.
-	static void Win(params int[] stages)
+	internal static void Win(params int[] stages)
 	{
 		ARPGNetwork.SendPacket_Login("tester", "none", null, null);
 		NetworkTests.Flush();

@@ -16,8 +16,7 @@ public class StageTests : IClassFixture<GameServerFixture>
 	// the lobby's part up to the licence check (a next start: the download, then the new-stage packet), then LoadGameScene's part after it
 	internal static ARPGProcess01 Play(int stage)
 	{
-		PlayerPrefs.SetInt("SETUP_VERSION", 1);
-		PlayerPrefs.SetInt("LANGUAGE", (int)SystemLanguage.English);
+		LobbyTests.NextStart();
 		Player.BuildScene0();
 		Run("wait 2");
 		ARPGNetwork.SendPacket_NewStage(stage);

@@ -111,7 +111,7 @@ namespace UnityEngine
 			return found;
 		}
 
-		static object Send(Component b, string message)
+		internal static object Send(Component b, string message)
 		{
 			MethodInfo m = FindMethod(b.GetType(), message);
 			if (m == null)

@@ -179,17 +179,6 @@ namespace UnityEngine
 			state.time = 0f;
 		}
 
-		// As Unity's SendMessage: every behaviour of this object that has the method, private ones too.
-		void SendEvent(string functionName)
-		{
-			foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
-			{
-				System.Reflection.MethodInfo m = EngineLoop.FindMethod(b.GetType(), functionName);
-				if (m != null)
-					m.Invoke(b, null);
-			}
-		}
-
 		// Advances the playing clips by scaled time, calling the events passed; a clip that does not loop stops at its end.
 		void Update()
 		{
@@ -202,7 +191,11 @@ namespace UnityEngine
 				foreach (AnimationEvent e in state.clip.events)
 				{
 					if (e.time >= from && e.time < state.time)
-						SendEvent(e.functionName);
+					{
+						// As Unity's SendMessage: every behaviour of this object that has the method, private ones too.
+						foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+							EngineLoop.Send(b, e.functionName);
+					}
 				}
 				WrapMode mode = state.clip.wrapMode;
 				if (mode == WrapMode.Loop || state.time < state.length)
