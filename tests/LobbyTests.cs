@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -115,6 +117,24 @@ public class LobbyTests : IClassFixture<GameServerFixture>
 
 		Environment.SetEnvironmentVariable("http_proxy", m_Server.Url);
 		Assert.Contains("NoticeText: Welcome back", Play("click btn_continue; wait 3; screen"));
+	}
+
+	[Fact]
+	public void WhenTheGameRulesCannotBeDownloadedTheGamesOwnAreTakenAndTheNextStartTriesAgain()
+	{
+		// a server that answers the packets but has no game rules to download
+		WebApplication server = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+		server.MapGet("/url_dist/test13releaseu15svraddr.html", () => "http://game-server.example/app/test13u15/;");
+		server.MapPost("{**path}", () => "{\"result\":true,\"time\":0,\"gamedata\":{}}");
+		server.StartAsync().Wait();
+		Environment.SetEnvironmentVariable("http_proxy", server.Urls.First());
+		NextStart();
+		Assert.StartsWith("[splash2]", Start("wait 3; screen"));
+		server.StopAsync().Wait();
+
+		Assert.Equal(Vector3.zero, GameObject.Find("waiting_bg").transform.localScale);
+		Assert.Equal(Resources.Load<TextAsset>("textasset/_gamerule").text, PlayerPrefs.GetString("PACKET_GAMERULE"));
+		Assert.False(PlayerPrefs.HasKey("PACKET_GAMERULE_VER"));
 	}
 
 	[Fact]

@@ -20,7 +20,7 @@ public sealed class GameServerFixture : IDisposable
 	public string Url { get { return App.Urls.First(); } }
 
 	// Each test starts afresh: the engine, PlayerPrefs in this run's folder with a new device id, the game reaching this server,
-	// and the client emptied of what an earlier test left (the server refuses the new device, which the reset does not check).
+	// and the client emptied of what an earlier test left (a device logs in, then resets its account).
 	public void Begin()
 	{
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Persistent);
@@ -28,8 +28,11 @@ public sealed class GameServerFixture : IDisposable
 		EngineLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
+		ARPGNetwork.SendPacket_Login("tester", "none", null, null);
 		ARPGNetwork.SendPacket_ResetGame();
 		NetworkTests.Flush();
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.SetString("##test13_uuid", Guid.NewGuid().ToString());
 	}
 
 	public void Dispose()
@@ -339,5 +342,19 @@ public class NetworkTests : IClassFixture<GameServerFixture>
 		Flush();
 		Assert.False(ARPGNetwork.LatestPacketIsSucceeded);
 		Assert.Equal("wrong password", ARPGNetwork.LatestPacketMessage);
+
+		// a reply with no result fails its packet, and the next packet is still sent
+		string url = Environment.GetEnvironmentVariable("http_proxy");
+		WebApplication other = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+		other.MapPost("{**path}", () => "{\"message\":\"maintenance\"}");
+		other.StartAsync().Wait();
+		Environment.SetEnvironmentVariable("http_proxy", other.Urls.First());
+		Login();
+		other.StopAsync().Wait();
+		Assert.False(ARPGNetwork.LatestPacketIsSucceeded);
+		Assert.Equal("maintenance", ARPGNetwork.LatestPacketMessage);
+		Environment.SetEnvironmentVariable("http_proxy", url);
+		Login();
+		Assert.True(ARPGNetwork.LatestPacketIsSucceeded);
 	}
 }

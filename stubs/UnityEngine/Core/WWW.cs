@@ -63,7 +63,8 @@ namespace UnityEngine
 		public string url { get; }
 		public bool isDone { get { return m_Task.IsCompleted; } }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public string error { get { return isDone ? m_Error : null; } }
+		// As in Unity, a disposed request can no longer be read.
+		public string error { get { if (m_Cancel.IsCancellationRequested) throw new ObjectDisposedException("WWW"); return isDone ? m_Error : null; } }
 		public byte[] bytes { get { return isDone ? m_Bytes : new byte[0]; } }
 		public string text { get { return new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF'); } }
 

@@ -396,7 +396,7 @@ public class ARPGNetwork : MonoBehaviour {
 	{
 		var	hitpoint = new Dictionary<int, int>();
 		foreach (int classid in m_StagePartyList) {
-			hitpoint.Add( classid, GetCharacter(classid).hitpoint );
+			if (null != GetCharacter(classid)) hitpoint.Add( classid, GetCharacter(classid).hitpoint );
 		}
 
 		WWWForm	form = new WWWForm();
@@ -602,6 +602,7 @@ public class ARPGNetwork : MonoBehaviour {
 			// JSON String Serialize-In
 			Dictionary<string, object>	jsonObj = MiniJSON.Json.Deserialize( GetJSONString(result_str) ) as Dictionary<string, object>;
 			if (jsonObj.ContainsKey("message")) LatestPacketMessage = (string) jsonObj["message"];
+			if (jsonObj["result"].Equals(false)) return false;
 
 			m_HashCharacter.Clear();						m_ListHero.Clear();
 			m_HashInventory.Clear();						m_ListInventory.Clear();
@@ -647,7 +648,12 @@ public class ARPGNetwork : MonoBehaviour {
 			
 			if (null == www.error) {
 				Debug.Log (string.Empty + m_ListPacket[0].name + " - Sucessfully");
-				LatestPacketIsSucceeded = m_ListPacket[0].delegate_func(www.text, www.bytes);
+				try {
+					LatestPacketIsSucceeded = m_ListPacket[0].delegate_func(www.text, www.bytes);
+				}
+				catch (Exception) { // a reply that is no JSON, or lacks what the packet reads
+					LatestPacketIsSucceeded = false;
+				}
 				
 				if (LatestPacketIsSucceeded) {
 					m_ListPacket.RemoveAt(0);
@@ -754,7 +760,7 @@ public class ARPGNetwork : MonoBehaviour {
 					m_HashInventory.Remove(classid);
 				}
 			}
-			else {
+			else if (count > 0) {
 				m_HashInventory.Add(classid, count);
 			}
 		}

@@ -97,12 +97,13 @@ public partial class SceneLobby03 : MonoBehaviour
 					if(json_db != null && json_db.text.Length > 5)
 						PlayerPrefs.SetString("PACKET_GAMERULE", json_db.text);
 					
+					PlayerPrefs.DeleteKey("PACKET_GAMERULE_VER");
 					m_DownloadedSuccessfully = false;
 				}
 				m_DownloadingPacketMessage = string.Empty;
 				System.GC.Collect();
-				_www.Dispose();
 				Debug.Log("DownloadCustomPacket : 1/2 " + (m_DownloadedSuccessfully ? string.Empty : _www.error));
+				_www.Dispose();
 			}
 			{
 				WWW _www = new WWW(ARPGNetwork.GDHostingURL + "test13_notice.txt");
@@ -116,6 +117,7 @@ public partial class SceneLobby03 : MonoBehaviour
 					m_TextNotice = _www.text;
 				m_DownloadingPacketMessage = string.Empty;
 				Debug.Log("DownloadCustomPacket : 2/2 " + (m_DownloadedSuccessfully ? string.Empty : _www.error));
+				_www.Dispose();
 			}
 			
 			ReassembleLanguage(true);
