@@ -68,7 +68,7 @@ public static class Player
 				break;
 			case "click":
 				Selectable widget	= FindSelectable(args[1]);
-				if(widget == null)	{
+				if(!(widget is Button) && !(widget is Toggle))	{
 					output.WriteLine("no button or toggle shown: " + args[1]);
 					break;
 				}
@@ -87,7 +87,11 @@ public static class Player
 				RunFrames(FrameTime);
 				break;
 			case "key":
-				KeyCode key			= (KeyCode)Enum.Parse(typeof(KeyCode), args[1], true);
+				KeyCode key;
+				if(!Enum.TryParse(args[1], true, out key))	{
+					output.WriteLine("unknown key: " + args[1]);
+					break;
+				}
 				Input.SetKey(key, true);
 				RunFrames(Number(args, 2, FrameTime));
 				Input.SetKey(key, false);

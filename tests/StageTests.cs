@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -60,6 +61,26 @@ public class StageTests : IClassFixture<GameServerFixture>
 		string screen = Run("wait 2.5\nscreen\nquit");
 		Assert.StartsWith("[game_UI]\n  minimap_text: Forest\n  text: Forest\n  quest_panel: <color=lightblue>Mission Objectives</color>\n<color=orange>  Forest</color>\n", screen);
 		Assert.Contains("  title_text: Time limit\n", screen);
+	}
+
+	[Fact]
+	public void AGameRuleChildWithNoCarrierAndAPropWithNoMeshDoNotStopTheLoad()
+	{
+		// a last child that held no carrier: Serialize counts it and stores nothing for it
+		var rules = (Dictionary<string, object>)MiniJSON.Json.Deserialize(Resources.Load<TextAsset>("textasset/_gamerule").text);
+		var forest = (Dictionary<string, object>)rules["forest"];
+		long count = (long)forest["trigger_count"];
+		forest["trigger_count"] = count + 1;
+		Assert.Equal(count, TestGameRuleCarrier.Deserialize(forest).transform.childCount);
+
+		GameObject stage = new GameObject("stage");
+		TestStageInfo info = stage.AddComponent<TestStageInfo>();
+		info.GridSizeX = info.GridSizeZ = 3;
+		GameObject sign = new GameObject("sign");
+		sign.AddComponent<TestPropertyCarrier>().m_Subject = TestPropertyCarrier.SUBJECT.PROP;
+		sign.transform.parent = stage.transform;
+		info.Reset();
+		Assert.True(info.Grid[4].m_Movable);
 	}
 
 	[Fact]

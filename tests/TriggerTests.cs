@@ -137,6 +137,18 @@ public class TriggerTests : IClassFixture<GameServerFixture>
 	}
 
 	[Fact]
+	public void ACreateOfAClassNotInTheDBOnAPathwaySpawnsNothingAndTheEventsGoOn()
+	{
+		ARPGProcess01 process = StageTests.Play(111510);
+		TestTriggerCarrier.CreateData create = StageTests.Get<List<TestTriggerCarrier>>(process, "m_ListTrigger").Find(t => t.name == "create_merchant").m_TriggerData.m_CreateData;
+		create.m_ClassID = 33999;
+		create.m_Pathway = 0;
+		StageTests.Run("wait 0.1\nquit");
+		Assert.Empty(Created(process, 33999));
+		Assert.Empty(StageTests.Get<System.Collections.IList>(process, "m_ListEventStacked"));
+	}
+
+	[Fact]
 	public void AConversationWhoseQuestRequirementIsNotMetDoesNotQueue()
 	{
 		// the merchant's conversation 406002 needs the forest (111510) solved

@@ -92,6 +92,9 @@ public class WinTests : IClassFixture<GameServerFixture>
 		StageTests.Run("wait 0.5\nquit");
 		Assert.True(process.StageGameFinished);
 		Assert.False(process.StageGameFinishedWin);
+		// 2.5 s after its death the dead avatar's body goes, once
+		StageTests.Run("wait 2.5\nquit");
+		Assert.False(process.Avatar.IsActive());
 
 		WaitForTitle(process, 10);
 		Assert.False(process.gameObject.activeSelf);

@@ -35,7 +35,7 @@ public partial class ARPGProcess01 : MonoBehaviour
             case 19:
                 Character01 nearestEnemy;
                 float nearestEnemyDistance;
-                if ( m_CM.GetNearestEnemy(character, 0f, float.MaxValue, false, out nearestEnemy, out nearestEnemyDistance)
+                if ( m_CM.GetNearestEnemy(character, 0f, float.MaxValue, true, out nearestEnemy, out nearestEnemyDistance)
                     || (character.AITraceRoute && m_CM.GetNearestEnemy(character, 0f, float.MaxValue, !character.AITraceRoute, out nearestEnemy, out nearestEnemyDistance)) )
                 {
                     if (!character.IsAttackAvailable() && character.IsRigid() == Character01.RIGIDTYPE.NONE)

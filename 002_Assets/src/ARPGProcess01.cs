@@ -237,8 +237,8 @@ public partial class ARPGProcess01 : MonoBehaviour
 		reward_skills = new List<int>();
 
 		List<int> spskill_list = new List<int>();
-		spskill_list.AddRange( DB.GetDBMultiInteger( classid, "special_skill", ";" ) );
-		spskill_list.AddRange( DB.GetDBMultiInteger( classid, "passive_skill", ";" ) );
+		spskill_list.AddRange( DB.GetDBMultiInteger( classid, "special_skill", ";" ) ?? new int[0] );
+		spskill_list.AddRange( DB.GetDBMultiInteger( classid, "passive_skill", ";" ) ?? new int[0] );
 		foreach( int spskill_id in spskill_list )
         {
             int level_restriction = DB.GetDBInteger( spskill_id, "level_restriction" );

@@ -521,6 +521,7 @@ public class Character01
         if(null == m_MainModelMotionEvent)
         {   m_MainModelMotionEvent = m_MainModel.AddComponent<ARPGMotionEvent>();  }
         m_MainModelMotionEvent  .Character = this;
+        UpdateCharacterEquipVisual(); // the weapon, now that the model exists
 
         //misc settings after creating character
         Reset(baseX, baseY, baseRotation);

@@ -158,7 +158,7 @@ public class ARPGObjectManager : MonoBehaviour
     { // we like to have new bg in screen, but no more space for him, so....
       // first find the latest unused bg.
       string latest = string.Empty;
-      float longestTime = 0;
+      float longestTime = -1;
       foreach (BGItem item in m_BGList.Values)
         if (longestTime < Time.time - item.LatestUsed)
         {

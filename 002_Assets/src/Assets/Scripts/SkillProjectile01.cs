@@ -323,7 +323,7 @@ public class SkillProjectile01 : MonoBehaviour {
 			{
 				Character01 _gim;
 				float _dist;
-				if(CharacterManager.GetNearestEnemy(this.CasterCharacter.ID, 0, this.projectile_homing_distance, true, out _gim, out _dist ) == true)
+				if((this.projectile_target == ProjectileTarget.friend ? CharacterManager.GetNearestAlly(this.CasterCharacter, 0, this.projectile_homing_distance, out _gim, out _dist ) : CharacterManager.GetNearestEnemy(this.CasterCharacter.ID, 0, this.projectile_homing_distance, true, out _gim, out _dist )) == true)
 					this.TargetToHoming = _gim.GetTransform();
 			}
 		}

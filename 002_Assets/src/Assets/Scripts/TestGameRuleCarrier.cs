@@ -216,6 +216,7 @@ public class TestGameRuleCarrier : MonoBehaviour {
         var trigger_count = (int)((long)serialized_object["trigger_count"]);
         for (var i = 0; i < trigger_count; ++i)
         {
+            if (!serialized_object.ContainsKey("trigger" + i)) continue; // a child with no carrier is not stored
             dict = (Dictionary<string, object>)serialized_object["trigger" + i];
             var go2 = DeserializeObject(dict);
             go2.transform.parent = go.transform;

@@ -167,7 +167,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 				{
 					Debug.Log("Create Char ID : " + data.m_ClassID);
 					Character01 c = m_CM.SpawnNPC(GetStageMonsterLevelMinimum(m_StageClassID), GetStageMonsterLevelMaximum(m_StageClassID), data.m_ClassID, data.m_Group, data.m_Position, data.m_Rotation.eulerAngles.y);
-					if (data.m_Pathway >= 0 && m_ListPathway.Count > data.m_Pathway)
+					if (data.m_Pathway >= 0 && m_ListPathway.Count > data.m_Pathway && c != null)
 						c.SetPathway(true, m_ListPathway[data.m_Pathway]);
 					if (data.m_IsCameraWalk && c != null)
 						c.DoAnimation("event01", 2.5f, true, true);

@@ -804,7 +804,7 @@ public class ARPGCharacterManager
             acc.defencePowerBonus += imp.Effect_DefenceBonus;
             acc.attackSpeedBonus += imp.Effect_AttackSpeedBonus;
             acc.moveSpeedBonus += imp.Effect_MoveSpeedBonus;
-            acc.invincible = imp.Effect_InvincibleBonus;
+            acc.invincible |= imp.Effect_InvincibleBonus;
 
         }
         return acc;
@@ -993,8 +993,11 @@ public class ARPGCharacterManager
         Vector3 newPos = new Vector3((int)testpos.x + UnityEngine.Random.value * 0.99999f, 0, (int)testpos.z + UnityEngine.Random.value * 0.99999f);
         float rotation = attacker != null ? attacker.GetRotation() : _imp.transform.rotation.eulerAngles.y;
         Character01 partyLeader = Create(summonclassID, _gim.GroupID, newPos.x, newPos.z, rotation);
-        partyLeader.SetBattleFormationOrder(_gim, -1);
-        partyLeader.UpdateCharacterLevel(_gim.m_StatusLevel, 0, true);
+        if (partyLeader != null)
+        {
+            partyLeader.SetBattleFormationOrder(_gim, -1);
+            partyLeader.UpdateCharacterLevel(_gim.m_StatusLevel, 0, true);
+        }
 
         // 지니는 게 있는지 살펴보자.
         int[] minion_list_and_quantity = DB.GetDBMultiInteger(summonclassID, "minion_list", ";");
@@ -1110,10 +1113,11 @@ public class ARPGCharacterManager
 
             Character01 gim = Create(item.classid, item.groupid, item.position.x, item.position.z, item.rotation);
             Character01 PartyLeader = GetCharacter(item.partyLeaderID);
-            if (PartyLeader != null)
+            if (PartyLeader != null && gim != null)
                 gim.SetBattleFormationOrder(PartyLeader, item.partyOrder);
 
-            gim.UpdateCharacterLevel(item.level, 0, true);
+            if (gim != null)
+                gim.UpdateCharacterLevel(item.level, 0, true);
             m_ListSpawnBuffer.RemoveAt(0);
         }
     }

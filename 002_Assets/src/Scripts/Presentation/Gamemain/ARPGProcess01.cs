@@ -69,7 +69,7 @@ public partial class ARPGProcess01 : MonoBehaviour {
                 }
             }
             if (m_UIJoystickFingerID == t.fingerId) {
-                if (t.deltaPosition.x != 0f && t.deltaPosition.y != 0f) {
+                if (t.deltaPosition.x != 0f || t.deltaPosition.y != 0f) {
                     m_UIJoystickDelta = t.position - m_UIJoystickCenter;
                     if (m_UIJoystickDelta.magnitude > Screen.height * 0.1f) {
                         m_UIJoystickDelta = m_UIJoystickDelta.normalized * ((float)Screen.height) * 0.1f;

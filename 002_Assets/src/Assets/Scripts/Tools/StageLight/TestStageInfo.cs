@@ -234,9 +234,9 @@ public class TestStageInfo : MonoBehaviour
 							if (!testPropertyCarrier3.Contains("nocollision") || !(bool)testPropertyCarrier3.Get("nocollision"))
 							{
 								MeshRenderer componentInChildren4 = testPropertyCarrier3.gameObject.GetComponentInChildren<MeshRenderer>();
-								MeshCollider component2 = componentInChildren4.gameObject.GetComponent<MeshCollider>();
+								MeshCollider component2 = (componentInChildren4 != null) ? componentInChildren4.gameObject.GetComponent<MeshCollider>() : null;
 								RaycastHit hitInfo2;
-								if (component2.Raycast(ray, out hitInfo2, 1000f) || component2.Raycast(ray2, out hitInfo2, 1000f))
+								if (component2 != null && (component2.Raycast(ray, out hitInfo2, 1000f) || component2.Raycast(ray2, out hitInfo2, 1000f)))
 								{
 									Grid[j * GridSizeX + k].m_Movable = false;
 								}

@@ -402,7 +402,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 		m_ListDeadCharInFrame.Clear();
 		foreach (Character01 character in m_CM.CharacterList)
 		{
-			if (character.IsDead() && character.TimeDead + 2.5f < Time.time)
+			if (character.IsDead() && character.TimeDead + 2.5f < Time.time && character.IsActive())
 			{
 				if (!IsAvatar(character))
 				{
@@ -431,6 +431,10 @@ public partial class ARPGProcess01 : MonoBehaviour
 				else if (IsFocusAvatar(character))
 				{
 					SwapFocusAvatar();
+				}
+				if (IsAvatar(character))
+				{
+					character.SetActive(false); // a dead avatar stays in the party, its body goes once, as a monster's does
 				}
 				string dBString = DB.GetDBString(character.ClassID, "dead_effect");
 				if (!string.IsNullOrEmpty(dBString))

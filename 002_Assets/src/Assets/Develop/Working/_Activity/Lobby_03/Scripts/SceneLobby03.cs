@@ -254,6 +254,7 @@ public partial class SceneLobby03 : MonoBehaviour
 				wiget			= wiget.parent;
 				if(wiget == null || wiget.GetComponent<RectTransform>() == null)	break;
 			}
+			m_ButtonPathInputLatest	= path;
 		}
 		m_ButtonInputLatest	= goClicked.transform;
 		if(m_ButtonInputLatest != null && m_ButtonInputLatest.name == "btn_nowifi")	{
@@ -330,7 +331,7 @@ public partial class SceneLobby03 : MonoBehaviour
 		Debug.Log("SceneLobby03.PreserveChangeUIScene : " + newPanelName);
 		Transform newPanel	= null;			// new one...
 		for(int it = 0; it < m_ListUIWindow.Count; ++it)	{
-			if(m_ListUIWindow[it].name != newPanelName)	continue;
+			if(m_ListUIWindow[it] == null || m_ListUIWindow[it].name != newPanelName)	continue;
 			newPanel		= m_ListUIWindow[it];
 			break;
 		}
@@ -352,7 +353,7 @@ public partial class SceneLobby03 : MonoBehaviour
 		Debug.Log("SceneLobby03.ChangeUIScene : " + newPanelName + "(" + bSavePrevPage + ")");
 		Transform newPanel	= null;			// new one...
 		for(int it = 0; it < m_ListUIWindow.Count; ++it)	{
-			if(m_ListUIWindow[it] != null && m_ListUIWindow[it].name != newPanelName)	continue;
+			if(m_ListUIWindow[it] == null || m_ListUIWindow[it].name != newPanelName)	continue;
 			newPanel		= m_ListUIWindow[it];
 			break;
 		}
