@@ -87,6 +87,21 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
+	public void ARGUIUtilLoadGUIImagesReadsShortRowsAndRegions()
+	{
+		var gui = new Dictionary<string, ARGUITexture>();
+		ARGUIUtil.LoadGUIImages(gui, "library/gui/rows");
+
+		Assert.Equal(new[] { "plain", "wide", "odd", "part" }, gui.Keys);
+		Assert.Equal((8f, 4f), (gui["plain"].width, gui["plain"].height));
+		Assert.Equal((30f, 4f), (gui["wide"].width, gui["wide"].height));
+		Assert.Equal((30f, 20f), (gui["odd"].width, gui["odd"].height));
+		// a zero size takes the region's size in pixels
+		Assert.Equal((4f, 2f), (gui["part"].width, gui["part"].height));
+		Assert.Equal(Rect.MinMaxRect(0.25f, 0.25f, 0.75f, 0.75f), gui["part"].region);
+	}
+
+	[Fact]
 	public void AREffectPlacesPoolsAndReleasesPrefabEffects()
 	{
 		Assert.Null(AREffect.CreateInstance("library/effects/missing", Vector3.zero, 0f));

@@ -97,6 +97,10 @@ public class ARGUIUtil : MonoBehaviour{
 				// 不要な拡張子を取る
 				string asname = Path.GetFileNameWithoutExtension(column[1]);
                 GUIObject.image = instance.GetTexture( basedir + "/"+asname);
+                if( GUIObject.image == null ) {
+                    _result.Remove(result);
+                    continue;
+                }
                 GUIObject.assetname = column[1];
                 GUIObject.width = GUIObject.image.width;
                 GUIObject.height = GUIObject.image.height;
@@ -111,11 +115,11 @@ public class ARGUIUtil : MonoBehaviour{
                 if (System.Convert.ToSingle(column[2]) > 0f ) {
 	                GUIObject.width = System.Convert.ToSingle(column[2]);
                 }
-                if (System.Convert.ToSingle(column[3]) > 0f ) {
+                if (column.Length > 3 && System.Convert.ToSingle(column[3]) > 0f ) {
 	                GUIObject.height = System.Convert.ToSingle(column[3]);
 	            }
 	            // 領域
-	            if (column.Length <= 4) {
+	            if (column.Length <= 7) {
 	                continue;
 	            }
                 GUIObject.region = Rect.MinMaxRect(
@@ -125,10 +129,10 @@ public class ARGUIUtil : MonoBehaviour{
                     1.0f - System.Convert.ToSingle(column[5])/ GUIObject.image.height
                 );
 	            if( System.Convert.ToSingle(column[2]) <= 0f ) {
-              	  GUIObject.width = GUIObject.region.width;
+              	  GUIObject.width = GUIObject.region.width * GUIObject.image.width;
 				}
                 if( System.Convert.ToSingle(column[3]) <= 0f ) {
-                	GUIObject.height = GUIObject.region.height;
+                	GUIObject.height = GUIObject.region.height * GUIObject.image.height;
 				}
             }
         }
@@ -151,6 +155,9 @@ public class ARGUIUtil : MonoBehaviour{
 		// PSD GUI
         System.Type type = typeof(TextAsset);
         TextAsset asset = ARResource.Load( _basedir + _filename + "/_json", type ) as TextAsset;
+		if( asset == null ) {
+			return ;
+		}
 		var json = MiniJSON.Json.Deserialize( asset.text ) as Dictionary<string,object>;
 		int count = (int)(long)json["count"];
 		float wScale = ( baseW <= 0 ) ? 1f : (float)baseW / (long)json["w"];
