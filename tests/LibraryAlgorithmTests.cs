@@ -46,6 +46,41 @@ public class LibraryAlgorithmTests
 		Assert.Equal(new Dictionary<string, int> { { "gold", 12 }, { "gem", 1 } }, s.counts);
 	}
 
+	class Outline
+	{
+		public class Part { public int level; public List<int> marks; public Dictionary<string, int> tally; public Part sub; }
+
+		public Part[] parts;
+		public List<Part> spares = new List<Part>();
+		public List<string> words = new List<string>();
+		public Dictionary<string, object> extra = new Dictionary<string, object>();
+	}
+
+	[Fact]
+	public void ARSerializeRoundTripsNullsAndFillsNullNestedFields()
+	{
+		var part = new Outline.Part { level = 1, marks = new List<int> { 2, 3 }, tally = new Dictionary<string, int> { { "x", 5 } }, sub = new Outline.Part { level = 4 } };
+		var saved = new Outline { parts = new[] { part, null } };
+		saved.spares.Add(null);
+		saved.words.AddRange(new[] { "a", null });
+		saved.extra["gold"] = 12;
+		saved.extra["none"] = null;
+
+		string json = MiniJSON.Json.Serialize(ARSerialize.Serialize(saved));
+		object loaded = new Outline();
+		ARSerialize.Deserialize(ref loaded, (Dictionary<string, object>)MiniJSON.Json.Deserialize(json));
+
+		var s = (Outline)loaded;
+		Assert.Equal(2, s.parts.Length);
+		Assert.Null(s.parts[1]);
+		Assert.Equal((1, 4), (s.parts[0].level, s.parts[0].sub.level));
+		Assert.Equal(new[] { 2, 3 }, s.parts[0].marks);
+		Assert.Equal(new Dictionary<string, int> { { "x", 5 } }, s.parts[0].tally);
+		Assert.Equal(new Outline.Part[] { null }, s.spares);
+		Assert.Equal(new[] { "a", null }, s.words);
+		Assert.Equal(new Dictionary<string, object> { { "gold", 12 } }, s.extra);
+	}
+
 	[Fact]
 	public void ARCompressionDecompressRestoresGzipData()
 	{

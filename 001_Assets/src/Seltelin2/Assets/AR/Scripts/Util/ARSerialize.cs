@@ -36,7 +36,7 @@ public class ARSerialize
                     object v = idict[k];
                     if (k.GetType().IsPrimitive == true || k.GetType() == typeof(string))
                     {
-                        if (v.GetType().IsPrimitive == true || v.GetType() == typeof(string))
+                        if (v != null && (v.GetType().IsPrimitive == true || v.GetType() == typeof(string)))
                         {
                             idictobj.Add(k, v);
                         }
@@ -54,7 +54,11 @@ public class ARSerialize
 
             foreach (object item in (IList)o)
             {
-                if (item.GetType().IsEnum == true)
+                if (item == null)
+                {
+                    list.Add(null);
+                }
+                else if (item.GetType().IsEnum == true)
                 {
                     list.Add(item.ToString());
                 }
@@ -156,6 +160,10 @@ public class ARSerialize
             {
                 temparray.SetValue(item, i);
             }
+            else if (item == null)
+            {
+                temparray.SetValue(null, i);
+            }
             else if (etype.IsClass == true ||
                 (etype.IsPrimitive == false && etype.IsValueType == true))
             {
@@ -212,6 +220,10 @@ public class ARSerialize
             {
                 ((IList)target).Add(Convert.ChangeType(item, etype));
             }
+            else if (item == null)
+            {
+                ((IList)target).Add(null);
+            }
             else if (etype.IsClass == true ||
                 (etype.IsPrimitive == false && etype.IsValueType == true))
             {
@@ -259,7 +271,7 @@ public class ARSerialize
         }
 
 #if true
-        if (o is IDictionary)
+        if (o is IDictionary || typeof(IDictionary).IsAssignableFrom(otype))
         {
             Debug.Log("Underconstruction(only <string,int>) : IDictionary" +
                 "(" + otype.FullName + ", " + fieldname + ")");
@@ -290,7 +302,7 @@ public class ARSerialize
             DeserializeArray((List<object>)dict[fieldname], ref o, fieldname, otype);
         }
 
-        else if (o is IList)
+        else if (o is IList || typeof(IList).IsAssignableFrom(otype))
         {
             DeserializeIList((List<object>)dict[fieldname], ref o, fieldname, otype);
         }
@@ -305,6 +317,10 @@ public class ARSerialize
         else if (otype.IsClass == true ||
             (otype.IsPrimitive == false && otype.IsValueType == true))
         {
+            if (o == null)
+            {
+                o = Activator.CreateInstance(otype);
+            }
             FieldInfo[] fields = otype.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance
                             | BindingFlags.GetField | BindingFlags.GetProperty);
             for (int i = 0; i < fields.Length; ++i)
