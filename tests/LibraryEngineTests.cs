@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [CollectionDefinition("engine", DisableParallelization = true)]
@@ -124,6 +125,13 @@ public class LibraryEngineTests
 		Assert.Same(fx, again._object);
 		Assert.True(fx.activeSelf);
 		Assert.Equal(1f, again._timeDuration);
+
+		// a scene change takes the pooled effect away with the manager; the next one is made afresh
+		EngineLoop.Frame(1.1f);
+		SceneManager.RegisterScene(1, () => { });
+		SceneManager.LoadScene(1);
+		EngineLoop.Frame(0.1f);
+		Assert.True(AREffect.CreateInstance("library/effects/spark", Vector3.zero, 0f)._object != null);
 		AREffect.ClearInstances();
 	}
 

@@ -242,7 +242,7 @@ public class AREffect : MonoBehaviour
             offset_x = Mathf.Sin((Time.time - _elem._starttime) * 50f * Mathf.PI)* 30f * Mathf.Max(_elem._duration * 0.15f - (Time.time - _elem._starttime), 0f);
         }
 
-        alpha = Mathf.Clamp01((_elem._useScroll) ? _elem._duration * 1.25f - (Time.time - _elem._starttime) / (_elem._duration) : 1f);
+        alpha = Mathf.Clamp01((_elem._useScroll) ? (_elem._duration * 1.25f - (Time.time - _elem._starttime)) / (_elem._duration) : 1f);
         alpha *= Mathf.Clamp01((1.25f - (Time.time - _elem._starttime) / (_elem._duration)) * 4f);
         float chwidth = _elem._chWidth * zoom;
         float chheight = _elem._chHeight * zoom;
@@ -425,6 +425,7 @@ public class AREffect : MonoBehaviour
 
     void OnDestroy() {
         m_TextureForNumber = null;
+        m_ObjectPool.Clear();
         Instance = null;
     }
 
