@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -253,5 +254,21 @@ public class LibraryEngineTests
 		var cam = new GameObject("eye").AddComponent<Camera>();
 		cam.transform.position = new Vector3(0f, 0f, -10f);
 		LibraryAlgorithmTests.Near(new Vector3(582f - 89f, 320f, 10f), ARUtil.WorldToScreenPoint(cam, Vector3.zero));
+	}
+
+	[Fact]
+	public void ARUtilDrawsAnOpaqueBatchOpaqueAfterAnAdditiveOne()
+	{
+		ARUtil.GetManager();
+		var decal = (Material)typeof(ARUtil).GetField("mtlGUIImageD", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		var tex = new Texture2D(2, 2, TextureFormat.RGB24, false);
+
+		ARUtil.PushImage(new Rect(0f, 0f, 2f, 2f), tex, new Rect(0f, 0f, 1f, 1f), Color.white, 0f, 1f, Vector2.zero, true);
+		ARUtil.FlushImages(true);
+		Assert.NotSame(tex, decal.mainTexture);
+
+		ARUtil.PushImage(new Rect(0f, 0f, 2f, 2f), tex);
+		ARUtil.FlushImages(true);
+		Assert.Same(tex, decal.mainTexture);
 	}
 }

@@ -198,7 +198,7 @@ public class ARUtil : MonoBehaviour
         {
             Texture2D texture2d = (Texture2D)tex;
             if (color.a < 1.0f ||
-                ((int)texture2d.format | 1) != 0 ||
+                (int)texture2d.format == 1 ||
                 texture2d.format == TextureFormat.RGBA32 ||
                 texture2d.format == TextureFormat.ARGB4444 ||
                 texture2d.format == TextureFormat.ARGB32 ||
@@ -464,7 +464,7 @@ public class ARUtil : MonoBehaviour
                 }
                 else if (
                     (isAlphaBlend == true) ||
-                    ((int)texture2d.format | 1) != 0 ||
+                    (int)texture2d.format == 1 ||
                     texture2d.format == TextureFormat.RGBA32 ||
                     texture2d.format == TextureFormat.ARGB4444 ||
                     texture2d.format == TextureFormat.ARGB32 ||
@@ -502,6 +502,8 @@ public class ARUtil : MonoBehaviour
         public void Clear()
         {
             usingCount = 0;
+            isAlphaBlend = false;
+            isAdditive = false;
         }
     }
 
@@ -600,7 +602,7 @@ public class ARUtil : MonoBehaviour
 
                 for (int i = 0; i < txt.Length; i++)
                 {
-                    if (calcwidth || ((tx >= marginw + rc.xMax * lsw) && charactor > 0))
+                    if (calcwidth || ((tx >= rc.width * lsw) && charactor > 0))
                     {
                         float linewidth = calcwidth ? tx : rc.width * lsw;
                         maxlinewidth = Mathf.Max(maxlinewidth, linewidth);
@@ -664,7 +666,7 @@ public class ARUtil : MonoBehaviour
                     curtex = yi;
                     if (oneword == " ")
                     {
-                        tx += 5 * scale;
+                        tx += 10 * lsw * scale;
                         continue;
                     }
                     if (oneword[0] == '\n')
