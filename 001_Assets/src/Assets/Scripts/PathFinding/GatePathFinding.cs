@@ -179,7 +179,7 @@ public class GatePathFinding
                     continue;
                 }
 
-                if (point_candidates.Contains(hash_xy))
+                if (point_candidates.Contains(Grid.CreateHashCode(x + xt, y + zt)))
                 {
                     count++;
                     continue;

@@ -48,7 +48,7 @@ public class GridPathFinding
 
 	public bool IsOpenPlace(Vector3 pos)
 	{
-		return IsOpenPlace((int)pos.x, (int)pos.z);
+		return IsOpenPlace((int)Math.Floor(pos.x), (int)Math.Floor(pos.z));
 	}
 
 	// every cell that the segment p1-p2 (on x/z) passes through must be open
