@@ -45,6 +45,7 @@ public class ARGUITextureLoader {
 				obj = list[0];
 				assetname = obj.assetname;
 				url = obj.baseurl + obj.assetname + ".png";
+				if( www != null ) www.Dispose();
 				www = new WWW( url );
 			}
 		}

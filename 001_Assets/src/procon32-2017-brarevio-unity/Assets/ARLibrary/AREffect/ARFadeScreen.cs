@@ -23,6 +23,7 @@ public class ARFadeScreen : MonoBehaviour
         }
 
         if(mngobj != null && mng != null) {
+            Instance = mng;
             return mng;
         }
 

@@ -44,11 +44,11 @@ public class ARResource : MonoBehaviour
     {
         if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
-            return url + "_ios.unity3d";
+            return url + "_iOS.unity3d";
         }
         else if (Application.platform == RuntimePlatform.Android)
         {
-            return url + "_android.unity3d";
+            return url + "_Android.unity3d";
         }
         else
         {
