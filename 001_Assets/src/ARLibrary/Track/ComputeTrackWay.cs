@@ -117,7 +117,7 @@ public class ComputeTrackWay {
         }
         // 区間外なので終端に 
         _npos = m_TrackRoute[m_TrackProgress.Length-1];
-        _direction = m_TrackRoute[m_TrackProgress.Length-1] - m_TrackRoute[m_TrackProgress.Length-2];
+        _direction = m_TrackRoute[m_TrackProgress.Length-1] - m_TrackRoute[Mathf.Max(m_TrackProgress.Length-2, 0)];
         _direction.Normalize();
     }
 

@@ -34,23 +34,23 @@ public class ARAnimationResumeHelper
             return;
         }
 
-        for( int a = 0; a < name_list.Length; ++a )
+        for( int a = 0; a < clipNameList.Count; ++a )
         {
-            if( anim[name_list[a]] == null )
+            if( anim[clipNameList[a]] == null )
             {
                 continue;
             }
 
-            if( anim.IsPlaying( name_list[a] ) == false )
+            if( anim.IsPlaying( clipNameList[a] ) == false )
             {
                 continue;
             }
 
             enabled = true;
             
-            name = name_list[a];
-            speed = anim[name_list[a]].speed;
-            time = anim[name_list[a]].time;
+            name = clipNameList[a];
+            speed = anim[clipNameList[a]].speed;
+            time = anim[clipNameList[a]].time;
             durationRemain = remainTime;
 
             rotation = anim.transform.eulerAngles.y;

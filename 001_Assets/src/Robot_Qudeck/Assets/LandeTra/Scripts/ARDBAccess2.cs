@@ -305,11 +305,11 @@ public class ARDBAccess2 : MonoBehaviour
         object val = GetDBValue(ID, column);
 
         if (val == null) return null;
-        string[] elements = ParseMultiString(Convert.ToString(val), div);
+        string[] elements = ParseMultiString(Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture), div);
         List<float> result = new List<float>();
         for(int i = 0;i < elements.Length;i++)
         {
-            result.Add(Convert.ToSingle(elements[i]));
+            result.Add(Convert.ToSingle(elements[i], System.Globalization.CultureInfo.InvariantCulture));
         }
         return result.ToArray();
     }
