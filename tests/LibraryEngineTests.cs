@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [CollectionDefinition("engine", DisableParallelization = true)]
@@ -87,6 +89,21 @@ public class LibraryEngineTests
 	}
 
 	[Fact]
+	public void ARGUIUtilLoadGUIImagesReadsShortRowsAndRegions()
+	{
+		var gui = new Dictionary<string, ARGUITexture>();
+		ARGUIUtil.LoadGUIImages(gui, "library/gui/rows");
+
+		Assert.Equal(new[] { "plain", "wide", "odd", "part" }, gui.Keys);
+		Assert.Equal((8f, 4f), (gui["plain"].width, gui["plain"].height));
+		Assert.Equal((30f, 4f), (gui["wide"].width, gui["wide"].height));
+		Assert.Equal((30f, 20f), (gui["odd"].width, gui["odd"].height));
+		// a zero size takes the region's size in pixels
+		Assert.Equal((4f, 2f), (gui["part"].width, gui["part"].height));
+		Assert.Equal(Rect.MinMaxRect(0.25f, 0.25f, 0.75f, 0.75f), gui["part"].region);
+	}
+
+	[Fact]
 	public void AREffectPlacesPoolsAndReleasesPrefabEffects()
 	{
 		Assert.Null(AREffect.CreateInstance("library/effects/missing", Vector3.zero, 0f));
@@ -109,6 +126,13 @@ public class LibraryEngineTests
 		Assert.Same(fx, again._object);
 		Assert.True(fx.activeSelf);
 		Assert.Equal(1f, again._timeDuration);
+
+		// a scene change takes the pooled effect away with the manager; the next one is made afresh
+		EngineLoop.Frame(1.1f);
+		SceneManager.RegisterScene(1, () => { });
+		SceneManager.LoadScene(1);
+		EngineLoop.Frame(0.1f);
+		Assert.True(AREffect.CreateInstance("library/effects/spark", Vector3.zero, 0f)._object != null);
 		AREffect.ClearInstances();
 	}
 
@@ -230,5 +254,21 @@ public class LibraryEngineTests
 		var cam = new GameObject("eye").AddComponent<Camera>();
 		cam.transform.position = new Vector3(0f, 0f, -10f);
 		LibraryAlgorithmTests.Near(new Vector3(582f - 89f, 320f, 10f), ARUtil.WorldToScreenPoint(cam, Vector3.zero));
+	}
+
+	[Fact]
+	public void ARUtilDrawsAnOpaqueBatchOpaqueAfterAnAdditiveOne()
+	{
+		ARUtil.GetManager();
+		var decal = (Material)typeof(ARUtil).GetField("mtlGUIImageD", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		var tex = new Texture2D(2, 2, TextureFormat.RGB24, false);
+
+		ARUtil.PushImage(new Rect(0f, 0f, 2f, 2f), tex, new Rect(0f, 0f, 1f, 1f), Color.white, 0f, 1f, Vector2.zero, true);
+		ARUtil.FlushImages(true);
+		Assert.NotSame(tex, decal.mainTexture);
+
+		ARUtil.PushImage(new Rect(0f, 0f, 2f, 2f), tex);
+		ARUtil.FlushImages(true);
+		Assert.Same(tex, decal.mainTexture);
 	}
 }
