@@ -99,6 +99,19 @@ public class CombatTests : IClassFixture<GameServerFixture>
 	}
 
 	[Fact]
+	public void AQueuedMinionOfAClassNotInTheDBIsDropped()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		var queue = StageTests.Get<System.Collections.IList>(Characters(process), "m_ListSpawnBuffer");
+		object minion = Activator.CreateInstance(queue.GetType().GetGenericArguments()[0]);
+		minion.GetType().GetField("classid").SetValue(minion, 39999);
+		queue.Add(minion);
+		StageTests.Run("wait 0.2\nquit");
+		Assert.Empty(queue);
+		Assert.Empty(Characters(process).GetCreatedClass(39999));
+	}
+
+	[Fact]
 	public void TheBossChangesPhaseByItsHitPoints()
 	{
 		ARPGProcess01 process = StageTests.Play(111500);

@@ -53,6 +53,10 @@ public class WinTests : IClassFixture<GameServerFixture>
 		Assert.Contains(50002, ARPGNetwork.GetCharacterSkill(30001));
 		Assert.Equal(60103, ARPGNetwork.GetCharacterRelic(30001, ARPGNetwork.RELIC.FAMILIAR));
 		Assert.Contains("[panel_achievement]\n  name: Forest guardian\n  description: You saved the forest.", screen.Replace("\r", ""));
+		// a class with no special or passive skills learns none when it levels up
+		object[] args = { 31001, 1, 3, null };
+		typeof(ARPGProcess01).GetMethod("UpdateNewSkills", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(process, args);
+		Assert.Empty((List<int>)args[3]);
 
 		// off the portal the avatar stands on, then back on it
 		StageTests.Run("axis 0 1 0.6\nquit");
