@@ -98,6 +98,36 @@ public class CombatTests : IClassFixture<GameServerFixture>
 		Assert.True((first.GetPosition() - process.Avatar.GetPosition()).magnitude < 3f);
 	}
 
+	// skills that the shipped data lacks, in fields of the skill block that it does not name yet
+	static void AddSkills(ARPGProcess01 process, string rows)
+	{
+		process.DB.AddDB("{\"50000090\":\"effect_invincible\",\"50000091\":\"projectile_target\",\"50000092\":\"projectile_homing\","
+			+ "\"50000093\":\"projectile_homing_distance\",\"50000094\":\"speed\"," + rows + "}");
+	}
+
+	[Fact]
+	public void AnInvincibleAuraKeepsItsProtectionBesideALaterAura()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		AddSkills(process, "\"59001001\":\"guard\",\"59001003\":\"aura\",\"59001015\":5,\"59001016\":1,\"59001017\":10,\"59001090\":1,"
+			+ "\"59002001\":\"haste\",\"59002003\":\"aura\",\"59002015\":5,\"59002016\":1,\"59002017\":10,\"59002010\":20");
+		ARPGCharacterManager.InvokeSkill(process.DB, process.Avatar, 59001);
+		ARPGCharacterManager.InvokeSkill(process.DB, process.Avatar, 59002);
+		StageTests.Run("wait 0.1\nquit");
+		Assert.True(Characters(process).GetCharacterStatusEffect(process.Avatar.ID).invincible);
+	}
+
+	[Fact]
+	public void AHomingProjectileForFriendsHomesToTheNearestAlly()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		GoblinBeside(process, new Vector3(1.5f, 0f, 0f));
+		Character01 archer = Characters(process).Create(30002, process.Avatar.GroupID, process.Avatar.GetPosition().x - 2f, process.Avatar.GetPosition().z, 0f);
+		AddSkills(process, "\"59003001\":\"blessing\",\"59003003\":\"aura\",\"59003017\":5,\"59003091\":\"friend\",\"59003092\":\"hittarget\",\"59003093\":10,\"59003094\":1");
+		ARPGCharacterManager.InvokeSkill(process.DB, process.Avatar, 59003);
+		Assert.Same(archer.GetTransform(), UnityEngine.Object.FindObjectOfType<SkillProjectile01>().TargetToHoming);
+	}
+
 	[Fact]
 	public void AQueuedMinionOfAClassNotInTheDBIsDropped()
 	{
