@@ -129,6 +129,16 @@ public class CombatTests : IClassFixture<GameServerFixture>
 	}
 
 	[Fact]
+	public void ACharacterWhoseModelHoldsAWeaponIsMadeWithItInHand()
+	{
+		ARPGProcess01 process = StageTests.Play(111500);
+		process.DB.AddDB("{\"31009001\":\"swordsman\",\"31009020\":\"models/armed01\"}");
+		Character01 swordsman = Characters(process).Create(31009, 2, 12f, 12f, 0f);
+		Transform bone = Array.Find(swordsman.GetTransform().GetComponentsInChildren<Transform>(true), t => t.name == "sword_bone_battle");
+		Assert.Equal(1, bone.childCount);
+	}
+
+	[Fact]
 	public void AQueuedMinionOfAClassNotInTheDBIsDropped()
 	{
 		ARPGProcess01 process = StageTests.Play(111500);

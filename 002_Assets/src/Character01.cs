@@ -521,10 +521,10 @@ public class Character01
         if(null == m_MainModelMotionEvent)
         {   m_MainModelMotionEvent = m_MainModel.AddComponent<ARPGMotionEvent>();  }
         m_MainModelMotionEvent  .Character = this;
-        UpdateCharacterEquipVisual(); // the weapon, now that the model exists
 
         //misc settings after creating character
         Reset(baseX, baseY, baseRotation);
+        UpdateCharacterEquipVisual(); // the weapon, now that the model and its transform exist
         m_MainModelChar.SwapMaterial(0.9f, Color.white, ARMaterialSwap.TYPE.CE, 0.7f);
     }
 
