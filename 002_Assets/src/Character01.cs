@@ -560,6 +560,7 @@ public class Character01
         TimeDamagedLatest   = Time.time - 10;
         TimeDead            = 0;
         m_AIFinish          = 0;
+        SetActive(true);    // a revived avatar's body shows again
 
         m_MainModelTransform        = m_MainModel.transform;
         Transform[] all_transforms  = m_MainModelTransform.GetComponentsInChildren<Transform>();
