@@ -1,725 +1,714 @@
-using UnityEngine;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
 
 public partial class ARPGProcess01 : MonoBehaviour
 {
-    public int FindQuestGateStage( int quest_id, List<int> listreachablestage )
+	private GameObject m_ImageCarrier;
+
+	public float m_ToWinHoleOut;
+
+	public int[] m_ToWinKillClassIDs;
+
+	public int m_ToWinKillCount;
+
+	public int[] m_ToWinTalkClassIDs;
+
+	public float m_ToDefeatTimeOut;
+
+	public int[] m_ToDefeatProtectClassIDs;
+
+	private bool m_UIConversationVisible;
+
+	private int m_UIConversationCount;
+
+	private int m_UIConversationIconBelongClassID;
+
+	private float m_UIConversationIconLatest;
+
+	private bool m_UITalkBoxVisible;
+
+	private float m_UITalkBoxLatest;
+
+	private bool m_UIEventPathwayVisible;
+
+	private int m_EventPathwayCount;
+
+	private float m_NextStageSequenceStarted;
+
+	public int m_NextStageClassID;
+
+	public int m_PrevStageClassID;
+
+	public int m_StartupStageIndex;
+
+	public bool m_OptionAIAvatar;
+
+	public bool m_OptionGamePaused;
+
+	public float m_OptionGamePausedTime;
+
+	private float m_TimeStageStarted;
+
+	private float m_RealTimeStageStarted;
+
+	private float m_TimeStageDuration;
+
+	private float m_TimeStageFinished;
+
+	private bool m_StageFinishedWinGame;
+
+	private int m_StageAchievePercent;
+
+	public SceneLobby03 m_SceneLobby;
+
+	public AudioSource m_JukeBox;
+
+	public GameObject m_CameraObject;
+
+	private Camera m_Camera;
+
+	public Vector3 m_CameraLookAt;
+
+	private float m_fQuakeFactor;
+
+	public float m_CameraLookAtYaw;
+
+	private Texture2D m_GUITexturePressingAttack1;
+
+	private Texture2D m_GUITextureGauge;
+
+	private bool m_UIButtonPressing;
+
+	private bool m_UIButtonAttackReserved;
+
+	private bool m_UIButtonAttackPreviously;
+
+	private bool m_GUIPositionInitialized;
+
+	private float m_GUIPositionStick;
+
+	private float m_GUIPositionAttack;
+
+	private float m_GUIPositionSkillA;
+
+	private float m_GUIPositionSkillB;
+
+	private float m_GUIPositionSkillC;
+
+	private float m_GUIPositionHealing;
+
+	private int m_StageClassID;
+
+	private bool m_StageIsSkippable;
+
+	private string m_StagePrefabName;
+
+	private string m_StageGamerulePrefabName;
+
+	private string m_StageDisplayName;
+
+	private List<int> m_ListQuest;
+
+	private List<int> m_ListReachableStage;
+
+	private GameObject m_Stage;
+
+	private Light[] m_ListStageLight;
+
+	private Vector3 m_PositionLightUpdated;
+
+	private TestStageInfo m_StageInfo;
+
+	private TestGameRuleCarrier m_GameRule;
+
+	private int m_PortalStageIDAtJustFinish;
+
+	private bool m_PortalActivated;
+
+	private ARPGCharacterManager m_CM;
+
+	private int m_AvatarSelected;
+
+	private int m_AvatarSelectedPrev;
+
+	private float m_AvatarSelectionChanged;
+
+	public Character01 m_AvatarContact;
+
+	private int m_KillMonsterCount;
+
+	private int m_KillBossCount;
+
+	private int m_MaxItemGradeAchieved;
+
+	private int m_MaxRelicCountAchieved;
+
+	private int m_RewardLevel;
+
+	private long m_RewardScore;
+
+	private long m_RewardGold;
+
+	private string m_TimeAttackLeaderBoardName;
+
+	private float m_TimeAttackLeaderBoardRecord;
+
+	private Canvas m_Canvas;
+
+	private EventSystem m_EventSystem;
+
+	private RectTransform m_WidgetCurrent;
+
+	private string m_WidgetCurrentPath;
+
+	private bool m_GameFinishSequenceStarted;
+
+	public ARPGProcess01()
 	{
-        for( int i = 0; i < listreachablestage.Count; i++ )
+	}
+
+	public static ARPGProcess01 Get()
+	{
+		return Object.FindObjectOfType<ARPGProcess01>();
+	}
+
+	private void Initialize()
+	{
+		if (IsInitialized)
 		{
-            int stage_id = listreachablestage[i];
-			for( int iPortal = 0; iPortal < 5; iPortal++ )
+			return;
+		}
+		IsInitialized = true;
+		global::System.Type typeFromHandle = typeof(ARPGProcess01);
+		MethodInfo[] methods = typeFromHandle.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+		string text = string.Empty;
+		MethodInfo[] array = methods;
+		foreach (MethodInfo methodInfo in array)
+		{
+			if (methodInfo.Name.Contains("RPC_"))
 			{
-                int[] path = DB.GetDBMultiInteger( stage_id, "portal" + (iPortal+1), ";" );
-				for( int j = 0; path != null && j < path.Length; j += 2 )
+				m_HashRPCMethod.Add(methodInfo.Name, new RPCItem(this, methodInfo));
+				text = text + " " + methodInfo.Name;
+			}
+		}
+		Debug.Log("RPC method from ARPGProcess01 :" + text);
+		DB = ARDBAccess2.CreateDB();
+		if (PlayerPrefs.HasKey("GAMEDB"))
+		{
+			DB.Clear();
+			DB.AddDBFromServer(PlayerPrefs.GetString("GAMEDB"));
+		}
+		ARUtil.GetManager();
+		ARPGObjectManager.GetManager();
+		ARGUIUtil.LoadGUIPSD(m_GUITexture, "GUI/_ui/", "pro_UI", 1164f, 640f);
+		m_GUITexturePressingAttack1 = ARResource.Load("GUI/big2", typeof(Texture2D)) as Texture2D;
+		m_GUITextureGauge = ARResource.Load("GUI/gauge_hp_yellow", typeof(Texture2D)) as Texture2D;
+		m_Camera = m_CameraObject.GetComponent<Camera>();
+		m_CameraLookAt = Vector3.zero;
+	}
+
+	public void Restart()
+	{
+		Initialize();
+		m_ToWinHoleOut = 0f;
+		m_ToWinKillClassIDs = null;
+		m_ToWinKillCount = 0;
+		m_ToWinTalkClassIDs = null;
+		m_ToDefeatTimeOut = 0f;
+		m_ToDefeatProtectClassIDs = null;
+		m_ListTrigger.Clear();
+		m_ListEventStacked.Clear();
+		m_ListUIConversationStacked.Clear();
+		m_ListUITalkBoxStacked.Clear();
+		m_ListDeadCharInFrame.Clear();
+		m_ListDeadCharInStage.Clear();
+		m_ListTalkCharInStage.Clear();
+		m_CM = new ARPGCharacterManager(DB, this, m_Camera);
+		m_CM.IsOpenPlace = IsOpenPlace;
+		m_CM.IsOpenRoute = IsOpenRoute;
+		m_CM.GetPathNextGate = GetPathNextGate;
+		m_CM.GetGridIndexX = GetGridIndexX;
+		m_CM.GetGridIndexY = GetGridIndexY;
+		m_CM.IsEqualGrid = IsEqualGrid;
+		m_CM.AddQuake = AddQuake;
+		m_CM.PlaySoundClip = PlaySoundClip;
+		m_CM.PlaySoundClipRandom = PlaySoundClipRandom;
+		m_NextStageSequenceStarted = 0f;
+		m_NextStageClassID = 0;
+		m_StartupStageIndex = PlayerPrefs.GetInt("StageIndex");
+		m_StageClassID = m_StartupStageIndex;
+		m_StageIsSkippable = IsStageSkippable(DB, m_StageClassID);
+		m_StageMusicName = string.Empty;
+		Debug.Log("Start Stage Index : " + m_StartupStageIndex);
+		m_ListAvatarDesc.Clear();
+		for (int i = 0; i < 5; i++)
+		{
+			ARPGAvatarInfo aRPGAvatarInfo = ARPGAvatarInfo.Create(i, DB);
+			if (aRPGAvatarInfo != null)
+			{
+				m_ListAvatarDesc.Add(aRPGAvatarInfo);
+			}
+		}
+		m_ListAvatar.Clear();
+		m_SceneLobby.PopupUIScene("game_UI", true);
+		m_SceneLobby.PopupUIScene("talk_indicating", true);
+		OnGUIGameUIStart();
+		m_SceneLobby.PopupUIScene("talk_indicating", false);
+		SetAIPlay(m_OptionAIAvatar);
+		RectTransform rectTransform = FindRectTransform(m_Canvas.transform, "move_bar");
+		m_UIJoystickImgCenter = RectTransformUtility.WorldToScreenPoint(m_Canvas.worldCamera, rectTransform.position);
+		m_UIJoystickCenter = rectTransform.rect.center;
+		m_UIJoystickDelta = Vector2.zero;
+		Reset();
+		SetFocusAvatar(0);
+		m_GameBackup.CreateNewImport();
+	}
+
+	public void SetAIPlay(bool val)
+	{
+		m_OptionAIAvatar = val;
+	}
+
+	public void ChangeRelic(int relic_classid)
+	{
+		int dBInteger = DB.GetDBInteger(relic_classid, "gimmick_skill");
+		if (dBInteger > 0)
+		{
+			float dBNumber = DB.GetDBNumber(dBInteger, "skillcooldown");
+			CoolDown.SetCoolDown(dBInteger, Time.time, dBNumber);
+		}
+		foreach (Character01 item in m_ListAvatar)
+		{
+			item.UpdateCharacterEquipmentStat();
+		}
+	}
+
+	public bool UseRelic(int relic_classid)
+	{
+		int dBInteger = DB.GetDBInteger(relic_classid, "gimmick_skill");
+		if (DB.IsExist(dBInteger) && CoolDown.CheckCoolDown(dBInteger))
+		{
+			float dBNumber = DB.GetDBNumber(dBInteger, "skillcooldown");
+			CoolDown.SetCoolDown(dBInteger, Time.time, dBNumber);
+			ARPGCharacterManager.InvokeSkill(DB, Avatar, dBInteger);
+			return true;
+		}
+		return false;
+	}
+
+	public void PauseGame(string windowname_to_open = "Equip_Info_UI", bool bShowStage = false)
+	{
+		if (!m_UIConversationVisible && !m_UIEventPathwayVisible)
+		{
+			m_SceneLobby.PopupUIScene("talk_indicating", false);
+			for (int i = 0; i < 5; i++)
+			{
+				GUIPortalIndicator(i, false, false, false, Vector3.zero, 0f, 0f);
+			}
+			m_OptionGamePaused = true;
+			m_OptionGamePausedTime = ARUtil.Seconds;
+			ARPGTimeScaleManager.SetTimePause(m_OptionGamePaused && !StageGameFinished);
+			ARPGTextMesh.ShowImages = false;
+			RenderSettings.ambientLight = Color.white;
+			m_SceneLobby.ResetUIScene(windowname_to_open);
+			m_Stage.SetActive(bShowStage);
+		}
+	}
+
+	public void ResumeGame()
+	{
+		m_SceneLobby.ShowLobbyTutorial(null, false);
+		m_OptionGamePaused = false;
+		ARPGTimeScaleManager.SetTimePause(m_OptionGamePaused);
+		ARPGTextMesh.ShowImages = true;
+		m_Stage.SetActive(true);
+		m_StageInfo.m_RenderSetting.ApplyEnvironmentToUnity();
+		m_SceneLobby.CloseUIScene();
+		m_SceneLobby.PopupUIScene("game_UI", true);
+		m_SceneLobby.PopupUIScene("talk_indicating", false);
+		for (int i = 0; i < m_ListAvatar.Count; i++)
+		{
+			int[] characterSkill = ARPGNetwork.GetCharacterSkill(m_ListAvatar[i].ClassID);
+			m_ListAvatar[i].SetCharacterSpecialSkill(characterSkill);
+			ARPGNetwork.CCharacterData character = ARPGNetwork.GetCharacter(m_ListAvatar[i].ClassID);
+			if (character != null)
+			{
+				m_ListAvatar[i].UpdateCharacterLevel(character.level, character.experience, false);
+			}
+			m_ListAvatar[i].UpdateCharacterEquipVisual();
+		}
+		m_ListAvatarDesc.Clear();
+		for (int j = 0; j < 5; j++)
+		{
+			ARPGAvatarInfo aRPGAvatarInfo = ARPGAvatarInfo.Create(j, DB);
+			if (aRPGAvatarInfo != null)
+			{
+				m_ListAvatarDesc.Add(aRPGAvatarInfo);
+			}
+		}
+		UpdateGUIPosition();
+		UpdateGameIcon();
+	}
+
+	public void FinishGame()
+	{
+		ResumeGame();
+		if (!StageGameFinished)
+		{
+			SetGameWinOrDefeat(Time.time, false, 100);
+		}
+	}
+
+	private void OnDestroy()
+	{
+		m_CM.Clear(null);
+		m_GUITexture.Clear();
+	}
+
+	private void Update()
+	{
+		if (!m_OptionGamePaused && !m_UIConversationVisible)
+		{
+			m_fQuakeFactor = -1f * m_fQuakeFactor;
+		}
+		if (Input.GetKeyUp(KeyCode.Escape))
+		{
+			if (GetUIConversationQueuedCount() > 0)
+			{
+				ProcUIConversationStack(false, true);
+			}
+			else if (!m_OptionGamePaused)
+			{
+				PauseGame();
+			}
+			else
+			{
+				m_SceneLobby.ChangeUIScene("warning_quit_UI", true, false);
+			}
+		}
+		UpdateStageRenderOption();
+		m_CM.Update();
+		if (!StageGameFinished)
+		{
+			UpdateGameruleSpawn();
+		}
+		RectTransform gUIHash = GetGUIHash("btn_move");
+		Vector3 position;
+		RectTransformUtility.ScreenPointToWorldPointInRectangle(gUIHash, m_UIJoystickDelta + m_UIJoystickImgCenter, m_Canvas.worldCamera, out position);
+		gUIHash.transform.position = position;
+		List<int> list = new List<int>();
+		m_ListDeadCharInFrame.Clear();
+		foreach (Character01 character in m_CM.CharacterList)
+		{
+			if (character.IsDead() && character.TimeDead + 2.5f < Time.time && character.IsActive())
+			{
+				if (!IsAvatar(character))
 				{
-					if( path[j] != quest_id )
-						continue;
-					return stage_id;
+					if (character.Type == Character01.CHARTYPE.monster)
+					{
+						m_KillMonsterCount++;
+					}
+					else if (character.Type == Character01.CHARTYPE.boss)
+					{
+						m_KillBossCount++;
+					}
+					list.Add(character.ID);
+					if (!m_ListDeadCharInFrame.ContainsKey(character.ClassID))
+					{
+						m_ListDeadCharInFrame.Add(character.ClassID, 0);
+					}
+					if (!m_ListDeadCharInStage.ContainsKey(character.ClassID))
+					{
+						m_ListDeadCharInStage.Add(character.ClassID, 1);
+					}
+					else
+					{
+						m_ListDeadCharInStage[character.ClassID]++;
+					}
+				}
+				else if (IsFocusAvatar(character))
+				{
+					SwapFocusAvatar();
+				}
+				if (IsAvatar(character))
+				{
+					character.SetActive(false); // a dead avatar stays in the party, its body goes once, as a monster's does
+				}
+				string dBString = DB.GetDBString(character.ClassID, "dead_effect");
+				if (!string.IsNullOrEmpty(dBString))
+				{
+					AREffect.CreateInstance(dBString, character.GetPosition(), character.GetRotation(), 0f, false, null, null, null);
 				}
 			}
 		}
-		return quest_id;
-	}
-
-	
-    public bool IsQuestLowLevel( int party_min_level, int quest_id )
-	{
-        if( !DB.IsExist(quest_id) )
-            return false;
-
-        int stage_level_normal = DB.GetDBInteger( quest_id, "guidance_level" );
-        if( stage_level_normal <= 0 )
-            stage_level_normal = GetStageMonsterLevelMaximum( quest_id ) + 11;
-
-        bool bquest_siege = ( DB.GetDBInteger( quest_id, "siege" ) != 0 );
-        bool bquest_dungeon = ( DB.GetDBInteger( quest_id, "dungeon" ) != 0 );
-
-        return bquest_dungeon && !bquest_siege && ( stage_level_normal <= party_min_level );
-	}
-	
-	private bool TracePortalLinkedStage( int stage_classid, int target_stage_classid, ref List<int> stage_proceeded_list )
-	{
-		if( stage_classid <= 0 || !DB.IsExist( stage_classid ) )
-			return false;
-		
-		if( stage_proceeded_list.Contains( stage_classid ) )
-			return false;
-		
-		if( stage_classid == target_stage_classid )
-			return true;
-
-		stage_proceeded_list.Add( stage_classid );
-		
-		for( int i = 0; i < 5; i++ )
+		if (!StageGameFinished)
 		{
-			int[] path = DB.GetDBMultiInteger( stage_classid, "portal" + (i+1), ";" );
-			for( int j = 0; path != null && j < path.Length; j += 2 )
+			if (CheckWin())
 			{
-				if( TracePortalLinkedStage( path[j], target_stage_classid, ref stage_proceeded_list ) )
-					return true;
+				SetGameWinOrDefeat(Time.time, true, 100);
+			}
+			if (CheckDefeat())
+			{
+				SetGameWinOrDefeat(Time.time, false, 100);
 			}
 		}
-		
-		return false;
-	}
-	
-	private int GetPortalIndexLinkedStage( int stage_classid, int target_stage_classid )
-	{
-		List<int> stage_proceeded_list = new List<int>();
-		stage_proceeded_list.Add( stage_classid );
-
-		for( int index = 0; index < 5; index++ )
+		UpdateGUIStageObjectives();
+		foreach (int item in list)
 		{
-			int[] path = DB.GetDBMultiInteger( stage_classid, "portal" + (index+1), ";" );
-			for( int j = 0; path != null && j < path.Length; j += 2 )
+			Character01 character2 = m_CM.GetCharacter(item);
+			if (!(character2 == null))
 			{
-				if( TracePortalLinkedStage( path[j], target_stage_classid, ref stage_proceeded_list ) )
-					return index;
+				int[] dBMultiInteger = DB.GetDBMultiInteger(character2.ClassID, "drop_item", ";");
+				if (dBMultiInteger != null)
+				{
+					for (int j = 0; j < dBMultiInteger.Length; j += 2)
+					{
+						if (!((float)dBMultiInteger[j + 1] < Random.value * 100f))
+						{
+							Character01 character3 = m_CM.Create(dBMultiInteger[j], 1, character2.GetPosition().x, character2.GetPosition().z, 0f);
+							character3.SetBattleFormationOrder(Avatar, -1);
+							break;
+						}
+					}
+				}
+				m_CM.Remove(item);
 			}
 		}
-		
-		return 0;
-	}
-	
-	public int GetStageMonsterLevelMinimum( int stage_classid )
-	{
-		int level_min = DB.GetDBInteger( stage_classid, "monsterlevel_min" );
-		if( level_min <= 0 && Avatar != null )
-			level_min = (int)(Avatar.m_StatusLevel * 0.92f - level_min);
-		return level_min;
-	}
-	
-	public int GetStageMonsterLevelMaximum( int stage_classid )
-	{
-        int level_max = DB.GetDBInteger( stage_classid, "monsterlevel_max" );
-        if( level_max <= 0 && Avatar != null )
-            level_max = (int)(Avatar.m_StatusLevel * 0.94f - level_max);
-        return level_max;
-	}
-
-	public bool GetPortalDirection( int index, out float rotation )
-	{
-		bool entryStage = true;
-		rotation = 0.0f;
-		if( m_ListPortal.Count <= index )
-			return false;
-			
-		if( StageGameFinished )
+		ProcTriggerEvaluation();
+		ProcContactEvaluation();
+		ProcEventStack();
+		ProcUITalkStack();
+		if (m_UIConversationVisible && IsActionKeyJustTrigged)
 		{
-			bool bool_result = ( m_ListPortal[index].IsEntryStage( DB ) == entryStage );
-			rotation = 180.0f-m_ListPortal[index].Trigger.transform.rotation.eulerAngles.y+m_Camera.transform.rotation.eulerAngles.y;
-			return bool_result;
+			ProcUIConversationStack(true, false);
+		}
+		else if (!m_UIEventPathwayVisible)
+		{
+			ProcUIConversationStack(false, false);
+		}
+		ProcEventPathway();
+		ProcRewardItem();
+		ProcPortal();
+		ProcAvatarStance();
+		foreach (Character01 avatar in m_ListAvatar)
+		{
+			if (!avatar.IsDead())
+			{
+				m_CM.ContactDroppedItem(avatar);
+			}
+		}
+		float t = Mathf.Clamp01((Time.time - m_AvatarSelectionChanged) * 2f);
+		Vector3 vector = Avatar.GetPosition();
+		if (t < 1f && AvatarSided != null)
+		{
+			vector = Vector3.Lerp(AvatarSided.GetPosition(), Avatar.GetPosition(), t);
+		}
+		Vector3 vector2;
+		if (m_CurrentEventPathway.IsFinished || m_CurrentEventPathway.m_CameraAction == TestGameRuleCarrier.EventPathway.CameraAction.FIX_AVATAR)
+		{
+			vector2 = vector + new Vector3(0f, m_CameraLookAtHeight, 0f);
 		}
 		else
 		{
-			rotation = 0.0f;
-			return false;
+			vector2 = m_CurrentEventPathway.m_CameraPosition + new Vector3(0f, m_CameraLookAtHeight, 0f);
 		}
+		m_CameraLookAt = vector2;
+		Quaternion quaternion = Quaternion.Euler(0f, -180f + m_CameraLookAtYaw, 0f) * Quaternion.Euler(0f - m_CameraLookAtPitch, 0f, 0f);
+		Vector3 vector3 = quaternion * Vector3.forward;
+		Vector3 vector4 = vector2 + m_CameraLookAtDistance * vector3;
+		Vector3 vector5 = vector2 - vector4;
+		vector5.y = 0f;
+		Vector3 vector6 = new Vector3(vector4.x, vector4.y, vector4.z);
+		vector6.x += m_fQuakeFactor * 0.5f;
+		vector6.y += m_fQuakeFactor;
+		vector6.z += m_fQuakeFactor * 0.5f;
+		m_CameraObject.transform.position = vector6;
+		Vector3 worldPosition = vector2 + new Vector3(0f + m_fQuakeFactor * 0.5f, 0.8f + m_fQuakeFactor, 0f + m_fQuakeFactor * 0.5f);
+		m_CameraObject.transform.LookAt(worldPosition);
+		ProcCameraWork();
+		IsActionKeyJustTrigged = false;
 	}
-	
-	private int GetPortalAvatarOn()
+
+	public bool IsInitialized { get; private set; }
+
+	public ARDBAccess2 DB { get; private set; }
+
+	public bool StageGameFinished
 	{
-		for( int i = 0; i < m_ListPortal.Count; i++ )
+		get
 		{
-			if( !m_ListPortal[i].IsEntryStage( DB ) )
-				continue;
-			if( !m_ListPortal[i].Trigger.UpdateTrigger( this ) )
-				continue;
-			return i;
+			return m_TimeStageFinished > 0f;
 		}
-		return -1;
 	}
-	
-	private static bool IsStageSkippable( ARDBAccess2 DB, int stage_classid )
+
+	public float TimeElapsedStageStart
 	{
-		int quest_completed = DB.GetDBInteger( stage_classid, "quest_completed" );
-		int portal_link = DB.GetDBInteger( stage_classid, "portal_stagefinish" );
-		return ( ( portal_link <= 0 || !DB.IsExist(portal_link) ) &&
-		         ( quest_completed == 0 || ARPGNetwork.IsQuestCompleted( quest_completed )) &&
-				 DB.GetDBInteger( stage_classid, "dungeon" ) == 0 && DB.GetDBInteger( stage_classid, "siege" ) == 0 );
+		get
+		{
+			return Time.time - m_TimeStageStarted;
+		}
 	}
-	
-	private void ProcPortal()
+
+	public bool StageGameFinishedWin
 	{
-		if( ( !m_StageIsSkippable && !StageGameFinishedWin ) || m_GameFinishSequenceStarted || m_UIConversationVisible || m_OptionGamePaused )
-			return;
-		
-        if( m_PortalStageIDAtJustFinish > 0 && DB.IsExist(m_PortalStageIDAtJustFinish) && m_NextStageSequenceStarted == 0.0f )
+		get
 		{
-            if( Time.time > m_TimeStageFinished+3.5f )
-            {
-                m_NextStageSequenceStarted = Time.time;
-                m_NextStageClassID = m_PortalStageIDAtJustFinish;
-            }
-		}
-		//	PORTAL ON PROCESSING
-		else if( m_PortalActivated )
-		{
-            for( int index = 0; index < m_ListPortal.Count; index++ )
-            {
-                if( !m_ListPortal[index].IsEntryStage( DB ) )
-                    continue;
-                if( m_ListPortalVisible.Contains( index ) )
-                    continue;
-
-                m_ListPortalVisible.Add( index );
-
-                // 포탈 이펙트 보여주기
-                Vector3 position = m_ListPortal[index].Trigger.transform.position+0.2f*Vector3.up;
-                float rotation_y = m_ListPortal[index].Trigger.transform.rotation.eulerAngles.y;
-                string prefab_name = m_ListPortal[index].Trigger.m_TriggerData.m_PortalData.m_PortalEffect;
-                if( prefab_name == null || prefab_name.Length <= 0 )
-                    prefab_name = "Effects/imp/gateflow";
-                AREffect.CreateInstance( prefab_name, position, rotation_y, 1000000.0f, false, null, null, null );
-            }
-            for( int index = 0; index < m_ListPortal.Count; index++ )
-            {
-                Vector3 ppos = m_ListPortal[index].Trigger.transform.position;
-                bool behind = Vector3.Dot( (ppos+4.5f*Vector3.up-m_Camera.transform.position).normalized, m_Camera.transform.forward ) <= 0.0f;
-                bool entryStage = ( m_ListPortal[index].IsEntryStage( DB ) == true );
-                GUIPortalIndicator( index, ( GetUIConversationQueuedCount() <= 0 && entryStage ), ( 0 < DB.GetDBInteger( m_ListPortal[index].Connected_StageID, "dungeon" ) ),
-                    !behind, ppos, m_ListPortal[index].Trigger.transform.rotation.eulerAngles.y, m_Camera.transform.rotation.eulerAngles.y );
-            }
-            int entry_index = GetPortalAvatarOn();
-			if( entry_index >= 0 && m_NextStageSequenceStarted == 0.0f )
-			{
-				for( int i = 0; i < 5; i++ )
-					GUIPortalIndicator( i, false, false, false, Vector3.zero, 0.0f, 0.0f );
-				
-				m_NextStageSequenceStarted = Time.time;
-				m_NextStageClassID = m_ListPortal[entry_index].Connected_StageID;
-                if( !StageGameFinished )
-                    SetGameWinOrDefeat( Time.time, true, 5 );
-			}
-		}
-        else
-        {
-            if( GetPortalAvatarOn() < 0 )
-                m_PortalActivated = true;
-        }
-		
-		if( m_NextStageSequenceStarted > 0.0f && m_NextStageSequenceStarted+0.3f < Time.time )
-		{
-			Debug.Log( "Continue to stage "+m_NextStageClassID );
-			m_PrevStageClassID = m_StageClassID;
-			m_StageClassID = m_NextStageClassID;
-			m_StageIsSkippable = IsStageSkippable( DB, m_StageClassID );
-			m_ListDeadCharInFrame.Clear();
-			m_ListDeadCharInStage.Clear();
-			m_ListTalkCharInStage.Clear();
-			Reset();
-
-			m_NextStageSequenceStarted = 0.0f;
-			m_NextStageClassID = 0;
-			m_PortalActivated = false;
-			m_ListPortalVisible.Clear();
+			return StageGameFinished && m_StageFinishedWinGame;
 		}
 	}
-	
-	private void ProcAvatarStance()
+
+	public int StageClassID
 	{
-		for( int i = 0; i < m_ListAvatar.Count; i++ )
+		get
 		{
-			if( m_ListAvatar[i].BattleStanceChangedLatest+2.0f < Time.time )
-			{
-                if( m_StageFinishedWinGame && m_ListAvatar[i].BattleStance )
-					m_ListAvatar[i].SetCharacterBattleStance( false );
-			}
+			return m_StageClassID;
 		}
 	}
-	
-	private bool UpdateNewSkills( int classid, int level_prev, int level_new, out List<int> reward_skills )
+
+	public List<int> ListQuest
 	{
-		bool berase_skills = false;
-		reward_skills = new List<int>();
-
-		List<int> spskill_list = new List<int>();
-		spskill_list.AddRange( DB.GetDBMultiInteger( classid, "special_skill", ";" ) ?? new int[0] );
-		spskill_list.AddRange( DB.GetDBMultiInteger( classid, "passive_skill", ";" ) ?? new int[0] );
-		foreach( int spskill_id in spskill_list )
-        {
-            int level_restriction = DB.GetDBInteger( spskill_id, "level_restriction" );
-            if( level_prev < level_restriction && level_restriction <= level_new && DB.GetDBEnum<SkillProjectile01.TYPE>( spskill_id, "skilltype" ) != SkillProjectile01.TYPE.passive )
-			{
-				reward_skills.Add( spskill_id );
-				int[] mylist = ARPGNetwork.GetCharacterSkill( classid );
-				if( mylist.Length < 3 || mylist.Contains( 0 ) )
-				{
-					ARPGNetwork.SwapCharacterSkill( classid, spskill_id );
-					berase_skills = true;
-				}
-			}
+		get
+		{
+			return m_ListQuest;
 		}
-		return berase_skills;
 	}
-	
-	private bool UpdateNewRelic( int classid )
+
+	public List<int> ListReachableStage
 	{
-		bool brelicset = false;
-		foreach( int itemid in ARPGNetwork.InventoryItemList )
+		get
 		{
-			if( ARPGNetwork.GetCharacterRelic( classid, ARPGNetwork.RELIC.POTION ) == 0 &&
-				Character01.GetCharType(DB, itemid) == Character01.CHARTYPE.relic_potion )
-			{
-				ARPGNetwork.SetCharacterRelic( classid, ARPGNetwork.RELIC.POTION, itemid );
-				brelicset = true;
-			}
-			if( ARPGNetwork.GetCharacterRelic( classid, ARPGNetwork.RELIC.TALISMAN ) == 0 &&
-				Character01.GetCharType(DB, itemid) == Character01.CHARTYPE.relic_talisman )
-			{
-				ARPGNetwork.SetCharacterRelic( classid, ARPGNetwork.RELIC.TALISMAN, itemid );
-				brelicset = true;
-			}
-			if( ARPGNetwork.GetCharacterRelic( classid, ARPGNetwork.RELIC.FAMILIAR ) == 0 &&
-				Character01.GetCharType(DB, itemid) == Character01.CHARTYPE.relic_familiar )
-			{
-				ARPGNetwork.SetCharacterRelic( classid, ARPGNetwork.RELIC.FAMILIAR, itemid );
-				brelicset = true;
-			}
+			return m_ListReachableStage;
 		}
-		return brelicset;
 	}
-	
-	public void ReportItemAchievement()
+
+	public ARPGAvatarInfo AvatarDesc
 	{
-		if( ARPGNetwork.LatestRewardItem == null || ARPGNetwork.LatestRewardItem.Count <= 0 )
-			return;
-		
-		int pieceCount = 0;
-		for( int i = 0; i < ARPGNetwork.InventoryItemList.Count; i++ )
+		get
 		{
-			int itemid = ARPGNetwork.InventoryItemList[i];
-			if( ARPGNetwork.IsRelicType( DB, itemid ) )
-				pieceCount++;
+			return (m_ListAvatarDesc.Count <= 0) ? null : m_ListAvatarDesc[m_AvatarSelected];
 		}
-		if( pieceCount >= 3 && m_MaxRelicCountAchieved < 3 ) AddAchievementCompleted( "bs2.item.relic1", 100.0f );
-		if( pieceCount >= 6 && m_MaxRelicCountAchieved < 6 ) AddAchievementCompleted( "bs2.item.relic2", 100.0f );
-		if( pieceCount >= 9 && m_MaxRelicCountAchieved < 9 ) AddAchievementCompleted( "bs2.item.relic3", 100.0f );
-		if( pieceCount >= 12 && m_MaxRelicCountAchieved < 12 ) AddAchievementCompleted( "bs2.item.relic4", 100.0f );
-		m_MaxRelicCountAchieved = Mathf.Max( m_MaxRelicCountAchieved, pieceCount );
-
-		int maxItemGrade = 0;
-		for( int i = 0; i < ARPGNetwork.InventoryItemList.Count; i++ )
-		{
-			int itemid = ARPGNetwork.InventoryItemList[i];
-			int itemGrade = DB.GetDBInteger( itemid, "grade" );
-			maxItemGrade = Mathf.Max( maxItemGrade, itemGrade );
-		}
-		if( maxItemGrade >= 3 && m_MaxItemGradeAchieved < 3 ) AddAchievementCompleted( "bs2.item.level1", 100.0f );
-		if( maxItemGrade >= 7 && m_MaxItemGradeAchieved < 7 ) AddAchievementCompleted( "bs2.item.level2", 100.0f );
-		if( maxItemGrade >= 10 && m_MaxItemGradeAchieved < 10 ) AddAchievementCompleted( "bs2.item.level3", 100.0f );
-		if( maxItemGrade >= 13 && m_MaxItemGradeAchieved < 13 ) AddAchievementCompleted( "bs2.item.level4", 100.0f );
-		if( maxItemGrade >= 16 && m_MaxItemGradeAchieved < 16 ) AddAchievementCompleted( "bs2.item.level5", 100.0f );
-		m_MaxItemGradeAchieved = Mathf.Max( m_MaxItemGradeAchieved, maxItemGrade );
 	}
-	
-	private void ReportSocialProcessing( bool leaderboard_available, string text_leaderboard, long score_timeattack, long money_current, long money_prev )
+
+	public Character01 Avatar
 	{
-		string[] achievement_list = DB.GetDBMultiString( m_StageClassID, "achievement", ";" );
-		if( achievement_list != null )
+		get
 		{
-			foreach( string achievement_name in achievement_list )
-				AddAchievementCompleted( achievement_name, 100.0f );
-		}
-		
-		ReportItemAchievement();
-
-		// leaderboard on finishing stage
-		if( leaderboard_available )
-		{
-			ARPGSocial.ReportScore( text_leaderboard, score_timeattack, true );
-			PauseGame( "warning_leaderboard_UI", true );
-		}
-		else if( money_current != money_prev )
-		{
-			ARPGSocial.ReportScore( "bs2.gather.gems01", money_current/1000, false );			
+			return (m_ListAvatar.Count <= 0) ? null : m_ListAvatar[m_AvatarSelected];
 		}
 	}
-	
-	private IEnumerator SubSequenceGame_ContinueStage()
+
+	public Character01 AvatarSided
 	{
-		if( !m_GameFinishSequenceStarted )
-		if( StageGameFinished )
+		get
 		{
-			m_GameFinishSequenceStarted = true;
-
-			long money_current = ARPGNetwork.MoneySilver;
-			
-			int level_max = ( ARPGNetwork.GetCharacter( Avatar.ClassID ) != null )? ARPGNetwork.GetCharacter( Avatar.ClassID ).level_max : 0;
-			int level_prev = ( ARPGNetwork.GetCharacter( Avatar.ClassID ) != null )? ARPGNetwork.GetCharacter( Avatar.ClassID ).level : 0;
-			string text_leaderboard_start = DB.GetDBString( m_StageClassID, "leaderboard_timeattack_start" );
-			if( !string.IsNullOrEmpty( text_leaderboard_start ) )
-			{
-				m_TimeAttackLeaderBoardName = string.Copy( text_leaderboard_start );
-				m_TimeAttackLeaderBoardRecord = TimeElapsedStageStart;
-			}
-			else
-			{
-				m_TimeAttackLeaderBoardRecord += TimeElapsedStageStart;
-			}
-			string text_leaderboard = DB.GetDBString( m_StageClassID, "leaderboard_timeattack_finish" );
-			bool leaderboard_available = ( !string.IsNullOrEmpty( text_leaderboard ) && string.Compare( text_leaderboard, m_TimeAttackLeaderBoardName ) == 0 );
-			float rate_leaderboard = 1.0f+DB.GetDBNumber( m_StageClassID, "leaderboard_timeattack_rate" )*0.01f;
-			long score_timeattack = (long)(m_TimeAttackLeaderBoardRecord*1000.0f*rate_leaderboard*(1.0f-((0.5f*(level_prev*2.0f-level_max))/level_max)));
-			if( !leaderboard_available )
-				score_timeattack = 99999999;
-			
-			ARPGNetwork.SendPacket_DefeatStage( m_StageFinishedWinGame, m_StageClassID, score_timeattack, m_StageAchievePercent );
-			m_GameBackup.listRewardItem.AddRange( ARPGNetwork.LatestRewardItem );
-			
-			yield return null;
-
-			while( GetUIConversationQueuedCount() > 0 || ARPGNetwork.IsNetworkBusy )
-				yield return null;
-
-			if( !ARPGNetwork.LatestPacketIsSucceeded )
-				m_TimeAttackLeaderBoardName = string.Empty;
-			
-			if( !string.IsNullOrEmpty( DB.GetDBString( m_StageClassID, "epilogue" ) ) )
-			{
-				m_StageMusicName = string.Empty;
-				m_JukeBox.Stop();
-				m_UIConversationVisible = true;
-				m_SceneLobby.PopupUIScene( "game_UI", false );
-				m_SceneLobby.PopupUIScene( "epilogue_cutscene_UI", true );
-				float timeStart = ARUtil.Seconds;
-				m_UIConversationVisible = true;
-				while( ARUtil.Seconds-timeStart < 14.0f )
-					yield return null;
-				m_UIConversationVisible = false;
-			}
-			
-			int level_new = ( ARPGNetwork.GetCharacter( Avatar.ClassID ) != null )? ARPGNetwork.GetCharacter( Avatar.ClassID ).level : 0;
-			List<int> reward_skills;
-			bool active_skill_updated = UpdateNewSkills( Avatar.ClassID, level_prev, level_new, out reward_skills );
-			bool relic_updated = UpdateNewRelic( Avatar.ClassID );
-			AddRewardItemToShow( level_prev != level_new ? level_new : 0, leaderboard_available ? score_timeattack : 0, ARPGNetwork.MoneySilver-money_current, ARPGNetwork.LatestRewardItem, reward_skills );
-			ARPGLocalNotification.GetManager().SetStageNotification( DB, m_StageClassID, ARPGNetwork.StageLatestTown );
-			ReportSocialProcessing( leaderboard_available, text_leaderboard, score_timeattack, ARPGNetwork.MoneySilver, money_current );
-
-            if( active_skill_updated || relic_updated )
-            {
-                ARPGNetwork.SendPacket_ChangeSkill( Avatar.ClassID, new Dictionary<int, int>() );
-                while( ARPGNetwork.IsNetworkBusy )
-                    yield return null;
-
-                for( int i = 0; i < m_ListAvatarDesc.Count; i++ )
-                {
-                    m_ListAvatarDesc[i].Update( DB );
-                    m_ListAvatar[i].SetCharacterSpecialSkill( ARPGNetwork.GetCharacterSkill(m_ListAvatar[i].ClassID) );
-                }
-                UpdateGameIcon();
-            }
-			
-            FindQuest( out m_ListReachableStage, out m_ListQuest );
-
-			UpdateGUIMissionObjectives( true, false );
-			
-			if( (!AvatarHasBeenDeadPreviously && m_SceneLobby.CheckRequestReviewAvailable( m_StageClassID )) )
-			{
-				m_SceneLobby.ChangeUIScene( "warning_ratequest_UI", true, false );
-			}
-			else if( m_SceneLobby.CheckNewNicknameRequire( m_StageClassID ) )
-			{
-				PauseGame( "warning_request_nickname_UI", true );
-			}									
-
-			if( DB.GetDBInteger( m_StageClassID, "finish_game" ) != 0 )
-			{
-				Screen.sleepTimeout = SleepTimeout.SystemSetting;
-				
-				ARFadeScreen.Grab( m_CameraObject );
-				yield return null;
-				yield return null;
-				m_SceneLobby.ShowWaitingPanel( false );
-				GUIPopupConversation( null, 0 );
-				m_JukeBox.Stop();
-				m_JukeBox.clip = null;
-				m_SceneLobby.PopupUIScene( "epilogue_cutscene_UI", false );
-				ClearAll( true );
-				ClearGUIHash();
-				m_SceneLobby.ResetUIScene( "splash2" );
-				ARFadeScreen.SetFadeTime( Time.time, 1.0f );
-				Handheld.StopActivityIndicator();
-                this.gameObject.SetActive( false );
-            }
-
-			AvatarHasBeenDeadPreviously = false;
-			m_GameFinishSequenceStarted = false;
+			return (m_ListAvatar.Count <= 0) ? null : m_ListAvatar[m_AvatarSelectedPrev];
 		}
 	}
-	
-	private IEnumerator SubSequenceGame_FinishAndReward()
+
+	public Vector3 AvatarStartupPosition { get; private set; }
+
+	public float AvatarStartupRotation { get; private set; }
+
+	private bool AvatarHasBeenDeadPreviously { get; set; }
+
+	public ARPGCoolDownStatus CoolDown
 	{
-		if( !m_GameFinishSequenceStarted )
-		if( StageGameFinished )
+		get
 		{
-			m_GameFinishSequenceStarted = true;
-
-			yield return null;
-			yield return null;
-			
-			while( GetUIConversationQueuedCount() > 0 )
-				yield return null;
-			
-			m_SceneLobby.PopupUIScene( "game_UI", false );
-			m_SceneLobby.PopupUIScene( "talk_indicating", false );
-			
-			if( StageGameFinishedWin && !string.IsNullOrEmpty( DB.GetDBString( m_StageClassID, "epilogue" ) ) )
-			{
-				float timeStart = ARUtil.Seconds;
-				m_SceneLobby.PopupUIScene( "epilogue_cutscene_UI", true );
-				m_UIConversationVisible = true;
-				while( ARUtil.Seconds-timeStart < 13.0f )
-					yield return null;
-				m_UIConversationVisible = false;
-			}
-			m_SceneLobby.PopupUIScene( "epilogue_cutscene_UI", false );
-			
-			ARPGNetwork.SendPacket_DefeatStage( m_StageFinishedWinGame, m_StageClassID, 99999999, 100 );
-			m_SceneLobby.ShowWaitingPanel( true );
-			while( ARPGNetwork.IsNetworkBusy )
-				yield return null;
-			
-			Screen.sleepTimeout = SleepTimeout.SystemSetting;
-			
-			ARFadeScreen.Grab( m_CameraObject );
-			yield return null;
-			yield return null;
-			m_SceneLobby.ShowWaitingPanel( false );
-			GUIPopupConversation( null, 0 );
-			m_JukeBox.Stop();
-			m_JukeBox.clip = null;
-			float waitTimeStart = Time.time;
-			while( Time.time-waitTimeStart < 3.5f )
-				yield return null;
-
-			ClearAll( true );
-			ClearGUIHash();
-			m_SceneLobby.ResetUIScene( "splash2" );
-			ARFadeScreen.SetFadeTime( Time.time, 1.0f );
-			Handheld.StopActivityIndicator();
-            this.gameObject.SetActive( false );
-            AvatarHasBeenDeadPreviously = true;
-			m_GameFinishSequenceStarted = false;
-		}
-	}
-	
-	private void AIUpdate( bool bAvatarAI )
-	{
-		for( int i = 0; i < m_ListAvatar.Count; i++ )
-		{
-			if( bAvatarAI || i != m_AvatarSelected )
-			{
-				if( m_ListAvatar[i].IsAIFinished() )
-				{
-					RPC_AIAvatar( m_ListAvatar[i].ID );
-				}
-			}
-			else
-				m_ListAvatar[i].ResetAIStatus();
-		}
-		
-		foreach( Character01 npc in m_CM.CharacterList )
-		{
-			if( npc == Avatar || npc.IsDead() || !npc.IsActive() || !npc.IsAIFinished() )
-				continue;
-			string rpcfunc_pathway = DB.GetDBString( npc.ClassID, "ai_pathwaytype" );
-			string rpcfunc_normal = DB.GetDBString( npc.ClassID, "ai_normaltype" );
-			if( !npc.IsPathwayFinished() && m_HashRPCMethod.ContainsKey( rpcfunc_pathway ) )
-				m_HashRPCMethod[rpcfunc_pathway].action( npc.ID );
-			else if( npc.IsPathwayFinished() && rpcfunc_normal != null && m_HashRPCMethod.ContainsKey( rpcfunc_normal ) )
-				m_HashRPCMethod[rpcfunc_normal].action( npc.ID );
-			else if( rpcfunc_normal != null )
-				Debug.Log( "AI RPC - no method : " + rpcfunc_pathway + " or " + rpcfunc_normal );
-		}
-	}
-	
-	private void AIUpdateGameFinished()
-	{
-		foreach( Character01 npc in m_CM.CharacterList )
-		{
-			npc.ResetAIStatus();
+			return m_CoolDown;
 		}
 	}
 
-	// 몹 메소드
-	private bool RPC_AIPathway( int chID )
+	public bool IsActionKeyJustTrigged { get; private set; }
+
+	public bool IsDeadClassID(int classid)
 	{
-		Character01 ch = m_CM.GetCharacter( chID );
-		if( ch.CanAttackOnPathway() )
-		{
-			Character01 opponent;
-			float dist;
-			if( m_CM.GetNearestEnemy( ch, 0, ch.GetSizeRadius()+ch.AIDistanceNear, true, out opponent, out dist, null ) )
-			{
-				if( opponent.IsBuilding() || IsOpenRoute( ch, opponent ) )
-				{
-					ch.SetAIStatus( Character01.AISTATUS.ATTACK, 0.5f, opponent );
-					return true;
-				}
-			}
-		}
-		
-		ch.SetAIStatus( Character01.AISTATUS.APPROACH, 0.25f, null );
-		return true;
+		return m_ListDeadCharInStage.ContainsKey(classid);
 	}
 
-	private bool RPC_AITower( int chID )
-	{
-		Character01 ch = m_CM.GetCharacter( chID );
-		Character01 opponent = null;
-		float dist = 0.0f;
-		if( m_CM.GetNearestEnemy( ch, ch.AIDistanceNear, ch.AIDistanceFar, false, out opponent, out dist, null ) )
-		{
-			ch.SetAIStatus( Character01.AISTATUS.ATTACK, 0.5f, opponent );
-		}
-		return true;
-	}
+	public List<TestTriggerCarrier> m_ListTrigger = new List<TestTriggerCarrier>();
 
-	private bool RPC_AITowerSummon( int chID )
-	{
-		Character01 ch = m_CM.GetCharacter( chID );
-		Character01 opponent = null;
-		float dist = 0.0f;
-		if( m_CM.GetNearestEnemy( ch, 0.0f, float.MaxValue, false, out opponent, out dist, null ) )
-		{
-			ch.SetAIStatus( Character01.AISTATUS.ATTACK, 0.5f, opponent );
-		}
-		return true;
-	}
+	private List<ARPGEventItem> m_ListEventStacked = new List<ARPGEventItem>();
 
-	private bool RPC_AIFortress( int chID )
-	{
-		Character01 ch = m_CM.GetCharacter( chID );
-		Character01 opponent = null;
-		ch.SetAIStatus( Character01.AISTATUS.ATTACK, 0.5f, opponent );
-		return true;
-	}
-	
-	private bool RPC_AIIdler( int chID )
-	{
-		Character01 ch = m_CM.GetCharacter( chID );
-		int rval = (int)( UnityEngine.Random.value * 20.0f*0.99999f );
-		switch( rval )
-		{
-		case 0:
-		case 1:
-		case 2:
-		case 3:
-		case 4:
-		default:
-			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f, null );
-			break;
-		case 5:
-		case 6:
-		case 7:
-		case 8:
-		case 9:
-		case 10:
-		case 11:
-		case 12:
-		case 13:
-		case 14:
-		case 15:
-		case 16:
-		case 17:
-		case 18:
-		case 19:
-			Character01 opponent;
-			float dist;
-			if( m_CM.GetNearestEnemy( ch, 0, float.MaxValue, true, out opponent, out dist, null ) ||
-			    ( ch.AITraceRoute && m_CM.GetNearestEnemy( ch, 0, float.MaxValue, !ch.AITraceRoute, out opponent, out dist, null ) ) )
-			{
-				if( dist < ch.AIDistanceNear+ch.GetSizeRadius()+opponent.GetSizeRadius() )
-				{
-					if( opponent.IsBuilding() || IsOpenRoute( ch, opponent ) )
-					{
-						if( ch.CheckCoolDownSkillFromDB() && UnityEngine.Random.value > 0.5f )
-							ch.SetAIStatus( Character01.AISTATUS.ATTACKSKILL, 0.25f, opponent );
-						else
-							ch.SetAIStatus( Character01.AISTATUS.ATTACK, 0.25f, opponent );
-						return true;
-					}
-				}
-				ch.SetAIStatus( Character01.AISTATUS.APPROACH, 0.20f+UnityEngine.Random.value*0.10f, opponent );
-			}
-			break;
-		}
-		return true;
-	}
-	
-	private bool RPC_AIRush( int chID )
-	{
-		Character01 ch = m_CM.GetCharacter( chID );
-		int rval = (int)( UnityEngine.Random.value * 20.0f*0.99999f );
-		switch( rval )
-		{
-		case 0:
-			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f, null );
-			break;
-		default:
-			Character01 opponent;
-			float dist;
-			if( m_CM.GetNearestEnemy( ch, 0, float.MaxValue, true, out opponent, out dist, null ) ||
-			    ( ch.AITraceRoute && m_CM.GetNearestEnemy( ch, 0, float.MaxValue, !ch.AITraceRoute, out opponent, out dist, null ) ) )
-			{
-				if( ch.IsAttackAvailable() && dist < ch.AIDistanceNear+ch.GetSizeRadius()+opponent.GetSizeRadius() )
-				{
-					if( opponent.IsBuilding() || IsOpenRoute( ch, opponent ) )
-					{
-						ch.SetAIStatus( Character01.AISTATUS.ATTACK, 0.25f, opponent );
-						return true;
-					}
-				}
-				
-				if( ch.IsAttackAvailable() )
-					ch.SetAIStatus( Character01.AISTATUS.APPROACH, 0.20f+UnityEngine.Random.value*0.10f, opponent );
-			}
-			break;
-		}
-		return true;
-	}
+	private List<ARPGConversationData> m_ListUIConversationStacked = new List<ARPGConversationData>();
 
-	private bool RPC_AIRushWithSkill( int chID )
-	{
-		Character01 ch = m_CM.GetCharacter( chID );
-		int rval = (int)( UnityEngine.Random.value * 20.0f*0.99999f );
-		switch( rval )
-		{
-		case 0:
-			ch.SetAIStatus( Character01.AISTATUS.IDLE, 0.25f, null );
-			break;
-		default:
-			Character01 opponent;
-			float dist;
-			if( m_CM.GetNearestEnemy( ch, 0, float.MaxValue, true, out opponent, out dist, null ) ||
-			    ( ch.AITraceRoute && m_CM.GetNearestEnemy( ch, 0, float.MaxValue, !ch.AITraceRoute, out opponent, out dist, null ) ) )
-			{
-				if( ch.CheckCoolDownSkillFromDB() )
-				{
-					ch.SetAIStatus( Character01.AISTATUS.ATTACKSKILL, 0.25f, opponent );
-				}
-				else
-				{
-					if( ch.IsAttackAvailable() && dist < ch.AIDistanceNear+ch.GetSizeRadius()+opponent.GetSizeRadius() )
-					{
-						if( opponent.IsBuilding() || IsOpenRoute( ch, opponent ) )
-						{
-							ch.SetAIStatus( Character01.AISTATUS.ATTACK, 0.25f, opponent );
-							return true;
-						}
-					}
-					
-					if( ch.IsAttackAvailable() )
-						ch.SetAIStatus( Character01.AISTATUS.APPROACH, 0.20f+UnityEngine.Random.value*0.10f, opponent );
-				}
-			}
-			break;
-		}
-		return true;
-	}
+	private List<ARPGTalkBoxData> m_ListUITalkBoxStacked = new List<ARPGTalkBoxData>();
+
+	private List<ARPGConversationData> m_ListConversation = new List<ARPGConversationData>();
+
+	private List<ARPGTalkBoxData> m_ListTalkBox = new List<ARPGTalkBoxData>();
+
+	private List<TestGameRuleCarrier.EventPathway> m_ListEventPathway = new List<TestGameRuleCarrier.EventPathway>();
+
+	private ARPGEventPathway m_CurrentEventPathway = new ARPGEventPathway();
+
+	private Dictionary<string, RPCItem> m_HashRPCMethod = new Dictionary<string, RPCItem>();
+
+	public float m_CameraLookAtHeight = 5f;
+
+	public float m_CameraLookAtPitch = 45f;
+
+	public float m_CameraLookAtDistance = 19f;
+
+	private List<ARPGCameraWorkItem> m_listCameraWorkItem = new List<ARPGCameraWorkItem>();
+
+	private Dictionary<string, RectTransform> m_HashGUI = new Dictionary<string, RectTransform>();
+
+	private Dictionary<string, ARGUITexture> m_GUITexture = new Dictionary<string, ARGUITexture>();
+
+	private float[] m_GUILatestTimePressingButton = new float[5];
+
+	public int m_UIJoystickFingerID = -1;
+
+	public Vector2 m_UIJoystickCenter = new Vector2(0f, 0f);
+
+	public Vector2 m_UIJoystickImgCenter = new Vector2(0f, 0f);
+
+	public Vector2 m_UIJoystickDelta = new Vector2(0f, 0f);
+
+	private string m_StageMusicName = string.Empty;
+
+	private ARPGBackupGameData m_GameBackup = new ARPGBackupGameData();
+
+	private List<ARPGAvatarInfo> m_ListAvatarDesc = new List<ARPGAvatarInfo>();
+
+	private List<Character01> m_ListAvatar = new List<Character01>();
+
+	private List<Light> m_ListLightAvatar = new List<Light>();
+
+	private List<TestPathwayCarrier> m_ListPathway = new List<TestPathwayCarrier>();
+
+	private List<ARPGStagePortalInfo> m_ListPortal = new List<ARPGStagePortalInfo>();
+
+	private List<int> m_ListPortalVisible = new List<int>();
+
+	private ARPGCoolDownStatus m_CoolDown = new ARPGCoolDownStatus();
+
+	private GatePathFinding m_PathFinding = new GatePathFinding();
+
+	private Dictionary<int, int> m_ListDeadCharInFrame = new Dictionary<int, int>();
+
+	private Dictionary<int, int> m_ListDeadCharInStage = new Dictionary<int, int>();
+
+	private List<int> m_ListTalkCharInStage = new List<int>();
+
+	private List<string> m_ListAchievementsCompleted = new List<string>();
+
+	private List<ARPGDropItem> m_ListRewardItemsDropped = new List<ARPGDropItem>();
+
+	private List<int> m_ListRewardRelic = new List<int>();
+
+	private List<int> m_ListRewardSkills = new List<int>();
+
+	private float m_LatestTimeRewardItemNotificated = -100f;
+
+	private float m_VisibleDistance = 38f;
+
+	private float m_VisibleDistanceMax = 38f;
+
+	private float m_VisibleDistanceMin = 20f;
+
+	private int m_VisibleCharactersLimitation = 15;
 }
