@@ -311,24 +311,24 @@ public class AREffect : MonoBehaviour
             if(max_time < anim.clip.length) max_time = anim.clip.length;
         }
 
-        var anims2 = obj.GetComponentsInChildren<ParticleEmitter>();
-        foreach(var anim in anims2) {
-            anim.ClearParticles();
-            anim.Simulate(anim.maxEnergy);
-            if(max_time < anim.maxEnergy) max_time = anim.maxEnergy;
+        var emitters = obj.GetComponentsInChildren<ParticleEmitter>();
+        foreach(var emitter in emitters) {
+            emitter.ClearParticles();
+            emitter.Simulate(emitter.maxEnergy);
+            if(max_time < emitter.maxEnergy) max_time = emitter.maxEnergy;
         }
 
-        var anims3 = obj.GetComponentsInChildren<ParticleSystem>();
-        foreach(var anim in anims3) {
-            anim.Stop();
-            anim.Clear();
-            anim.Play(false);
-            if(max_time < anim.duration) max_time = (anim.duration + anim.startLifetime);
+        var particles = obj.GetComponentsInChildren<ParticleSystem>();
+        foreach(var particle in particles) {
+            particle.Stop();
+            particle.Clear();
+            particle.Play(false);
+            if(max_time < particle.duration) max_time = (particle.duration + particle.startLifetime);
         }
 
-        var anims4 = obj.GetComponentsInChildren<AnimationHelperBase>();
-        foreach(var anim in anims4) {
-            anim.Restart(Time.time);
+        var helpers = obj.GetComponentsInChildren<AnimationHelperBase>();
+        foreach(var helper in helpers) {
+            helper.Restart(Time.time);
         }
 
         return max_time;

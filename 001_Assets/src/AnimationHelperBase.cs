@@ -5,7 +5,7 @@ using UnityEngine;
 [ExecuteInEditMode]
 public abstract class AnimationHelperBase : MonoBehaviour
 {
-    private ParticleSystem m_ParticleAdjacency;
+    private ParticleSystem m_ParticleSystem;
     bool m_Initialized = false;
     protected virtual float m_Time{
         get;
@@ -34,13 +34,13 @@ public abstract class AnimationHelperBase : MonoBehaviour
 
     void Awake() { 
         m_Initialized = false;
-        m_ParticleAdjacency = this.gameObject.GetComponent<ParticleSystem>();
+        m_ParticleSystem = this.gameObject.GetComponent<ParticleSystem>();
 
-        this.m_TimeStarted = m_ParticleAdjacency == null ? Time.time : 0;
+        this.m_TimeStarted = m_ParticleSystem == null ? Time.time : 0;
     }
     void LateUpdate()
     {
-        this.Simulate( m_ParticleAdjacency == null ? Time.time : m_ParticleAdjacency.time);
+        this.Simulate( m_ParticleSystem == null ? Time.time : m_ParticleSystem.time);
     }
 
     public void Simulate(float time)

@@ -18,13 +18,13 @@ public class ARMaterialSwap : MonoBehaviour
 		AMPLITUDE,
 	};
 
-    public void SwapMaterial(float duration, Color color, ARMaterialSwap.TYPE alphaflow, float alpha)
+    public void SwapMaterial(float duration, Color color, ARMaterialSwap.TYPE type, float alpha)
     {
         if (_MaterialSwapEnabled && _MaterialSwapStart + _MaterialSwapDuration > Time.time)
             return;
 
         _MaterialSwapEnabled = true;
-		_MaterialSwapType = alphaflow;
+		_MaterialSwapType = type;
 		_MaterialSwapMaxAlphaValue = alpha;
 
         _MaterialSwapDuration = duration;

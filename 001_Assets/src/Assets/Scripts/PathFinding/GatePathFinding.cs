@@ -356,7 +356,7 @@ public class GatePathFinding
             int x = Grid.ComputeX(point_candidates[i]);
             int y = Grid.ComputeY(point_candidates[i]);
             
-            List<int> ll = new List<int>();
+            List<int> coverage = new List<int>();
             
             for (int zt = -GateCoverage; zt <= GateCoverage; zt++)
             {
@@ -379,11 +379,11 @@ public class GatePathFinding
                     if (!IsOpenGridRoute(center, outer))
                         continue;
 
-                    ll.Add(Grid.CreateHashCode(xx, z));
+                    coverage.Add(Grid.CreateHashCode(xx, z));
                 }
             }
 
-            dict_coverage.Add(point_candidates[i], ll);
+            dict_coverage.Add(point_candidates[i], coverage);
         }
 
         List<int> remover = new List<int>();
@@ -490,7 +490,7 @@ public class GatePathFinding
             return (Mathf.Sqrt(ax * ax + ay * ay).CompareTo(Mathf.Sqrt(bx * bx + by * by)));
         });
 
-        int iterasdf = 0;
+        int adjacentGateCount = 0;
         m_HashSetGate.Clear();
         for (int i = 0; i < point_candidates.Count; i++)
         {
@@ -524,14 +524,14 @@ public class GatePathFinding
                     g.HashSetAdjacentGate.Add(Grid.CreateHashCode(x2, y2));
                 }
 
-                iterasdf += g.HashSetAdjacentGate.Count;
+                adjacentGateCount += g.HashSetAdjacentGate.Count;
 
                 if (g.HashSetAdjacentGate.Count > 0)
                     m_HashGridAdjacentGate.Add(g.hash, g);
             }
         }
         Debug.Log("GatePathFinding.SetGridInfo consumes : " 
-            + ((iterasdf * sizeof(int) + sizeof(int) + m_HashSetGate.Count * sizeof(int)) / 1024 / 1024f) + "MB");
+            + ((adjacentGateCount * sizeof(int) + sizeof(int) + m_HashSetGate.Count * sizeof(int)) / 1024 / 1024f) + "MB");
 		}
     }
 
@@ -540,7 +540,7 @@ public class GatePathFinding
         return m_HashSetGate.Count;
     }
 
-    const int arr = 16;
+    const int HashShiftY = 16;
 
     #region sorted gate find
     HashSet<int> m_GatePicked = new HashSet<int>();
@@ -879,7 +879,7 @@ public class GatePathFinding
         // 상위 16bit : y, 하위 16bit : x
         public static int CreateHashCode(int x, int y)
         {
-            return (y << arr) + x;
+            return (y << HashShiftY) + x;
         }
 
         public static int ComputeX(int gate)
@@ -889,7 +889,7 @@ public class GatePathFinding
 
         public static int ComputeY(int gate)
         {
-            return (gate >> arr);
+            return (gate >> HashShiftY);
         }
 
         public static Vector3 ComputePosition(int gate)
