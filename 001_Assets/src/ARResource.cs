@@ -166,7 +166,7 @@ public class ARResource : MonoBehaviour
             }
         }
 
-        m_DownloadProgress = ((float)currentDone + (m_www != null ? m_www.progress : 0.0f)) / (float)m_AssetBundleHash.Count;
+        m_DownloadProgress = (currentDone + (m_www != null ? m_www.progress : 0.0f)) / m_AssetBundleHash.Count;
         if (currentDone >= m_AssetBundleHash.Count)
         {
             m_Initialized = true;

@@ -198,7 +198,7 @@ public class ARUtil : MonoBehaviour
         {
             Texture2D texture2d = (Texture2D)tex;
             if (color.a < 1.0f ||
-                (int)texture2d.format == 1 ||
+                texture2d.format == TextureFormat.Alpha8 ||
                 texture2d.format == TextureFormat.RGBA32 ||
                 texture2d.format == TextureFormat.ARGB4444 ||
                 texture2d.format == TextureFormat.ARGB32 ||
@@ -459,12 +459,12 @@ public class ARUtil : MonoBehaviour
                 Texture2D texture2d = (Texture2D)tex;
                 if (isAdditive)
                 {
-                    mtlGUIImageAdd.mainTexture = (Texture)texture2d;
+                    mtlGUIImageAdd.mainTexture = texture2d;
                     mtlGUIImageAdd.SetPass(0);
                 }
                 else if (
                     (isAlphaBlend == true) ||
-                    (int)texture2d.format == 1 ||
+                    texture2d.format == TextureFormat.Alpha8 ||
                     texture2d.format == TextureFormat.RGBA32 ||
                     texture2d.format == TextureFormat.ARGB4444 ||
                     texture2d.format == TextureFormat.ARGB32 ||
@@ -472,12 +472,12 @@ public class ARUtil : MonoBehaviour
                     texture2d.format == TextureFormat.PVRTC_RGBA4
                     )
                 {
-                    mtlGUIImageA.mainTexture = (Texture)texture2d;
+                    mtlGUIImageA.mainTexture = texture2d;
                     mtlGUIImageA.SetPass(0);
                 }
                 else
                 {
-                    mtlGUIImageD.mainTexture = (Texture)texture2d;
+                    mtlGUIImageD.mainTexture = texture2d;
                     mtlGUIImageD.SetPass(0);
                 }
             }
@@ -583,7 +583,7 @@ public class ARUtil : MonoBehaviour
             float lsh = ARUtil.sh;
             float lsw = ARUtil.sw;
             float marginw = ARUtil.marginw;
-            ARGUITexture yi = g_FontTexture["a"];
+            ARGUITexture baseGlyph = g_FontTexture["a"];
 
             foreach (TextPhrase tp in _Next)
             {
@@ -592,7 +592,7 @@ public class ARUtil : MonoBehaviour
                 Color color = tp.color;
                 float scale = tp.scale;
                 bool calcwidth = false;
-                ARGUITexture curtex = yi;
+                ARGUITexture curtex = baseGlyph;
                 float tx = 0;
                 float ty = rc.y * lsh;
                 int charactor = 0;
@@ -663,7 +663,7 @@ public class ARUtil : MonoBehaviour
                         calcwidth = false;
                     }
                     string oneword = txt.Substring(i, 1);
-                    curtex = yi;
+                    curtex = baseGlyph;
                     if (oneword == " ")
                     {
                         tx += 10 * lsw * scale;

@@ -200,7 +200,6 @@ public class ARGUITexture {
 	
 	public Rect SampleMotionInfo(float time, out float _rotation, out float _opacity) {
 		float _posX, _posY, _wScale, _hScale;
-		Rect ret = SampleMotionInfo( time, out _posX, out _posY, out _wScale, out _hScale, out _rotation,out _opacity );
-		return ret;
+		return SampleMotionInfo( time, out _posX, out _posY, out _wScale, out _hScale, out _rotation,out _opacity );
 	}
 }

@@ -39,8 +39,7 @@ public class ARGUIUtil : MonoBehaviour{
         if (g_DupPool.ContainsKey(_filename)) {
             return g_DupPool[_filename];
         }
-		System.Type type = typeof(Texture);
-        Texture retImage = ARResource.Load( _filename, type ) as Texture;
+        Texture retImage = ARResource.Load( _filename, typeof(Texture) ) as Texture;
         if( retImage!=null ) {
             g_DupPool.Add(_filename, retImage);
         }
@@ -65,8 +64,7 @@ public class ARGUIUtil : MonoBehaviour{
         ARGUIUtil instance = ARGUIUtil.GetManager();
 		string basedir = Path.GetDirectoryName( _filename );
 		
-        System.Type type = typeof(TextAsset);
-        TextAsset textAsset = ARResource.Load( _filename, type ) as TextAsset;
+        TextAsset textAsset = ARResource.Load( _filename, typeof(TextAsset) ) as TextAsset;
 
 		// データないから何もしない
         if (textAsset == null) {
@@ -160,8 +158,8 @@ public class ARGUIUtil : MonoBehaviour{
 		}
 		var json = MiniJSON.Json.Deserialize( asset.text ) as Dictionary<string,object>;
 		int count = (int)(long)json["count"];
-		float wScale = ( baseW <= 0 ) ? 1f : (float)baseW / (long)json["w"];
-		float hScale = ( baseH <= 0 ) ? 1f : (float)baseH / (long)json["h"];
+		float wScale = ( baseW <= 0 ) ? 1f : baseW / (long)json["w"];
+		float hScale = ( baseH <= 0 ) ? 1f : baseH / (long)json["h"];
 		for( int i = 0; i < count; i++ ) {
 			// 個別パラメータ
 			var inf = json[""+i] as Dictionary<string,object>;
@@ -193,8 +191,8 @@ public class ARGUIUtil : MonoBehaviour{
 		var motion_json = MiniJSON.Json.Deserialize( asset.text ) as Dictionary<string,object>;
 
 		count = (int)(long)motion_json["count"];
-		wScale = ( baseW <= 0 ) ? 1f : (float)baseW / (long)motion_json["w"];
-		hScale = ( baseH <= 0 ) ? 1f : (float)baseH / (long)motion_json["h"];
+		wScale = ( baseW <= 0 ) ? 1f : baseW / (long)motion_json["w"];
+		hScale = ( baseH <= 0 ) ? 1f : baseH / (long)motion_json["h"];
 		for( int i = 0; i < count; i++ ) {
 			if( !motion_json.ContainsKey( ""+i ) ) continue;
 			// 個別パラメータ
@@ -258,8 +256,7 @@ public class ARGUIUtil : MonoBehaviour{
 			}
 		}
 	
-        System.Type type = typeof(Texture);
-		Texture texdata = ARResource.Load(_basedir + assetname, type ) as Texture;
+		Texture texdata = ARResource.Load(_basedir + assetname, typeof(Texture) ) as Texture;
 		if( texdata != null ) {
 			ARGUITexture tex = new ARGUITexture();
 			tex.assetname = assetname;

@@ -28,7 +28,7 @@ public class ARImageCarrier : MonoBehaviour {
 	}
 	
 	public Object Get( string path ) {
-		return Contains(path)?(Object)m_ImageCarrierHash[(path)]:null;
+		return Contains(path)?m_ImageCarrierHash[path]:null;
 	}
 
 
