@@ -181,19 +181,17 @@ public partial class ARPGProcess01 : MonoBehaviour
 			return;
 		}
 		IsInitialized = true;
-		global::System.Type typeFromHandle = typeof(ARPGProcess01);
-		MethodInfo[] methods = typeFromHandle.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-		string text = string.Empty;
-		MethodInfo[] array = methods;
-		foreach (MethodInfo methodInfo in array)
+		MethodInfo[] methods = typeof(ARPGProcess01).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+		string rpcMethodNames = string.Empty;
+		foreach (MethodInfo methodInfo in methods)
 		{
 			if (methodInfo.Name.Contains("RPC_"))
 			{
 				m_HashRPCMethod.Add(methodInfo.Name, new RPCItem(this, methodInfo));
-				text = text + " " + methodInfo.Name;
+				rpcMethodNames = rpcMethodNames + " " + methodInfo.Name;
 			}
 		}
-		Debug.Log("RPC method from ARPGProcess01 :" + text);
+		Debug.Log("RPC method from ARPGProcess01 :" + rpcMethodNames);
 		DB = ARDBAccess2.CreateDB();
 		if (PlayerPrefs.HasKey("GAMEDB"))
 		{
@@ -245,10 +243,10 @@ public partial class ARPGProcess01 : MonoBehaviour
 		m_ListAvatarDesc.Clear();
 		for (int i = 0; i < 5; i++)
 		{
-			ARPGAvatarInfo aRPGAvatarInfo = ARPGAvatarInfo.Create(i, DB);
-			if (aRPGAvatarInfo != null)
+			ARPGAvatarInfo avatarInfo = ARPGAvatarInfo.Create(i, DB);
+			if (avatarInfo != null)
 			{
-				m_ListAvatarDesc.Add(aRPGAvatarInfo);
+				m_ListAvatarDesc.Add(avatarInfo);
 			}
 		}
 		m_ListAvatar.Clear();
@@ -257,9 +255,9 @@ public partial class ARPGProcess01 : MonoBehaviour
 		OnGUIGameUIStart();
 		m_SceneLobby.PopupUIScene("talk_indicating", false);
 		SetAIPlay(m_OptionAIAvatar);
-		RectTransform rectTransform = FindRectTransform(m_Canvas.transform, "move_bar");
-		m_UIJoystickImgCenter = RectTransformUtility.WorldToScreenPoint(m_Canvas.worldCamera, rectTransform.position);
-		m_UIJoystickCenter = rectTransform.rect.center;
+		RectTransform moveBar = FindRectTransform(m_Canvas.transform, "move_bar");
+		m_UIJoystickImgCenter = RectTransformUtility.WorldToScreenPoint(m_Canvas.worldCamera, moveBar.position);
+		m_UIJoystickCenter = moveBar.rect.center;
 		m_UIJoystickDelta = Vector2.zero;
 		Reset();
 		SetFocusAvatar(0);
@@ -273,26 +271,26 @@ public partial class ARPGProcess01 : MonoBehaviour
 
 	public void ChangeRelic(int relic_classid)
 	{
-		int dBInteger = DB.GetDBInteger(relic_classid, "gimmick_skill");
-		if (dBInteger > 0)
+		int skillClassID = DB.GetDBInteger(relic_classid, "gimmick_skill");
+		if (skillClassID > 0)
 		{
-			float dBNumber = DB.GetDBNumber(dBInteger, "skillcooldown");
-			CoolDown.SetCoolDown(dBInteger, Time.time, dBNumber);
+			float skillCooldown = DB.GetDBNumber(skillClassID, "skillcooldown");
+			CoolDown.SetCoolDown(skillClassID, Time.time, skillCooldown);
 		}
-		foreach (Character01 item in m_ListAvatar)
+		foreach (Character01 avatar in m_ListAvatar)
 		{
-			item.UpdateCharacterEquipmentStat();
+			avatar.UpdateCharacterEquipmentStat();
 		}
 	}
 
 	public bool UseRelic(int relic_classid)
 	{
-		int dBInteger = DB.GetDBInteger(relic_classid, "gimmick_skill");
-		if (DB.IsExist(dBInteger) && CoolDown.CheckCoolDown(dBInteger))
+		int skillClassID = DB.GetDBInteger(relic_classid, "gimmick_skill");
+		if (DB.IsExist(skillClassID) && CoolDown.CheckCoolDown(skillClassID))
 		{
-			float dBNumber = DB.GetDBNumber(dBInteger, "skillcooldown");
-			CoolDown.SetCoolDown(dBInteger, Time.time, dBNumber);
-			ARPGCharacterManager.InvokeSkill(DB, Avatar, dBInteger);
+			float skillCooldown = DB.GetDBNumber(skillClassID, "skillcooldown");
+			CoolDown.SetCoolDown(skillClassID, Time.time, skillCooldown);
+			ARPGCharacterManager.InvokeSkill(DB, Avatar, skillClassID);
 			return true;
 		}
 		return false;
@@ -332,20 +330,20 @@ public partial class ARPGProcess01 : MonoBehaviour
 		{
 			int[] characterSkill = ARPGNetwork.GetCharacterSkill(m_ListAvatar[i].ClassID);
 			m_ListAvatar[i].SetCharacterSpecialSkill(characterSkill);
-			ARPGNetwork.CCharacterData character = ARPGNetwork.GetCharacter(m_ListAvatar[i].ClassID);
-			if (character != null)
+			ARPGNetwork.CCharacterData characterData = ARPGNetwork.GetCharacter(m_ListAvatar[i].ClassID);
+			if (characterData != null)
 			{
-				m_ListAvatar[i].UpdateCharacterLevel(character.level, character.experience, false);
+				m_ListAvatar[i].UpdateCharacterLevel(characterData.level, characterData.experience, false);
 			}
 			m_ListAvatar[i].UpdateCharacterEquipVisual();
 		}
 		m_ListAvatarDesc.Clear();
 		for (int j = 0; j < 5; j++)
 		{
-			ARPGAvatarInfo aRPGAvatarInfo = ARPGAvatarInfo.Create(j, DB);
-			if (aRPGAvatarInfo != null)
+			ARPGAvatarInfo avatarInfo = ARPGAvatarInfo.Create(j, DB);
+			if (avatarInfo != null)
 			{
-				m_ListAvatarDesc.Add(aRPGAvatarInfo);
+				m_ListAvatarDesc.Add(avatarInfo);
 			}
 		}
 		UpdateGUIPosition();
@@ -394,11 +392,11 @@ public partial class ARPGProcess01 : MonoBehaviour
 		{
 			UpdateGameruleSpawn();
 		}
-		RectTransform gUIHash = GetGUIHash("btn_move");
+		RectTransform moveButton = GetGUIHash("btn_move");
 		Vector3 position;
-		RectTransformUtility.ScreenPointToWorldPointInRectangle(gUIHash, m_UIJoystickDelta + m_UIJoystickImgCenter, m_Canvas.worldCamera, out position);
-		gUIHash.transform.position = position;
-		List<int> list = new List<int>();
+		RectTransformUtility.ScreenPointToWorldPointInRectangle(moveButton, m_UIJoystickDelta + m_UIJoystickImgCenter, m_Canvas.worldCamera, out position);
+		moveButton.transform.position = position;
+		List<int> deadCharacterIDs = new List<int>();
 		m_ListDeadCharInFrame.Clear();
 		foreach (Character01 character in m_CM.CharacterList)
 		{
@@ -414,7 +412,7 @@ public partial class ARPGProcess01 : MonoBehaviour
 					{
 						m_KillBossCount++;
 					}
-					list.Add(character.ID);
+					deadCharacterIDs.Add(character.ID);
 					if (!m_ListDeadCharInFrame.ContainsKey(character.ClassID))
 					{
 						m_ListDeadCharInFrame.Add(character.ClassID, 0);
@@ -436,10 +434,10 @@ public partial class ARPGProcess01 : MonoBehaviour
 				{
 					character.SetActive(false); // a dead avatar stays in the party, its body goes once, as a monster's does
 				}
-				string dBString = DB.GetDBString(character.ClassID, "dead_effect");
-				if (!string.IsNullOrEmpty(dBString))
+				string deadEffect = DB.GetDBString(character.ClassID, "dead_effect");
+				if (!string.IsNullOrEmpty(deadEffect))
 				{
-					AREffect.CreateInstance(dBString, character.GetPosition(), character.GetRotation(), 0f, false, null, null, null);
+					AREffect.CreateInstance(deadEffect, character.GetPosition(), character.GetRotation(), 0f, false, null, null, null);
 				}
 			}
 		}
@@ -455,25 +453,25 @@ public partial class ARPGProcess01 : MonoBehaviour
 			}
 		}
 		UpdateGUIStageObjectives();
-		foreach (int item in list)
+		foreach (int deadCharacterID in deadCharacterIDs)
 		{
-			Character01 character2 = m_CM.GetCharacter(item);
-			if (!(character2 == null))
+			Character01 deadCharacter = m_CM.GetCharacter(deadCharacterID);
+			if (!(deadCharacter == null))
 			{
-				int[] dBMultiInteger = DB.GetDBMultiInteger(character2.ClassID, "drop_item", ";");
-				if (dBMultiInteger != null)
+				int[] dropItems = DB.GetDBMultiInteger(deadCharacter.ClassID, "drop_item", ";");
+				if (dropItems != null)
 				{
-					for (int j = 0; j < dBMultiInteger.Length; j += 2)
+					for (int j = 0; j < dropItems.Length; j += 2)
 					{
-						if (!((float)dBMultiInteger[j + 1] < Random.value * 100f))
+						if (!(dropItems[j + 1] < Random.value * 100f))
 						{
-							Character01 character3 = m_CM.Create(dBMultiInteger[j], 1, character2.GetPosition().x, character2.GetPosition().z, 0f);
-							character3.SetBattleFormationOrder(Avatar, -1);
+							Character01 droppedItem = m_CM.Create(dropItems[j], 1, deadCharacter.GetPosition().x, deadCharacter.GetPosition().z, 0f);
+							droppedItem.SetBattleFormationOrder(Avatar, -1);
 							break;
 						}
 					}
 				}
-				m_CM.Remove(item);
+				m_CM.Remove(deadCharacterID);
 			}
 		}
 		ProcTriggerEvaluation();
@@ -500,32 +498,32 @@ public partial class ARPGProcess01 : MonoBehaviour
 			}
 		}
 		float t = Mathf.Clamp01((Time.time - m_AvatarSelectionChanged) * 2f);
-		Vector3 vector = Avatar.GetPosition();
+		Vector3 avatarPosition = Avatar.GetPosition();
 		if (t < 1f && AvatarSided != null)
 		{
-			vector = Vector3.Lerp(AvatarSided.GetPosition(), Avatar.GetPosition(), t);
+			avatarPosition = Vector3.Lerp(AvatarSided.GetPosition(), Avatar.GetPosition(), t);
 		}
-		Vector3 vector2;
+		Vector3 lookAt;
 		if (m_CurrentEventPathway.IsFinished || m_CurrentEventPathway.m_CameraAction == TestGameRuleCarrier.EventPathway.CameraAction.FIX_AVATAR)
 		{
-			vector2 = vector + new Vector3(0f, m_CameraLookAtHeight, 0f);
+			lookAt = avatarPosition + new Vector3(0f, m_CameraLookAtHeight, 0f);
 		}
 		else
 		{
-			vector2 = m_CurrentEventPathway.m_CameraPosition + new Vector3(0f, m_CameraLookAtHeight, 0f);
+			lookAt = m_CurrentEventPathway.m_CameraPosition + new Vector3(0f, m_CameraLookAtHeight, 0f);
 		}
-		m_CameraLookAt = vector2;
-		Quaternion quaternion = Quaternion.Euler(0f, -180f + m_CameraLookAtYaw, 0f) * Quaternion.Euler(0f - m_CameraLookAtPitch, 0f, 0f);
-		Vector3 vector3 = quaternion * Vector3.forward;
-		Vector3 vector4 = vector2 + m_CameraLookAtDistance * vector3;
-		Vector3 vector5 = vector2 - vector4;
-		vector5.y = 0f;
-		Vector3 vector6 = new Vector3(vector4.x, vector4.y, vector4.z);
-		vector6.x += m_fQuakeFactor * 0.5f;
-		vector6.y += m_fQuakeFactor;
-		vector6.z += m_fQuakeFactor * 0.5f;
-		m_CameraObject.transform.position = vector6;
-		Vector3 worldPosition = vector2 + new Vector3(0f + m_fQuakeFactor * 0.5f, 0.8f + m_fQuakeFactor, 0f + m_fQuakeFactor * 0.5f);
+		m_CameraLookAt = lookAt;
+		Quaternion cameraRotation = Quaternion.Euler(0f, -180f + m_CameraLookAtYaw, 0f) * Quaternion.Euler(0f - m_CameraLookAtPitch, 0f, 0f);
+		Vector3 lookAtToCamera = cameraRotation * Vector3.forward;
+		Vector3 cameraPosition = lookAt + m_CameraLookAtDistance * lookAtToCamera;
+		Vector3 viewDirection = lookAt - cameraPosition;
+		viewDirection.y = 0f;
+		Vector3 quakedCameraPosition = new Vector3(cameraPosition.x, cameraPosition.y, cameraPosition.z);
+		quakedCameraPosition.x += m_fQuakeFactor * 0.5f;
+		quakedCameraPosition.y += m_fQuakeFactor;
+		quakedCameraPosition.z += m_fQuakeFactor * 0.5f;
+		m_CameraObject.transform.position = quakedCameraPosition;
+		Vector3 worldPosition = lookAt + new Vector3(0f + m_fQuakeFactor * 0.5f, 0.8f + m_fQuakeFactor, 0f + m_fQuakeFactor * 0.5f);
 		m_CameraObject.transform.LookAt(worldPosition);
 		ProcCameraWork();
 		IsActionKeyJustTrigged = false;
