@@ -190,22 +190,22 @@ public partial class ARPGProcess01 : MonoBehaviour
   private void UpdateGameIcon()
   {
     if(m_ListAvatarDesc.Count > GetFocusedAvatarIndex()) {
-      int[] skill_index = ARPGNetwork.GetCharacterSkill(m_ListAvatarDesc[GetFocusedAvatarIndex()].ClassID);
+      int[] skill_class_ids = ARPGNetwork.GetCharacterSkill(m_ListAvatarDesc[GetFocusedAvatarIndex()].ClassID);
       string asset_name;
 
-      asset_name = skill_index.Length > 0 ? DB.GetDBString(skill_index[0], "game_icon_id") : string.Empty;
+      asset_name = skill_class_ids.Length > 0 ? DB.GetDBString(skill_class_ids[0], "game_icon_id") : string.Empty;
       SetWidgetImage(GetGUIHash("btn_skillA/icon"), "gui/_ui/pro_UI/OBJ_icon__" + asset_name, "gui/_icon/" + asset_name);
 
-      asset_name = skill_index.Length > 1? DB.GetDBString(skill_index[1], "game_icon_id") : string.Empty;
+      asset_name = skill_class_ids.Length > 1? DB.GetDBString(skill_class_ids[1], "game_icon_id") : string.Empty;
       SetWidgetImage(GetGUIHash("btn_skillB/icon"), "gui/_ui/pro_UI/OBJ_icon__" + asset_name, "gui/_icon/" + asset_name);
 
-      asset_name = skill_index.Length > 2 ? DB.GetDBString(skill_index[2], "game_icon_id") : string.Empty;
+      asset_name = skill_class_ids.Length > 2 ? DB.GetDBString(skill_class_ids[2], "game_icon_id") : string.Empty;
       SetWidgetImage(GetGUIHash("btn_skillC/icon"), "gui/_ui/pro_UI/OBJ_icon__" + asset_name, "gui/_icon/" + asset_name);
 
       if(Avatar != null) {
-        int potion_idx = ARPGNetwork.GetCharacterRelic(Avatar.ClassID, ARPGNetwork.RELIC.POTION);
-        if(potion_idx > 0) {
-          asset_name = DB.GetDBString(potion_idx, "icon_id");
+        int potion_class_id = ARPGNetwork.GetCharacterRelic(Avatar.ClassID, ARPGNetwork.RELIC.POTION);
+        if(potion_class_id > 0) {
+          asset_name = DB.GetDBString(potion_class_id, "icon_id");
           SetWidgetImage(GetGUIHash("btn_healing/icon"), "gui/_ui/pro_UI/OBJ_icon__" + asset_name, "gui/_icon/" + asset_name);
         }
       }
@@ -262,9 +262,9 @@ public partial class ARPGProcess01 : MonoBehaviour
     List<int> quest_indices  = is_siege_battle == true || show_all_missions == false ? (new List<int>(){ m_StageClassID }) : m_ListQuest;
     RectTransform quest_panel = GetGUIHash("quest_panel");
 
-    Text texture = quest_panel != null ? quest_panel.GetComponent<Text>() : null;
-    if(texture != null && quest_indices != null && quest_indices.Count > 0) {
-      int max_level        = ARPGNetwork.GetPartyMinLevel();
+    Text quest_text = quest_panel != null ? quest_panel.GetComponent<Text>() : null;
+    if(quest_text != null && quest_indices != null && quest_indices.Count > 0) {
+      int party_min_level  = ARPGNetwork.GetPartyMinLevel();
       string suggest_level = DB.GetDBString(300011, "text" + SceneLobby03.OptionLanguageSurfix);
       string listText      = "<color=lightblue>Mission Objectives</color>\n";
       if(show_npc_talk_missions == true && m_ToWinTalkClassIDs != null && m_ToWinTalkClassIDs.Length > 0) {
@@ -303,18 +303,18 @@ public partial class ARPGProcess01 : MonoBehaviour
 
         int condition_level     = DB.GetDBInteger(quest_class_id, "condition_level");
         int condition_monster   = GetStageMonsterLevelMaximum(quest_class_id);
-        bool condition_check    = max_level >= condition_level;
-        bool is_process_quest   = ARPGNetwork.IsQuestCompleted(quest_class_id);
+        bool condition_check    = party_min_level >= condition_level;
+        bool is_completed_quest = ARPGNetwork.IsQuestCompleted(quest_class_id);
         int[] unsolved_quest    = DB.GetDBMultiInteger(quest_class_id, "condition_quest_unsolved", ";");
         bool condition_quest    = unsolved_quest == null || unsolved_quest.Length <= 0 || (unsolved_quest.Length == 1 && unsolved_quest[0] <= 0);
         bool is_siege_quest     = DB.GetDBInteger(quest_class_id, "siege") != 0;
 
-        if((condition_check == false || is_process_quest == true) && is_siege_quest == true) {
+        if((condition_check == false || is_completed_quest == true) && is_siege_quest == true) {
           continue;
         }
 
         bool is_dungeon_portal  = DB.GetDBInteger(quest_class_id, "dungeon") != 0;
-        bool is_low_level       = IsQuestLowLevel(max_level, quest_class_id);
+        bool is_low_level       = IsQuestLowLevel(party_min_level, quest_class_id);
         if(is_dungeon_portal == true && is_siege_quest == false && is_low_level == true && quest_indices.Count > 1) {
           continue;
         }
@@ -349,11 +349,11 @@ public partial class ARPGProcess01 : MonoBehaviour
 
         listText += "</color>\n";
       }
-      texture.text = listText;
+      quest_text.text = listText;
     }
     else {
-      if(texture != null) {
-        texture.text = string.Empty;
+      if(quest_text != null) {
+        quest_text.text = string.Empty;
       }
     }
   }
@@ -497,8 +497,8 @@ public partial class ARPGProcess01 : MonoBehaviour
           }
         }
         {
-          int potion_idx = ARPGNetwork.GetCharacterRelic(Avatar.ClassID, ARPGNetwork.RELIC.POTION);
-          int gimmick_skill = DB.GetDBInteger(potion_idx, "gimmick_skill");
+          int potion_class_id = ARPGNetwork.GetCharacterRelic(Avatar.ClassID, ARPGNetwork.RELIC.POTION);
+          int gimmick_skill = DB.GetDBInteger(potion_class_id, "gimmick_skill");
 
           RectTransform rt = GetGUIHash("btn_healing/cooldown");
           if(rt != null) {
@@ -532,19 +532,19 @@ public partial class ARPGProcess01 : MonoBehaviour
 
     Camera camera = m_Camera;
     for(int i = 0; i < m_CM.CharacterList.Count; i++) {
-      Character01 character2 = m_CM.CharacterList[i];
-      if(character2.Type == Character01.CHARTYPE.dropitem) {
+      Character01 character = m_CM.CharacterList[i];
+      if(character.Type == Character01.CHARTYPE.dropitem) {
         continue;
       }
-      ARPGCharacterManager.StatusEffect status_effect2 = character2.Manager.GetCharacterStatusEffect(character2.ID);
+      ARPGCharacterManager.StatusEffect status_effect = character.Manager.GetCharacterStatusEffect(character.ID);
 
-      if(IsAvatar(character2) == false && (character2.StatusHPRatio < 1.0f || status_effect2.effectSkillList.Count > 0)) {
-        Vector3 character_head_pos = character2.GetCenterPosition() + (1.0f * character2.GetSizeRadius()) * Vector3.up;
+      if(IsAvatar(character) == false && (character.StatusHPRatio < 1.0f || status_effect.effectSkillList.Count > 0)) {
+        Vector3 character_head_pos = character.GetCenterPosition() + (1.0f * character.GetSizeRadius()) * Vector3.up;
         Vector3 screen_pos = camera.WorldToScreenPoint(character_head_pos);
 
-        float ax = character2.StatusHPRatio;
+        float ax = character.StatusHPRatio;
 
-        float tx = 0.5f * character2.GetSizeRadius();
+        float tx = 0.5f * character.GetSizeRadius();
         {
           Rect bgArea = new Rect(screen_pos.x - tx * Screen.width * 0.02f, Screen.height - screen_pos.y, tx * Screen.width * 0.04f, Mathf.Max(2.0f, Screen.height * 0.005f));
           Graphics.DrawTexture(bgArea, m_GUITextureGauge, new Rect(0, 0, 1.0f, 1.0f), 2, 2, 1, 1, new Color(1.0f, 0.3f, 0.3f));
@@ -556,11 +556,11 @@ public partial class ARPGProcess01 : MonoBehaviour
           }
         }
       }
-      else if(IsAvatar(character2) == true) {
-        Vector3 character_head_pos = character2.GetCenterPosition() + (3.0f * character2.GetSizeRadius()) * Vector3.up;
+      else if(IsAvatar(character) == true) {
+        Vector3 character_head_pos = character.GetCenterPosition() + (3.0f * character.GetSizeRadius()) * Vector3.up;
         Vector3 screen_pos = camera.WorldToScreenPoint(character_head_pos);
-        float ax = character2.StatusHPRatio;
-        float tx = 1.0f * character2.GetSizeRadius();
+        float ax = character.StatusHPRatio;
+        float tx = 1.0f * character.GetSizeRadius();
         {
           Rect bgArea = new Rect(screen_pos.x - tx * Screen.width * 0.03f, Screen.height - screen_pos.y, tx * Screen.width * 0.06f, Mathf.Max(4.0f, Screen.height * 0.01f));
           Graphics.DrawTexture(bgArea, m_GUITextureGauge, new Rect(0, 0, 1.0f, 1.0f), 2, 2, 1, 1, new Color(1.0f, 0.3f, 0.3f));
