@@ -72,7 +72,7 @@ public partial class ARPGProcess01 : MonoBehaviour {
                 if (t.deltaPosition.x != 0f || t.deltaPosition.y != 0f) {
                     m_UIJoystickDelta = t.position - m_UIJoystickCenter;
                     if (m_UIJoystickDelta.magnitude > Screen.height * 0.1f) {
-                        m_UIJoystickDelta = m_UIJoystickDelta.normalized * ((float)Screen.height) * 0.1f;
+                        m_UIJoystickDelta = m_UIJoystickDelta.normalized * Screen.height * 0.1f;
                     }
                 }
 
@@ -631,13 +631,13 @@ public partial class ARPGProcess01 : MonoBehaviour {
         SetFocusAvatar((m_AvatarSelected + 1) % m_ListAvatarDesc.Count);
     }
 
-    public void SetFocusAvatar(int num) {
+    public void SetFocusAvatar(int index) {
         if (IsAllAvatarDead()) {
             return;
         }
 
         int prev = m_AvatarSelected;
-        int select = num;
+        int select = index;
 
         if (m_ListAvatar.Count > 1 && !m_ListAvatar[select].IsDead()) {
             // 전투대형 처리
