@@ -109,9 +109,9 @@ public partial class ARPGProcess01 : MonoBehaviour
 			
 		if( StageGameFinished )
 		{
-			bool bool_result = ( m_ListPortal[index].IsEntryStage( DB ) == entryStage );
+			bool is_entry_stage = ( m_ListPortal[index].IsEntryStage( DB ) == entryStage );
 			rotation = 180.0f-m_ListPortal[index].Trigger.transform.rotation.eulerAngles.y+m_Camera.transform.rotation.eulerAngles.y;
-			return bool_result;
+			return is_entry_stage;
 		}
 		else
 		{
@@ -245,8 +245,8 @@ public partial class ARPGProcess01 : MonoBehaviour
             if( level_prev < level_restriction && level_restriction <= level_new && DB.GetDBEnum<SkillProjectile01.TYPE>( spskill_id, "skilltype" ) != SkillProjectile01.TYPE.passive )
 			{
 				reward_skills.Add( spskill_id );
-				int[] mylist = ARPGNetwork.GetCharacterSkill( classid );
-				if( mylist.Length < 3 || mylist.Contains( 0 ) )
+				int[] equipped_skills = ARPGNetwork.GetCharacterSkill( classid );
+				if( equipped_skills.Length < 3 || equipped_skills.Contains( 0 ) )
 				{
 					ARPGNetwork.SwapCharacterSkill( classid, spskill_id );
 					berase_skills = true;
