@@ -161,7 +161,7 @@ public partial class SceneLobby03 : MonoBehaviour
 		}
 
 		ShowMessageBox	= true;
-		m_MessageBox	= FindWidget<Text>(m_Canvas.transform, "errormessage_text") as Text;
+		m_MessageBox	= FindWidget<Text>(m_Canvas.transform, "errormessage_text");
 
 		Handheld.SetActivityIndicatorStyle(AndroidActivityIndicatorStyle.Small);
 		Handheld.StopActivityIndicator();
@@ -174,9 +174,9 @@ public partial class SceneLobby03 : MonoBehaviour
 			m_SelectedHero		= PlayerPrefs.GetInt("SelectedHeroIndex");
 		}
 
-		GameObject goSplash2	= GameObject.Find("pro_pop_UI/splash2") as GameObject;
+		GameObject goSplash2	= GameObject.Find("pro_pop_UI/splash2");
 		if(goSplash2 != null)	{
-			Transform trpanel	= FindTransform(goSplash2.transform, "Notice") as Transform;
+			Transform trpanel	= FindTransform(goSplash2.transform, "Notice");
 			trpanel.localScale	= Vector3.zero;
 		}
 
@@ -198,9 +198,9 @@ public partial class SceneLobby03 : MonoBehaviour
 	private void Update() 
 	{
 		ApplyPreservedUIScene(ARPGNetwork.LatestPacketIsSucceeded);
-		string temp	= string.IsNullOrEmpty(m_DownloadingPacketMessage) ? ARPGNetwork.LatestPacketMessage : m_DownloadingPacketMessage;
-		if(m_MessageBox.text != temp)	m_MessageBox.text	= temp;
-		if(ShowMessageBox && temp != null && 0 < temp.Length)	{
+		string message	= string.IsNullOrEmpty(m_DownloadingPacketMessage) ? ARPGNetwork.LatestPacketMessage : m_DownloadingPacketMessage;
+		if(m_MessageBox.text != message)	m_MessageBox.text	= message;
+		if(ShowMessageBox && message != null && 0 < message.Length)	{
 			m_MessageBox.transform.localScale	= Vector3.one;
 		}	else	{
 			m_MessageBox.transform.localScale	= Vector3.zero;
@@ -242,12 +242,12 @@ public partial class SceneLobby03 : MonoBehaviour
 	//====================================================================================
 	public void OnButtonClick()
 	{
-		GameObject goClicked	= m_EventSystem.currentSelectedGameObject as GameObject;
+		GameObject goClicked	= m_EventSystem.currentSelectedGameObject;
 		if(goClicked == null)	return;
 
 		// print path of widget
 		{
-			Transform wiget		= goClicked.GetComponent<RectTransform>() as RectTransform;
+			Transform wiget		= goClicked.GetComponent<RectTransform>();
 			string path			= string.Empty;
 			while(wiget != null)	{
 				path			= wiget.name + "/" + path;
@@ -342,7 +342,7 @@ public partial class SceneLobby03 : MonoBehaviour
 	{
 		if(m_PreservedPageNext == null && m_PreservedPagePrev == null)	return true;
 		Debug.Log("SceneLobby03.ApplyPreservedUIScene : " + val);
-		bool returnVal		= ChangeUIScene((val ? m_PreservedPageNext : m_PreservedPagePrev) as Transform);
+		bool returnVal		= ChangeUIScene(val ? m_PreservedPageNext : m_PreservedPagePrev);
 		m_PreservedPageNext	= null;
 		m_PreservedPagePrev	= null;
 		return returnVal;
@@ -413,7 +413,7 @@ public partial class SceneLobby03 : MonoBehaviour
 	private static Transform FindTransform(Transform p, string name)
 	{
 		if(p == null)	return null;
-		Transform[] finder	= (p as Transform).GetComponentsInChildren<Transform>(true);
+		Transform[] finder	= p.GetComponentsInChildren<Transform>(true);
 		foreach(var child in finder)	{
 			if(child.name != name)	continue;
 			return child;
@@ -448,7 +448,7 @@ public partial class SceneLobby03 : MonoBehaviour
 	private static void ChangeIconImage(Transform p, string image_path, string alter_image_path = null)
 	{
 		if(p == null)	return;
-		RawImage ui		= p.GetComponent<RawImage>() as RawImage;
+		RawImage ui		= p.GetComponent<RawImage>();
 		if(ui == null)	return;
 		Texture2D image	= ARResource.Load(image_path, typeof(Texture2D)) as Texture2D;
 		if(image == null && !string.IsNullOrEmpty(alter_image_path))	{
@@ -471,7 +471,7 @@ public partial class SceneLobby03 : MonoBehaviour
 	{
 		if(p == null)	return;
 		int	ugrade			= DB.GetDBInteger(classid, "grade");
-		RectTransform rectbg= this.FindWidget<RectTransform>(p, "icon_bg") as RectTransform;
+		RectTransform rectbg= this.FindWidget<RectTransform>(p, "icon_bg");
 		for(int it = 0; it < 20; ++it)	{
 			RectTransform iconfg	= this.FindWidget<Transform>(rectbg.transform, "" + it) as RectTransform;
 			if(iconfg == null)		continue;
@@ -482,7 +482,7 @@ public partial class SceneLobby03 : MonoBehaviour
 	// replace icon image to 'classid'...
 	private void ChangeIconImage(string icon_name, int classid)
 	{
-		ChangeIconImage(this.FindWidget<Transform>(icon_name) as Transform, classid);
+		ChangeIconImage(this.FindWidget<Transform>(icon_name), classid);
 	}
 	private static void ChangeWidgetText(Transform p, string text)
 	{
@@ -493,7 +493,7 @@ public partial class SceneLobby03 : MonoBehaviour
 
 	private void ChangeWidgetText(string widget_name, string text)
 	{
-		ChangeWidgetText(this.FindWidget<Transform>(widget_name) as Transform, text);
+		ChangeWidgetText(this.FindWidget<Transform>(widget_name), text);
 	}
 	private void ChangeWidgetDBText(Transform p, int classid, string db_field)
 	{
@@ -503,7 +503,7 @@ public partial class SceneLobby03 : MonoBehaviour
 
 	private void ChangeWidgetDBText(string widget_name, int classid, string db_field)
 	{
-		ChangeWidgetDBText(this.FindWidget<Transform>(widget_name) as Transform, classid, db_field);
+		ChangeWidgetDBText(this.FindWidget<Transform>(widget_name), classid, db_field);
 	}
 
 	//====================================================================================
@@ -512,7 +512,7 @@ public partial class SceneLobby03 : MonoBehaviour
 
 	private IEnumerator ShowWindow_warning_1btn()
 	{
-		Text text	= this.FindWidget<Text>("description") as Text;
+		Text text	= this.FindWidget<Text>("description");
 		text.text	= m_PopupText;
 		yield return null;
 	}
