@@ -86,7 +86,7 @@ public partial class SceneLobby03 : MonoBehaviour {
 	}
 	
 	private IEnumerator HideWindow_item_info_ui() {
-		RectTransform scroll = this.FindWidget <RectTransform>("equip_list_scroll/ScrollView") as RectTransform;
+		RectTransform scroll = this.FindWidget <RectTransform>("equip_list_scroll/ScrollView");
 		if (scroll != null) {
 			List <GameObject>		toRemove	= new List <GameObject>();
 			for (int i = 0; i < scroll.childCount; ++i) {
@@ -131,12 +131,12 @@ public partial class SceneLobby03 : MonoBehaviour {
 		int[] equip_class		= DB.GetDBMultiInteger(item_classid, "equip_class", ";");
 		bool canbe_equipped		= Contains(equip_class, hero_classid);
 		
-		Transform status_equipped	= this.FindWidget <Transform>(slot.transform, "check_equipped") as Transform;
-		Transform btn_takeoff		= this.FindWidget <Transform>(slot.transform, "btn_takeoff") as Transform;
-		Transform btn_puton			= this.FindWidget <Transform>(slot.transform, "btn_puton") as Transform;
-		Transform btn_sell			= this.FindWidget <Transform>(slot.transform, "btn_sell") as Transform;
-		Transform btn_upgrade		= this.FindWidget <Transform>(slot.transform, "btn_upgrade") as Transform;
-		Transform btn_upgrade2		= this.FindWidget <Transform>(slot.transform, "btn_upgrade_equipped") as Transform;
+		Transform status_equipped	= this.FindWidget <Transform>(slot.transform, "check_equipped");
+		Transform btn_takeoff		= this.FindWidget <Transform>(slot.transform, "btn_takeoff");
+		Transform btn_puton			= this.FindWidget <Transform>(slot.transform, "btn_puton");
+		Transform btn_sell			= this.FindWidget <Transform>(slot.transform, "btn_sell");
+		Transform btn_upgrade		= this.FindWidget <Transform>(slot.transform, "btn_upgrade");
+		Transform btn_upgrade2		= this.FindWidget <Transform>(slot.transform, "btn_upgrade_equipped");
 		
 		if (Contains(list_selected, item_classid)) {
 			status_equipped.localScale	= Vector3.one;
@@ -157,32 +157,32 @@ public partial class SceneLobby03 : MonoBehaviour {
 			if (btn_upgrade			!= null)	btn_upgrade.localScale		= upgrade_value > 0 ? Vector3.one : Vector3.zero;
 			if (btn_upgrade2		!= null)	btn_upgrade2.localScale		= upgrade_value > 0 ? Vector3.one : Vector3.zero;
 		}
-		this.ChangeIconImage(this.FindWidget <Transform>(slot.transform, "icon") as Transform, item_classid);
-		ChangeIconBG(this.FindWidget <Transform>(slot.transform, "icon_bg") as Transform, item_classid);
-		ChangeWidgetDBText(this.FindWidget <Transform>(slot.transform, "name_text") as Transform, item_classid, "name" + OptionLanguageSurfix);
+		this.ChangeIconImage(this.FindWidget <Transform>(slot.transform, "icon"), item_classid);
+		ChangeIconBG(this.FindWidget <Transform>(slot.transform, "icon_bg"), item_classid);
+		ChangeWidgetDBText(this.FindWidget <Transform>(slot.transform, "name_text"), item_classid, "name" + OptionLanguageSurfix);
 		int slot_count	= 0;
 		for (int add_column = 0; add_column < stat_names.Length; ++add_column) {
 			int id		= stat_label_ids[add_column];
 			int v_id	= stat_value_ids[add_column];
 			if (!DB.IsExist(item_classid) || DB.GetDBNumber(item_classid, stat_names[add_column]) == 0) continue;
-			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_label") as Transform, DB.GetDBString(id, "text" + OptionLanguageSurfix));
+			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_label"), DB.GetDBString(id, "text" + OptionLanguageSurfix));
 			string value_text	= "" + (int)DB.GetDBNumber(item_classid, stat_names[add_column]);
 			string value_text2	= DB.GetDBString(v_id, "text" + OptionLanguageSurfix);
-			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_text") as Transform, value_text + (string.IsNullOrEmpty(value_text2) ? string.Empty : value_text2));
+			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_text"), value_text + (string.IsNullOrEmpty(value_text2) ? string.Empty : value_text2));
 			if (++slot_count >= 8)			break;
 		}
 		for (int add_column = 0; add_column < stat_skills.Length; ++add_column) {
 			int id		= stat_skill_ids[add_column];
 			if (!DB.IsExist(item_classid) || DB.GetDBMultiInteger(item_classid, stat_skills[add_column], ";") == null) continue;
-			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_label") as Transform, DB.GetDBString(id, "text" + OptionLanguageSurfix));
+			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_label"), DB.GetDBString(id, "text" + OptionLanguageSurfix));
 			int[] skill_value		= DB.GetDBMultiInteger(item_classid, stat_skills[add_column], ";");
 			string value_text		= DB.GetDBString(skill_value[0], "name" + OptionLanguageSurfix) + "(" + skill_value[1] + "%)";
-			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_text") as Transform, value_text);
+			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_text"), value_text);
 			if (++slot_count >= 8)			break;
 		}
 		for (; slot_count < 8; ++slot_count) {
-			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_label") as Transform, string.Empty);
-			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_text") as Transform, string.Empty);
+			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_label"), string.Empty);
+			ChangeWidgetText(this.FindWidget <Transform>(slot.transform, "stat" + (slot_count + 1) + "_text"), string.Empty);
 		}
 	}
 	#endregion
@@ -209,9 +209,9 @@ public partial class SceneLobby03 : MonoBehaviour {
 		listEquip.Sort();
 		
 		// equipment scroll
-		RectTransform scroll_widget		= this.FindWidget <RectTransform>("equip_list_scroll") as RectTransform;
-		RectTransform slot_template		= this.FindWidget <RectTransform>("equip_list_scroll/ScrollView/slot_template") as RectTransform;
-		RectTransform scroll_view		= this.FindWidget <RectTransform>("equip_list_scroll/ScrollView") as RectTransform;
+		RectTransform scroll_widget		= this.FindWidget <RectTransform>("equip_list_scroll");
+		RectTransform slot_template		= this.FindWidget <RectTransform>("equip_list_scroll/ScrollView/slot_template");
+		RectTransform scroll_view		= this.FindWidget <RectTransform>("equip_list_scroll/ScrollView");
 		List <GameObject>		toRemove	= new List <GameObject>();
 		for (int i = 0; i < scroll_view.childCount; ++i) {
 			if (scroll_view.GetChild(i).name != "slot_template") {
@@ -229,20 +229,20 @@ public partial class SceneLobby03 : MonoBehaviour {
 		for (int i = 0; i < listEquip.Count; ++i) {
 			int column				= i % COLUMN;
 			int row					= i / COLUMN;
-			GameObject slot_clone		= Instantiate(slot_template.gameObject) as GameObject;
+			GameObject slot_clone		= Instantiate(slot_template.gameObject);
 			slot_clone.name				= "" + listEquip[i];
 			slot_clone.transform.SetParent(slot_template.transform.parent);
 			slot_clone.transform.localPosition	= new Vector3(-0.5f * scroll_widget.sizeDelta.x + 64.96f + 112 * column, +0.5f * scroll_view.sizeDelta.y - 64.96f - 112 * row, 0);
 			slot_clone.transform.localScale		= Vector3.one;
 			Image slot_icon							= slot_clone.transform.GetComponent <Image> ();
-			Transform status_equipped				= this.FindWidget <Transform>(slot_clone.transform, "check_equipped") as Transform;
+			Transform status_equipped				= this.FindWidget <Transform>(slot_clone.transform, "check_equipped");
 			bool btn_toggle							= Contains(list_selected, listEquip[i]) == checkEqual;
 			slot_icon.color							= btn_toggle ? new Color(0.2f, 0.507f, 0.707f, 80f / 255f) : new Color(0.5f, 0.5f, 0.5f, 80f / 255f);
 			status_equipped.localScale				= btn_toggle ? Vector3.one : Vector3.zero;
-			this.ChangeIconImage(this.FindWidget <Transform>(slot_clone.transform, "icon") as Transform, listEquip[i]);
-			ChangeIconBG(this.FindWidget <Transform>(slot_clone.transform, "icon_bg") as Transform, listEquip[i]);
-			ChangeWidgetDBText(this.FindWidget <Transform>(slot_clone.transform, "name_text") as Transform, listEquip[i], "name" + OptionLanguageSurfix);
-			ChangeWidgetText(this.FindWidget <Transform>(slot_clone.transform, "item_count_text") as Transform, "" + GetItemCount_ForUI(listEquip[i]));
+			this.ChangeIconImage(this.FindWidget <Transform>(slot_clone.transform, "icon"), listEquip[i]);
+			ChangeIconBG(this.FindWidget <Transform>(slot_clone.transform, "icon_bg"), listEquip[i]);
+			ChangeWidgetDBText(this.FindWidget <Transform>(slot_clone.transform, "name_text"), listEquip[i], "name" + OptionLanguageSurfix);
+			ChangeWidgetText(this.FindWidget <Transform>(slot_clone.transform, "item_count_text"), "" + GetItemCount_ForUI(listEquip[i]));
 		}
 		
 		slot_template.localScale			= Vector3.zero;
@@ -251,9 +251,9 @@ public partial class SceneLobby03 : MonoBehaviour {
 		// left, right item
 		ARPGNetwork.EQUIPMENT equip_type	= Character01.GetEquipType(DB, m_EquipLatest);
 		int prev_equip_classid				= ARPGNetwork.GetCharacterEquip(hero_classid, equip_type);
-		RectTransform close_popup			= this.FindWidget <RectTransform>("btn_close_popup") as RectTransform;
-		RectTransform item_left				= this.FindWidget <RectTransform>("item_left") as RectTransform;
-		RectTransform item_right			= this.FindWidget <RectTransform>("item_right") as RectTransform;
+		RectTransform close_popup			= this.FindWidget <RectTransform>("btn_close_popup");
+		RectTransform item_left				= this.FindWidget <RectTransform>("item_left");
+		RectTransform item_right			= this.FindWidget <RectTransform>("item_right");
 		close_popup.localScale				= m_EquipLatest <= 0 ? Vector3.zero : Vector3.one;
 		item_left.localScale				= m_EquipLatest > 0 && prev_equip_classid > 0 ? Vector3.one : Vector3.zero;
 		item_right.localScale				= m_EquipLatest > 0 && m_EquipLatest != prev_equip_classid ? Vector3.one : Vector3.zero;
@@ -301,7 +301,7 @@ public partial class SceneLobby03 : MonoBehaviour {
 	}
 	
 	private IEnumerator ShowWindow_equip_info_ui() {
-		RectTransform gamecenter			= this.FindWidget <RectTransform>("btn_gamecenter") as RectTransform;
+		RectTransform gamecenter			= this.FindWidget <RectTransform>("btn_gamecenter");
 		gamecenter.localScale				= Vector3.zero;
 
 		m_EquipLatest		= 0;
