@@ -8,18 +8,18 @@ public partial class SceneLobby03 : MonoBehaviour
 {
 	private IEnumerator ShowWindow_splash2()
 	{
-		GameObject error = GameObject.Find("pro_pop_UI/splash2");
-		if (error != null)
+		GameObject splash = GameObject.Find("pro_pop_UI/splash2");
+		if (splash != null)
 		{
-			Transform	trpanel		= FindTransform(error.transform, "Notice");
+			Transform	trpanel		= FindTransform(splash.transform, "Notice");
 			trpanel.localScale		= m_TextNotice.Length > 5 ? Vector3.one : Vector3.zero;
 			
-			Transform	tr			= FindTransform(error.transform, "NoticeText");
+			Transform	tr			= FindTransform(splash.transform, "NoticeText");
 			Text		text		= tr.GetComponent<Text>();
 			text.text				= m_TextNotice;
 			
-			Transform	stpanel		= FindTransform(error.transform, "panel_title");
-			Transform	st_text		= FindTransform(error.transform, "subtitle_text");
+			Transform	stpanel		= FindTransform(splash.transform, "panel_title");
+			Transform	st_text		= FindTransform(splash.transform, "subtitle_text");
 			string		subtitle	= DB.GetDBString(300001, "text" + OptionLanguageSurfix);
 			stpanel.localScale		= subtitle != null && subtitle.Length > 0 ? 2.5f * Vector3.one : Vector3.zero;
 			st_text.GetComponent<Text>().text = subtitle != null ? subtitle : string.Empty;
@@ -35,18 +35,18 @@ public partial class SceneLobby03 : MonoBehaviour
 		
 		ReassembleLobbyCharacter(false);
 
-		RectTransform		rtr				= FindWidget<RectTransform>("btn_list");
-		RectTransform		rtr2			= FindWidget<RectTransform>("Notice");
-		rtr.gameObject.SetActive(false);
-		rtr2.gameObject.SetActive(false);
+		RectTransform		btn_list				= FindWidget<RectTransform>("btn_list");
+		RectTransform		notice			= FindWidget<RectTransform>("Notice");
+		btn_list.gameObject.SetActive(false);
+		notice.gameObject.SetActive(false);
 
 		ShowWaitingPanel(true);
 		while (ARPGNetwork.IsNetworkBusy || m_DownloadingPacket)
 			yield return null;
 		ShowWaitingPanel(false);
 
-		rtr.gameObject.SetActive(true);
-		rtr2.gameObject.SetActive(true);
+		btn_list.gameObject.SetActive(true);
+		notice.gameObject.SetActive(true);
 		yield return null;
 	}
 	private IEnumerator TouchWindow_splash2()
@@ -86,28 +86,28 @@ public partial class SceneLobby03 : MonoBehaviour
 		Text	nick_text		= FindWidget<Text>("nickname_text");
 		if (nick_text != null && ARPGNetwork.Nickname != null && !ARPGNetwork.Nickname.Contains("??")) nick_text.text = ARPGNetwork.Nickname;
 
-		Toggle	rtr1	= FindWidget<Toggle>("toggle_korean");
-		Toggle	rtr2	= FindWidget<Toggle>("toggle_english");
-		Toggle	rtr3	= FindWidget<Toggle>("toggle_japanese");
+		Toggle	toggle_korean	= FindWidget<Toggle>("toggle_korean");
+		Toggle	toggle_english	= FindWidget<Toggle>("toggle_english");
+		Toggle	toggle_japanese	= FindWidget<Toggle>("toggle_japanese");
 
-		Toggle	rtr_music	= FindWidget<Toggle>("toggle_music");
-		rtr_music.isOn		= OptionUseMusic;
+		Toggle	toggle_music	= FindWidget<Toggle>("toggle_music");
+		toggle_music.isOn		= OptionUseMusic;
 
-		Toggle	rtr_sound	= FindWidget<Toggle>("toggle_sound");
-		rtr_sound.isOn		= OptionUseSound;
+		Toggle	toggle_sound	= FindWidget<Toggle>("toggle_sound");
+		toggle_sound.isOn		= OptionUseSound;
 
 		switch (OptionLanguage)
 		{
-		case SystemLanguage.Korean		: rtr1.isOn = true; break;
-		case SystemLanguage.Japanese	: rtr3.isOn = true; break;
-		default							: rtr2.isOn = true; break;
+		case SystemLanguage.Korean		: toggle_korean.isOn = true; break;
+		case SystemLanguage.Japanese	: toggle_japanese.isOn = true; break;
+		default							: toggle_english.isOn = true; break;
 		}
 
-		Slider	slider1	= FindWidget<Slider>("slider_joystick");
-		slider1.value	= PlayerPrefs.GetFloat(KEY_GUIPOSITION_STICK);
+		Slider	slider_joystick	= FindWidget<Slider>("slider_joystick");
+		slider_joystick.value	= PlayerPrefs.GetFloat(KEY_GUIPOSITION_STICK);
 
-		Slider	slider2	= FindWidget<Slider>("slider_attackbutton");
-		slider2.value	= PlayerPrefs.GetFloat(KEY_GUIPOSITION_BUTTON);
+		Slider	slider_attackbutton	= FindWidget<Slider>("slider_attackbutton");
+		slider_attackbutton.value	= PlayerPrefs.GetFloat(KEY_GUIPOSITION_BUTTON);
 		
 		yield return null;
 	}
@@ -132,45 +132,45 @@ public partial class SceneLobby03 : MonoBehaviour
 		}
 		if (!ARPGNetwork.IsNetworkBusy && m_ButtonInputLatest.name == "toggle_music")
 		{
-			Toggle	rtr1	= FindWidget<Toggle>(m_ButtonInputLatest.name);
-			PlayerPrefs.SetInt("OPTIONUSEMUSIC", rtr1.isOn ? 1 : 0);
-			OptionUseMusic	= rtr1.isOn == true;
+			Toggle	toggle	= FindWidget<Toggle>(m_ButtonInputLatest.name);
+			PlayerPrefs.SetInt("OPTIONUSEMUSIC", toggle.isOn ? 1 : 0);
+			OptionUseMusic	= toggle.isOn == true;
 			m_JukeBox.volume= OptionUseMusic ? 0.8f : 0.0f;
 		}
 		if (!ARPGNetwork.IsNetworkBusy && m_ButtonInputLatest.name == "toggle_sound")
 		{
-			Toggle	rtr1	= FindWidget<Toggle>(m_ButtonInputLatest.name);
-			PlayerPrefs.SetInt("OPTIONUSESOUND", rtr1.isOn ? 1 : 0);
-			OptionUseSound	= rtr1.isOn == true;
+			Toggle	toggle	= FindWidget<Toggle>(m_ButtonInputLatest.name);
+			PlayerPrefs.SetInt("OPTIONUSESOUND", toggle.isOn ? 1 : 0);
+			OptionUseSound	= toggle.isOn == true;
 		}
 		if (!ARPGNetwork.IsNetworkBusy && m_ButtonInputLatest.name == "toggle_korean")
 		{
-			Toggle	rtr1		= FindWidget<Toggle>(m_ButtonInputLatest.name);
+			Toggle	toggle		= FindWidget<Toggle>(m_ButtonInputLatest.name);
 			PlayerPrefs.SetInt("LANGUAGE", (int)SystemLanguage.Korean);
-			if (!rtr1.isOn) rtr1.isOn= true;
+			if (!toggle.isOn) toggle.isOn= true;
 		}
 		if (!ARPGNetwork.IsNetworkBusy && m_ButtonInputLatest.name == "toggle_english")
 		{
-			Toggle	rtr1		= FindWidget<Toggle>(m_ButtonInputLatest.name);
+			Toggle	toggle		= FindWidget<Toggle>(m_ButtonInputLatest.name);
 			PlayerPrefs.SetInt("LANGUAGE", (int)SystemLanguage.English);
-			if (!rtr1.isOn) rtr1.isOn= true;
+			if (!toggle.isOn) toggle.isOn= true;
 		}
 		if (!ARPGNetwork.IsNetworkBusy && m_ButtonInputLatest.name == "toggle_japanese")
 		{
-			Toggle	rtr1		= FindWidget<Toggle>(m_ButtonInputLatest.name);
+			Toggle	toggle		= FindWidget<Toggle>(m_ButtonInputLatest.name);
 			PlayerPrefs.SetInt("LANGUAGE", (int)SystemLanguage.Japanese);
-			if (!rtr1.isOn) rtr1.isOn= true;
+			if (!toggle.isOn) toggle.isOn= true;
 		}
 		yield return null;
 	}
 	
 	private IEnumerator HideWindow_options_ui()
 	{
-		Slider	rtr1		= FindWidget<Slider>("slider_joystick");
-		PlayerPrefs.SetFloat(KEY_GUIPOSITION_STICK, rtr1.value);
+		Slider	slider_joystick		= FindWidget<Slider>("slider_joystick");
+		PlayerPrefs.SetFloat(KEY_GUIPOSITION_STICK, slider_joystick.value);
 		
-		Slider	rtr2		= FindWidget<Slider>("slider_attackbutton");
-		PlayerPrefs.SetFloat(KEY_GUIPOSITION_BUTTON, rtr2.value);
+		Slider	slider_attackbutton		= FindWidget<Slider>("slider_attackbutton");
+		PlayerPrefs.SetFloat(KEY_GUIPOSITION_BUTTON, slider_attackbutton.value);
 		
 		yield return null;
 	}
@@ -185,26 +185,26 @@ public partial class SceneLobby03 : MonoBehaviour
 		GameObject	origin			= ARResource.Load("Cutscene/" + cutscene_prefab[0], typeof(GameObject)) as GameObject;
 		if (origin != null)
 		{
-			m_EpilogueCutsceneBG	= Instantiate(origin) as GameObject;
+			m_EpilogueCutsceneBG	= Instantiate(origin);
 		}
 
 		Transform	tr			= FindTransform(m_Canvas.transform, "epilogue_cutscene_UI");
 		RawImage	bg_tex		= tr.GetComponent<RawImage>();
 		bg_tex.color			= new Color(0.0f, 0.0f, 0.0f, 1.0f);
 
-		Text	text1			= FindTransform(tr, "text1").GetComponent<Text>();
-		Text	text2			= FindTransform(tr, "text2").GetComponent<Text>();
-		Text	text3			= FindTransform(tr, "text3").GetComponent<Text>();
+		Text	line1_text			= FindTransform(tr, "text1").GetComponent<Text>();
+		Text	line2_text			= FindTransform(tr, "text2").GetComponent<Text>();
+		Text	line3_text			= FindTransform(tr, "text3").GetComponent<Text>();
 		
 		int		story_event_text_id	= Convert.ToInt32(cutscene_prefab[1]);
 		string[] story_text		= DB.GetDBMultiString(story_event_text_id, "text" + OptionLanguageSurfix, ";");
-		text1.text				= story_text != null && story_text.Length > 0 ? story_text[0] : string.Empty;
-		text2.text				= story_text != null && story_text.Length > 1 ? story_text[1] : string.Empty;
-		text3.text				= story_text != null && story_text.Length > 2 ? story_text[2] : string.Empty;
+		line1_text.text				= story_text != null && story_text.Length > 0 ? story_text[0] : string.Empty;
+		line2_text.text				= story_text != null && story_text.Length > 1 ? story_text[1] : string.Empty;
+		line3_text.text				= story_text != null && story_text.Length > 2 ? story_text[2] : string.Empty;
 
-		text1.color				= new Color(1.0f, 1.0f, 1.0f, 0.0f);
-		text2.color				= new Color(1.0f, 1.0f, 1.0f, 0.0f);
-		text3.color				= new Color(1.0f, 1.0f, 1.0f, 0.0f);
+		line1_text.color				= new Color(1.0f, 1.0f, 1.0f, 0.0f);
+		line2_text.color				= new Color(1.0f, 1.0f, 1.0f, 0.0f);
+		line3_text.color				= new Color(1.0f, 1.0f, 1.0f, 0.0f);
 
 		float		timeStart		= ARUtil.Seconds;
 		while (ARUtil.Seconds < timeStart + 2.0f)
@@ -220,9 +220,9 @@ public partial class SceneLobby03 : MonoBehaviour
 		while (ARUtil.Seconds - timeStart < 10.0f && story_event_text_id > 0)
 		{
 			float	fac				= (ARUtil.Seconds - timeStart);
-			text1.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(fac			- 1.0f));
-			text2.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(fac			- 4.0f));
-			text3.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(fac			- 6.0f));
+			line1_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(fac			- 1.0f));
+			line2_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(fac			- 4.0f));
+			line3_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(fac			- 6.0f));
 			yield return null;
 		}
 	}
@@ -249,9 +249,9 @@ public partial class SceneLobby03 : MonoBehaviour
 		RawImage	bg2				= FindTransform(tr, "bg2")		.GetComponent<RawImage>();
 		RawImage	bg3				= FindTransform(tr, "bg3")		.GetComponent<RawImage>();
 		
-		Text		text1			= FindTransform(tr, "text1")	.GetComponent<Text>();
-		Text		text2			= FindTransform(tr, "text2")	.GetComponent<Text>();
-		Text		text3			= FindTransform(tr, "text3")	.GetComponent<Text>();
+		Text		line1_text			= FindTransform(tr, "text1")	.GetComponent<Text>();
+		Text		line2_text			= FindTransform(tr, "text2")	.GetComponent<Text>();
+		Text		line3_text			= FindTransform(tr, "text3")	.GetComponent<Text>();
 
 		PlaySoundClip("Opening_Theme", 0.35f);
 
@@ -262,9 +262,9 @@ public partial class SceneLobby03 : MonoBehaviour
 		bg2.color					= new Color(1.0f, 1.0f, 1.0f, 0.0f);
 		bg3.color					= new Color(1.0f, 1.0f, 1.0f, 0.0f);
 
-		text1.text					= string.Empty;
-		text2.text					= string.Empty;
-		text3.text					= string.Empty;
+		line1_text.text					= string.Empty;
+		line2_text.text					= string.Empty;
+		line3_text.text					= string.Empty;
 
 		float	timeStart			= Time.time;
 		while (Time.time < timeStart + 2.0f)
@@ -275,9 +275,9 @@ public partial class SceneLobby03 : MonoBehaviour
 		}
 
 		string[]	story_text		= DB.GetDBMultiString(405101, "text" + OptionLanguageSurfix, ";");
-		text1.text					= story_text != null && story_text.Length > 0 ? story_text[0] : string.Empty;
-		text2.text					= story_text != null && story_text.Length > 1 ? story_text[1] : string.Empty;
-		text3.text					= story_text != null && story_text.Length > 2 ? story_text[2] : string.Empty;
+		line1_text.text					= story_text != null && story_text.Length > 0 ? story_text[0] : string.Empty;
+		line2_text.text					= story_text != null && story_text.Length > 1 ? story_text[1] : string.Empty;
+		line3_text.text					= story_text != null && story_text.Length > 2 ? story_text[2] : string.Empty;
 		
 		bg0.color					= new Color(0.0f, 0.0f, 0.0f, 0.0f);
 		bg1.color					= Color.white;
@@ -293,9 +293,9 @@ public partial class SceneLobby03 : MonoBehaviour
 			float fac				= (Time.time - timeStart);
 			bg1sub1.color			= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(0.5f	* fac - 1.5f));
 			bg1sub2.color			= new Color(0.0f, 0.0f, 0.0f, Mathf.Clamp01(0.5f	* fac - 3.0f));
-			text1.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 1.0f));
-			text2.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 4.0f));
-			text3.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 6.0f));
+			line1_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 1.0f));
+			line2_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 4.0f));
+			line3_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 6.0f));
 			yield return null;
 		}
 		
@@ -303,16 +303,16 @@ public partial class SceneLobby03 : MonoBehaviour
 		while (Time.time < timeStart + 3.0f)
 		{
 			float fac				= (Time.time - timeStart);
-			text1.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		1.0f - fac));
-			text2.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		2.0f - fac));
-			text3.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		3.0f - fac));
+			line1_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		1.0f - fac));
+			line2_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		2.0f - fac));
+			line3_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		3.0f - fac));
 			yield return null;
 		}
 		
 		story_text					= DB.GetDBMultiString(405102, "text" + OptionLanguageSurfix, ";");
-		text1.text					= story_text != null && story_text.Length > 0 ? story_text[0] : string.Empty;
-		text2.text					= story_text != null && story_text.Length > 1 ? story_text[1] : string.Empty;
-		text3.text					= story_text != null && story_text.Length > 2 ? story_text[2] : string.Empty;
+		line1_text.text					= story_text != null && story_text.Length > 0 ? story_text[0] : string.Empty;
+		line2_text.text					= story_text != null && story_text.Length > 1 ? story_text[1] : string.Empty;
+		line3_text.text					= story_text != null && story_text.Length > 2 ? story_text[2] : string.Empty;
 		
 		bg1.color					= Color.white;
 		
@@ -326,9 +326,9 @@ public partial class SceneLobby03 : MonoBehaviour
 		{
 			float fac				= (Time.time - timeStart);
 			bg2.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac));
-			text1.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 1.0f));
-			text2.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 4.0f));
-			text3.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 6.0f));
+			line1_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 1.0f));
+			line2_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 4.0f));
+			line3_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 6.0f));
 			yield return null;
 		}
 		
@@ -336,16 +336,16 @@ public partial class SceneLobby03 : MonoBehaviour
 		while (Time.time < timeStart + 3.0f)
 		{
 			float fac				= (Time.time - timeStart);
-			text1.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		1.0f - fac));
-			text2.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		2.0f - fac));
-			text3.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		3.0f - fac));
+			line1_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		1.0f - fac));
+			line2_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		2.0f - fac));
+			line3_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		3.0f - fac));
 			yield return null;
 		}
 		
 		story_text					= DB.GetDBMultiString(405103, "text" + OptionLanguageSurfix, ";");
-		text1.text					= story_text != null && story_text.Length > 0 ? story_text[0] : string.Empty;
-		text2.text					= story_text != null && story_text.Length > 1 ? story_text[1] : string.Empty;
-		text3.text					= story_text != null && story_text.Length > 2 ? story_text[2] : string.Empty;
+		line1_text.text					= story_text != null && story_text.Length > 0 ? story_text[0] : string.Empty;
+		line2_text.text					= story_text != null && story_text.Length > 1 ? story_text[1] : string.Empty;
+		line3_text.text					= story_text != null && story_text.Length > 2 ? story_text[2] : string.Empty;
 		
 		bg1.color					= Color.white;
 		
@@ -359,9 +359,9 @@ public partial class SceneLobby03 : MonoBehaviour
 		{
 			float fac				= (Time.time - timeStart);
 			bg3.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac));
-			text1.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 1.0f));
-			text2.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 4.0f));
-			text3.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 6.0f));
+			line1_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 1.0f));
+			line2_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 4.0f));
+			line3_text.color				= new Color(1.0f, 1.0f, 1.0f, Mathf.Clamp01(		fac - 6.0f));
 			yield return null;
 		}
 		
@@ -400,18 +400,18 @@ public partial class SceneLobby03 : MonoBehaviour
 
 	private GameObject CreateNewRoute(RectTransform route_template, RectTransform spot1, RectTransform spot2)
 	{
-		GameObject		new_obj		= Instantiate(route_template.gameObject) as GameObject;
+		GameObject		new_obj		= Instantiate(route_template.gameObject);
 		new_obj.name				= "route_" + spot1.name.Substring(4) + "_" + spot2.name.Substring(4);
-		RectTransform	restored	= new_obj.GetComponent<RectTransform>();
-		restored.SetParent(route_template.parent);
+		RectTransform	route_rect	= new_obj.GetComponent<RectTransform>();
+		route_rect.SetParent(route_template.parent);
 		
 		Vector3			direction	= spot1.position - spot2.position;
 		Vector3			centerpos	= 0.5f * (spot1.position + spot2.position);
 		
-		restored.position			= centerpos;
-		restored.localScale			= Vector3.one;
-		restored.sizeDelta			= direction.magnitude / m_Canvas.scaleFactor * Vector2.one;
-		restored.rotation			= Quaternion.Euler(0,0,57.29578f * Mathf.Atan2(direction.y, direction.x) + 90);
+		route_rect.position			= centerpos;
+		route_rect.localScale			= Vector3.one;
+		route_rect.sizeDelta			= direction.magnitude / m_Canvas.scaleFactor * Vector2.one;
+		route_rect.rotation			= Quaternion.Euler(0,0,57.29578f * Mathf.Atan2(direction.y, direction.x) + 90);
 		return new_obj;
 	}
 }
