@@ -9,31 +9,31 @@ public partial class SceneLobby03 : MonoBehaviour {
 		m_TalkBoxVisible = bShow;
 
 		var widgetTalk = PopupUIScene("talk_waiting", bShow);
-		Transform trBG = FindWidget<Transform>(widgetTalk, "panel_bg") as Transform;
+		Transform trBG = FindWidget<Transform>(widgetTalk, "panel_bg");
 		trBG.gameObject.SetActive(true);
 		trBG.localScale = (text.ToLower() == "null")? Vector3.zero : Vector3.one;
-		Transform trTalkBox = FindWidget<Transform>(widgetTalk, "panel_talkbox") as Transform;
+		Transform trTalkBox = FindWidget<Transform>(widgetTalk, "panel_talkbox");
 		trTalkBox.gameObject.SetActive(true);
 		trTalkBox.localScale = (text.ToLower() == "null")? Vector3.zero : Vector3.one;
 
 		// button
-		Transform trBtn = FindWidget<Transform>(widgetTalk, "btn_talkbox") as Transform;
+		Transform trBtn = FindWidget<Transform>(widgetTalk, "btn_talkbox");
 		trBtn.gameObject.SetActive(true);
 		trBtn.localScale = OnButtonToLobby? Vector3.zero : Vector3.one;
-		Transform trBtnToLobby = FindWidget<Transform>(widgetTalk, "btn_talkbox_lobby") as Transform;
+		Transform trBtnToLobby = FindWidget<Transform>(widgetTalk, "btn_talkbox_lobby");
 		trBtnToLobby.gameObject.SetActive(true);
 		trBtnToLobby.localScale = OnButtonToLobby? Vector3.one : Vector3.zero;
-		Transform btnNext = FindWidget<Transform>(widgetTalk, "btn_talk_skip") as Transform;
+		Transform btnNext = FindWidget<Transform>(widgetTalk, "btn_talk_skip");
 		btnNext.gameObject.SetActive(true);
 		btnNext.localScale = (text.ToLower() == "null")? Vector3.zero : Vector3.one;
 
 
-		Text textTalk = FindWidget<Text>(widgetTalk, "text_talk") as Text;
+		Text textTalk = FindWidget<Text>(widgetTalk, "text_talk");
 		textTalk.gameObject.SetActive(true);
 		textTalk.text = (text != null)? text.Substring(0, Mathf.Min(text_length, text.Length)) : string.Empty; //substring : for typewriter
 		textTalk.transform.localScale = (text.ToLower() == "null")? Vector3.zero : Vector3.one;
 
-		Text textName = FindWidget<Text>(widgetTalk, "text_name") as Text;
+		Text textName = FindWidget<Text>(widgetTalk, "text_name");
 		textName.gameObject.SetActive(true);
 		string strName = DB.GetDBString(classid, "name"+OptionLanguageSurfix);
 		if( strName == null ) strName = string.Empty;
@@ -41,7 +41,7 @@ public partial class SceneLobby03 : MonoBehaviour {
 		textName.transform.localScale = (text.ToLower() == "null")? Vector3.zero : Vector3.one;
 
 		for( int n=30001; n <= 30050; n ++ ) {
-			Transform trSprite = FindWidget<Transform>(widgetTalk, "image_"+n) as Transform;
+			Transform trSprite = FindWidget<Transform>(widgetTalk, "image_"+n);
 			if( trSprite == null ) continue;
 			trSprite.gameObject.SetActive(true);
 			bool bMatch = (DB.GetDBInteger(classid, "illust_id") == n) || (classid == n);
@@ -83,8 +83,8 @@ public partial class SceneLobby03 : MonoBehaviour {
 				PlaySoundClip("tazo/S_royal_beat");
 				int achieveID = GetDBAchievementID(m_ListAchievementNotify[0]);
 				if( achieveID > 0 ) {
-					ChangeWidgetDBText(FindWidget<Transform>(widgetAchieve, "name") as Transform, achieveID, "text"+OptionLanguageSurfix);
-					ChangeWidgetDBText(FindWidget<Transform>(widgetAchieve, "description") as Transform, achieveID+1000, "text"+OptionLanguageSurfix);
+					ChangeWidgetDBText(FindWidget<Transform>(widgetAchieve, "name"), achieveID, "text"+OptionLanguageSurfix);
+					ChangeWidgetDBText(FindWidget<Transform>(widgetAchieve, "description"), achieveID+1000, "text"+OptionLanguageSurfix);
 					m_LatestTimeAchiementNotificated = ARUtil.Seconds;
 				}
 				m_ListAchievementNotify.RemoveAt(0);
@@ -132,31 +132,31 @@ public partial class SceneLobby03 : MonoBehaviour {
 		}
 		if( classid <= 10000 )
 			return null;
-		ARMaterialSwap m1 = Character01.CreateCharacter(
+		ARMaterialSwap character = Character01.CreateCharacter(
 			ARPGObjectManager.GetManager().GetOriginalModel((string)DB.GetDBValue(classid, "model_id")),
 			name
 		);
-		Vector3 charscale1 = m1.transform.localScale;
-		Quaternion rotation1 = m1.transform.rotation;
-		m1.transform.parent = posT;
-		m1.transform.localPosition = Vector3.zero;
-		m1.transform.rotation = rotation1 * m1.transform.parent.rotation;
-		m1.transform.localScale = charscale1;
+		Vector3 charscale = character.transform.localScale;
+		Quaternion rotation = character.transform.rotation;
+		character.transform.parent = posT;
+		character.transform.localPosition = Vector3.zero;
+		character.transform.rotation = rotation * character.transform.parent.rotation;
+		character.transform.localScale = charscale;
 		string shadow_name = (string)DB.GetDBValue(classid, "shadow_id");
 		GameObject objectShadow = null;
 		if( shadow_name != null && shadow_name.Length > 0 ) {
 			objectShadow = Object.Instantiate<GameObject>(ARPGObjectManager.GetManager().GetOriginalModel(shadow_name));
 		}
 		if( objectShadow != null ) {
-			Vector3 charscale2 = objectShadow.transform.localScale;
+			Vector3 shadowscale = objectShadow.transform.localScale;
 			objectShadow.transform.parent = posT;
 			objectShadow.transform.localPosition = Vector3.zero;
-			objectShadow.transform.localScale = charscale2;
+			objectShadow.transform.localScale = shadowscale;
 		}
-		ARPGObjectManager.GetManager().SwapWeapon(m1.transform, DB, weaponid, false);
-		m1.gameObject.GetComponent<Animation>().Play();
-		m1.gameObject.name = "" + classid;
-		return m1.gameObject;
+		ARPGObjectManager.GetManager().SwapWeapon(character.transform, DB, weaponid, false);
+		character.gameObject.GetComponent<Animation>().Play();
+		character.gameObject.name = "" + classid;
+		return character.gameObject;
 	}
 	void ReassembleLobbyCharacter(bool bShow) {
 		m_Lobby3DBGVisible = bShow;
@@ -187,10 +187,10 @@ public partial class SceneLobby03 : MonoBehaviour {
 		posT.gameObject.SetActive(true);
 		float base_scale = DB.GetDBNumber(classid, "scale_base")*0.01f;
 		GameObject obj = Object.Instantiate<GameObject>(ARPGObjectManager.GetManager().GetOriginalModel((string)DB.GetDBValue(classid, "model_id")));
-		Transform trchar01 = obj.transform;
-		trchar01.parent = posT;
-		trchar01.localPosition = Vector3.zero;
-		trchar01.localScale = base_scale * new Vector3(scale, scale, scale);
+		Transform trchar = obj.transform;
+		trchar.parent = posT;
+		trchar.localPosition = Vector3.zero;
+		trchar.localScale = base_scale * new Vector3(scale, scale, scale);
 		return obj;
 	}
 	GameObject GetAssembledCharacterShadow(string dummy_name, int classid, float scale) {
@@ -200,11 +200,11 @@ public partial class SceneLobby03 : MonoBehaviour {
 		float base_scale   = DB.GetDBNumber(classid, "scale_base")*0.01f;
 		float shadow_scale = DB.GetDBNumber(classid, "scale_shadow")*0.01f;
 		GameObject objectShadow = Object.Instantiate<GameObject>(ARPGObjectManager.GetManager().GetOriginalModel("models/shadow/genshadow01"));
-		Transform trchar02 = objectShadow.transform;
-		trchar02.parent = posT;
-		trchar02.localPosition = new Vector3(0f,-0.1f, 0f);
-		trchar02.localScale = base_scale*shadow_scale * new Vector3(scale, scale, scale);
-		trchar02.rotation = trchar02.rotation * Quaternion.Euler(20f, 0f, 0f);
+		Transform trshadow = objectShadow.transform;
+		trshadow.parent = posT;
+		trshadow.localPosition = new Vector3(0f,-0.1f, 0f);
+		trshadow.localScale = base_scale*shadow_scale * new Vector3(scale, scale, scale);
+		trshadow.rotation = trshadow.rotation * Quaternion.Euler(20f, 0f, 0f);
 		return objectShadow;
 	}
 	static bool Contains<T>(T[] list, T item) {
@@ -235,9 +235,9 @@ public partial class SceneLobby03 : MonoBehaviour {
 		GameObject camera_obj = m_UI3DCamera.gameObject;
 		if( camera_obj == null )
 			return null;
-		Transform data = FindTransform(camera_obj.transform, name);
-		if( data != null) {
-			Destroy(data.gameObject);
+		Transform previous = FindTransform(camera_obj.transform, name);
+		if( previous != null) {
+			Destroy(previous.gameObject);
 		}
 		GameObject original = ARPGObjectManager.GetManager().GetOriginalModel(DB.GetDBString(classid, "model_id"));
 		ARMaterialSwap instant = Character01.CreateCharacter(original, name);
@@ -286,14 +286,14 @@ public partial class SceneLobby03 : MonoBehaviour {
 			if( !hero1.activeSelf ) {
 				hero1.SetActive(true);
 			}
-			hero1.transform.localPosition = new Vector3(1.2f*fac+ 1.0f*Mathf.Sin(fac*3.14159265359f) - 0.2f, -2, 20f + 3f*fac);
+			hero1.transform.localPosition = new Vector3(1.2f*fac+ 1.0f*Mathf.Sin(fac*Mathf.PI) - 0.2f, -2, 20f + 3f*fac);
 			hero1.transform.localRotation = Quaternion.Euler(0, hero1.transform.localRotation.eulerAngles.y+rotation1, 0);
 		}
 		if( hero2 != null ) {
 			if( !hero2.activeSelf ) {
 				hero2.SetActive(true);
 			}
-			hero2.transform.localPosition = new Vector3(1.2f*(1f-fac) - 1.0f*Mathf.Sin(fac*3.14159265359f) - 0.2f, -2, 20f + 3f*(1f-fac));
+			hero2.transform.localPosition = new Vector3(1.2f*(1f-fac) - 1.0f*Mathf.Sin(fac*Mathf.PI) - 0.2f, -2, 20f + 3f*(1f-fac));
 			hero2.transform.localRotation = Quaternion.Euler(0, hero2.transform.localRotation.eulerAngles.y+rotation2, 0);
 		}
 		m_UI3DCamera.enabled = true;
@@ -312,23 +312,23 @@ public partial class SceneLobby03 : MonoBehaviour {
 		if( effect_name.Length > 0 )
 			listShow.Add(effect_name);
 		UI3DCameraShowCharacters(listShow);
-		GameObject ch1 = UI3DCameraGetCharacter(hero_name);
-		GameObject ch2 = UI3DCameraGetCharacter(effect_name);
+		GameObject hero = UI3DCameraGetCharacter(hero_name);
+		GameObject effect = UI3DCameraGetCharacter(effect_name);
 		Transform pos = null;
-		if( null != ch1 ) {
-			if( null != ch2 ) {
-				pos = FindTransform(ch2.transform, "charpos");
+		if( null != hero ) {
+			if( null != effect ) {
+				pos = FindTransform(effect.transform, "charpos");
 			}
 			if( null != pos ) {
-				ch1.transform.position = pos.position;
+				hero.transform.position = pos.position;
 			} else {
-				ch1.transform.localPosition = new Vector3(0, 0, 20f - 3f*fac);
+				hero.transform.localPosition = new Vector3(0, 0, 20f - 3f*fac);
 			}
-			ch1.transform.localScale = scale * new Vector3(0.5f*fac, 0.5f*fac, 0.5f*fac);
+			hero.transform.localScale = scale * new Vector3(0.5f*fac, 0.5f*fac, 0.5f*fac);
 		}
-		if( null != ch2 ) {
-			ch2.transform.localPosition = new Vector3(0, 0, 20f + 3f*(1f-fac));
-			ch2.transform.localScale = new Vector3(1f-0.5f*fac, 1f-0.5f*fac, 1f-0.5f*fac);
+		if( null != effect ) {
+			effect.transform.localPosition = new Vector3(0, 0, 20f + 3f*(1f-fac));
+			effect.transform.localScale = new Vector3(1f-0.5f*fac, 1f-0.5f*fac, 1f-0.5f*fac);
 		}
 		m_UI3DCamera.enabled = true;
 		m_UI3DCamera.pixelRect = screensize;
@@ -364,8 +364,8 @@ public partial class SceneLobby03 : MonoBehaviour {
 		}
 		int total_spent_money = GetSpentMoneyToUpgradePassiveSkill_ForUI(char_classid);
 		int value = DB.GetDBInteger(skillID, "value");
-		int level = GetPassiveSkillLevel_ForUI(char_classid, skillID) * value;
-		if( ARPGNetwork.MoneySilver >= level + total_spent_money ) {
+		int next_cost = GetPassiveSkillLevel_ForUI(char_classid, skillID) * value;
+		if( ARPGNetwork.MoneySilver >= next_cost + total_spent_money ) {
 			if( m_PassiveSkillUIBuffer.ContainsKey(skillID) ) {
 				m_PassiveSkillUIBuffer[skillID] ++;
 			} else {
