@@ -184,31 +184,31 @@ public partial class SceneLobby03 : MonoBehaviour
 		float stat_hpp = ARPGNetwork.GetCharacterEquipHitpoint (DB, char_classid, GetPassiveSkillDictionary_ForUI());
 		
 		// Stat : text value
-		(FindWidget<Text> (status_widget, "attack_text") as Text).text = ((int)(stat_att + stat_attp)).ToString();
-		(FindWidget<Text> (status_widget, "hitrate_text") as Text).text = (int)(stat_acc * 100 + stat_accp * 100) + "%";
-		(FindWidget<Text> (status_widget, "critical_text") as Text).text = (int)(stat_crit * 100 + stat_critp * 100) + "%";
-		(FindWidget<Text> (status_widget, "speed_text") as Text).text = (int)((1 + stat_aspdp) * 100) + "%";
-		(FindWidget<Text> (status_widget, "defense_text") as Text).text = ((int)(stat_def + stat_defp)).ToString();
-		(FindWidget<Text> (status_widget, "evaderate_text") as Text).text = (int)(stat_eva * 100 + stat_evap * 100) + "%";
-		(FindWidget<Text> (status_widget, "mvspeed_text") as Text).text = (int)((1 + stat_mvspp) * 100) + "%";
-		(FindWidget<Text> (status_widget, "hitpoint_text") as Text).text = ((int)(stat_hp + stat_hpp)).ToString();
+		FindWidget<Text> (status_widget, "attack_text").text = ((int)(stat_att + stat_attp)).ToString();
+		FindWidget<Text> (status_widget, "hitrate_text").text = (int)(stat_acc * 100 + stat_accp * 100) + "%";
+		FindWidget<Text> (status_widget, "critical_text").text = (int)(stat_crit * 100 + stat_critp * 100) + "%";
+		FindWidget<Text> (status_widget, "speed_text").text = (int)((1 + stat_aspdp) * 100) + "%";
+		FindWidget<Text> (status_widget, "defense_text").text = ((int)(stat_def + stat_defp)).ToString();
+		FindWidget<Text> (status_widget, "evaderate_text").text = (int)(stat_eva * 100 + stat_evap * 100) + "%";
+		FindWidget<Text> (status_widget, "mvspeed_text").text = (int)((1 + stat_mvspp) * 100) + "%";
+		FindWidget<Text> (status_widget, "hitpoint_text").text = ((int)(stat_hp + stat_hpp)).ToString();
 		// Experience silder
 		ARPGNetwork.CCharacterData character = ARPGNetwork.GetCharacter (char_classid);
 		float experience_bar = (character.experience - character.exp_present_level) 
 			/ Mathf.Max(1, (float)(character.exp_next_level - character.exp_present_level));
-		Slider experience_slider = FindWidget<Slider> (status_widget, "exp_slider") as Slider;
+		Slider experience_slider = FindWidget<Slider> (status_widget, "exp_slider");
 		if (experience_slider != null) experience_slider.value = experience_bar;
 	}
 	void ReassembleArtifactPopup (GameObject slot, int item_classid)
 	{
-		ChangeIconImage (FindWidget<Transform> (slot.transform, "icon") as Transform, item_classid);
-		ChangeWidgetDBText (FindWidget<Transform> (slot.transform, "name_text") as Transform, item_classid, "name"+OptionLanguageSurfix);
-		ChangeWidgetDBText (FindWidget<Transform> (slot.transform, "desc_text") as Transform, item_classid, "description"+OptionLanguageSurfix);
+		ChangeIconImage (FindWidget<Transform> (slot.transform, "icon"), item_classid);
+		ChangeWidgetDBText (FindWidget<Transform> (slot.transform, "name_text"), item_classid, "name"+OptionLanguageSurfix);
+		ChangeWidgetDBText (FindWidget<Transform> (slot.transform, "desc_text"), item_classid, "description"+OptionLanguageSurfix);
 	}
 	void ReassembleItemListPanel (RectTransform slot_window, List<int> item_list) {
 		int hero_classid = ARPGNetwork.GetPartyHero(m_SelectedHero);
-		RectTransform slot_template = FindWidget<RectTransform> (slot_window, "slot_template") as RectTransform;
-		RectTransform scroll_viewport = FindWidget<RectTransform> (slot_window, "item_list") as RectTransform;
+		RectTransform slot_template = FindWidget<RectTransform> (slot_window, "slot_template");
+		RectTransform scroll_viewport = FindWidget<RectTransform> (slot_window, "item_list");
 
 		List<GameObject> scroll_remove = new List<GameObject>();
 		for (int it = 0; it < scroll_viewport.childCount; it ++) {
@@ -236,7 +236,7 @@ public partial class SceneLobby03 : MonoBehaviour
 			Image item_slot_color = item_slot.transform.GetComponent<Image> ();
 			item_slot_color.color = new Color(0.2f, 0.507f, 0.707f, 0x50/255.0f);
 
-			RectTransform item_equipped = FindWidget<RectTransform> (item_slot.transform, "check_equipped") as RectTransform;
+			RectTransform item_equipped = FindWidget<RectTransform> (item_slot.transform, "check_equipped");
 			if (item_equipped != null) {
 				if (ARPGNetwork.GetCharacterRelic (hero_classid, ARPGNetwork.RELIC.POTION) == item_list [it] 
 				||  ARPGNetwork.GetCharacterRelic (hero_classid, ARPGNetwork.RELIC.TALISMAN) == item_list [it] 
@@ -246,9 +246,9 @@ public partial class SceneLobby03 : MonoBehaviour
 					item_equipped.localScale = Vector3.zero;
 			}
 
-			ChangeIconImage (FindWidget<Transform> (item_slot.transform, "icon") as Transform, item_list [it]);
-			ChangeWidgetDBText (FindWidget<Transform> (item_slot.transform, "name_text") as Transform, item_list [it], "name" + OptionLanguageSurfix);
-			ChangeWidgetText (FindWidget<Transform> (item_slot.transform, "item_count_text") as Transform, "" + ARPGNetwork.GetInventoryItemCount (item_list [it]));
+			ChangeIconImage (FindWidget<Transform> (item_slot.transform, "icon"), item_list [it]);
+			ChangeWidgetDBText (FindWidget<Transform> (item_slot.transform, "name_text"), item_list [it], "name" + OptionLanguageSurfix);
+			ChangeWidgetText (FindWidget<Transform> (item_slot.transform, "item_count_text"), "" + ARPGNetwork.GetInventoryItemCount (item_list [it]));
 		}
 		slot_template.localScale = Vector3.zero;
 	}
@@ -287,17 +287,17 @@ public partial class SceneLobby03 : MonoBehaviour
 
 		RectTransform char_status_panel = FindTransform(m_WindowPresent, "panel_status") as RectTransform;
 		ReassembleCharacterStatGauge (hero_classid, char_status_panel);
-		RectTransform panel1 = FindWidget<RectTransform> (m_WindowPresent, "panel1") as RectTransform;
+		RectTransform panel1 = FindWidget<RectTransform> (m_WindowPresent, "panel1");
 		ReassembleItemListPanel (panel1, listPotion);
-		RectTransform panel2 = FindWidget<RectTransform> (m_WindowPresent, "panel2") as RectTransform;
+		RectTransform panel2 = FindWidget<RectTransform> (m_WindowPresent, "panel2");
 		ReassembleItemListPanel (panel2, listTalisman);
-		RectTransform panel3 = FindWidget<RectTransform> (m_WindowPresent, "panel3") as RectTransform;
+		RectTransform panel3 = FindWidget<RectTransform> (m_WindowPresent, "panel3");
 		ReassembleItemListPanel (panel3, listFamiliar);
 
 		//<Btn>	Deselect notification gameobject	: btn_close_popup
 		//<Btn>	Selection button for equip			: item_left
-		RectTransform btn_close_popup_ui = FindWidget<RectTransform> ("btn_close_popup") as RectTransform;
-		RectTransform btn_item_equip_ui = FindWidget<RectTransform> ("item_left") as RectTransform;
+		RectTransform btn_close_popup_ui = FindWidget<RectTransform> ("btn_close_popup");
+		RectTransform btn_item_equip_ui = FindWidget<RectTransform> ("item_left");
 		btn_close_popup_ui.localScale = m_EquipLatest > 0 ? Vector3.one : Vector3.zero;
 		btn_item_equip_ui.localScale = m_EquipLatest > 0 ? Vector3.one : Vector3.zero;
 		ReassembleArtifactPopup (btn_item_equip_ui.gameObject, m_EquipLatest);
@@ -339,7 +339,7 @@ public partial class SceneLobby03 : MonoBehaviour
 	}
 	IEnumerator ShowWindow_item_info_ui ()
 	{
-		RectTransform gamecenter = FindWidget<RectTransform> ("btn_gamecenter") as RectTransform;
+		RectTransform gamecenter = FindWidget<RectTransform> ("btn_gamecenter");
 		gamecenter.localScale = Vector3.zero;
 
 		// Widget Data
@@ -363,7 +363,7 @@ public partial class SceneLobby03 : MonoBehaviour
 			FindWidgetTransformList (m_WindowPresent.transform, 1, ref listWidget);
 		ShiftWidgetPosition (listWidget, 100.0f, 1.0f);
 		// Ui minimal control for tutorial
-		int[] list_tutorials = new int[]{30035};
+		int[] list_tutorials = new int[]{(int)ARPGNetwork.TUTORIAL.EQUIPMENT};
 		if (m_WindowPresent != null && m_WindowPresent.name == "Item_Info_UI")
 			ShowLobbyTutorial (list_tutorials, false);
 		yield return null;
