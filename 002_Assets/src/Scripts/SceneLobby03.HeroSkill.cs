@@ -159,7 +159,7 @@ public partial class SceneLobby03 : MonoBehaviour {
 		
 		// #select manages tutorial router
 		if( m_ButtonInputLatest.name == "btn_help" ) {
-			int [] list_tutorials =  { 30036 };
+			int [] list_tutorials =  { (int)ARPGNetwork.TUTORIAL.EQUIP_DETAIL };
 			int index = ( ++ m_TutorialHelpCount - 1 ) % list_tutorials.Length ;
 			int [] selected_list_tutorials =  { list_tutorials[ index ] };
 			if( m_WindowPresent != null && m_WindowPresent.name == "Equip_Info_UI" ) {
@@ -191,13 +191,13 @@ public partial class SceneLobby03 : MonoBehaviour {
 	
 	IEnumerator HideWindow_equip_info_ui()
 	{
-		RectTransform rtr = FindWidget<RectTransform>("equip_list_scroll/ScrollView") as RectTransform;
+		RectTransform scroll = FindWidget<RectTransform>("equip_list_scroll/ScrollView");
 
-		if ( ( bool ) rtr ) {
+		if ( scroll ) {
 			List<GameObject> toRemove = new List<GameObject>();
-			for ( int it = 0; it < rtr.childCount; it ++ ) {
-				if ( rtr.GetChild ( it ).name != "slot_template" ) {
-					toRemove.Add ( rtr.GetChild ( it ).gameObject );
+			for ( int it = 0; it < scroll.childCount; it ++ ) {
+				if ( scroll.GetChild ( it ).name != "slot_template" ) {
+					toRemove.Add ( scroll.GetChild ( it ).gameObject );
 				}
 			}
 
@@ -251,9 +251,9 @@ public partial class SceneLobby03 : MonoBehaviour {
 			}
 		}
 		
-		RectTransform rectTransform = FindWidget<RectTransform>("skill_list_scroll") as RectTransform;
-		RectTransform rectSlotTemplate = FindWidget<RectTransform>("skill_list_scroll/ScrollView/slot_template") as RectTransform;
-		RectTransform scrollViewRectTransform = FindWidget<RectTransform>("skill_list_scroll/ScrollView") as RectTransform;
+		RectTransform skillListRectTransform = FindWidget<RectTransform>("skill_list_scroll");
+		RectTransform rectSlotTemplate = FindWidget<RectTransform>("skill_list_scroll/ScrollView/slot_template");
+		RectTransform scrollViewRectTransform = FindWidget<RectTransform>("skill_list_scroll/ScrollView");
 		
 		// #select delete all skill slot
 		List<GameObject> toRemove = new List<GameObject>();
@@ -269,29 +269,28 @@ public partial class SceneLobby03 : MonoBehaviour {
 		// #select adjust height of the background image
 		{
 			float totalHeight = 0 + 98f * skill_list.Count;
-			scrollViewRectTransform.sizeDelta = new Vector2( rectTransform.sizeDelta.x, Mathf.Max( rectTransform.sizeDelta.y, totalHeight ) );
+			scrollViewRectTransform.sizeDelta = new Vector2( skillListRectTransform.sizeDelta.x, Mathf.Max( skillListRectTransform.sizeDelta.y, totalHeight ) );
 		}
 
 		// #select scroll ui
 		rectSlotTemplate.localScale = Vector3.one;
 		for( int i = 0; i < skill_list.Count; ++i ) {
-			int i_saved = i;
 			GameObject skillObj = GameObject.Instantiate<GameObject>(rectSlotTemplate.gameObject);
 			skillObj.name = "" + skill_list[ i ];
 			skillObj.transform.SetParent( rectSlotTemplate.transform.parent );
-			skillObj.transform.localPosition = new Vector3( 0f, 0.5f*scrollViewRectTransform.sizeDelta.y - 98f*(0.5f+i_saved), 0f );
+			skillObj.transform.localPosition = new Vector3( 0f, 0.5f*scrollViewRectTransform.sizeDelta.y - 98f*(0.5f+i), 0f );
 			skillObj.transform.localScale = Vector3.one;
 			
 			SkillProjectile01.TYPE skill_type = DB.GetDBEnum<SkillProjectile01.TYPE>( skill_list[ i ], "skilltype" );
 			// #select attach button show and hide
 			{
-				Transform tr =  FindWidget<Transform>( skillObj.transform, "btn_skill_up" ) as Transform;
+				Transform tr =  FindWidget<Transform>( skillObj.transform, "btn_skill_up" );
 				tr.localScale = ( skill_type == SkillProjectile01.TYPE.passive ) ? Vector3.one : Vector3.zero;
 			}
 			// #select attach status image - equipped state
 			{
 				RawImage rimage =  skillObj.transform.GetComponent<RawImage>();
-				Transform tr_check_equipped =  FindWidget<Transform>( skillObj.transform, "check_equipped" ) as Transform;
+				Transform tr_check_equipped =  FindWidget<Transform>( skillObj.transform, "check_equipped" );
 				bool equipped = ( Contains(active_skill_list, skill_list[ i ] ) == val_true );
 				rimage.color = ( equipped ) ? 
 					new Color(0.2f, 0.507f, 0.707f, 0.3137255f) : new Color(0.707f, 0.507f, 0.2f, 0.3137255f);
@@ -300,7 +299,7 @@ public partial class SceneLobby03 : MonoBehaviour {
 			}
 			// #select attach icon image
 			{
-				Transform tr_icon =  FindWidget<Transform>( skillObj.transform, "icon" ) as Transform;
+				Transform tr_icon =  FindWidget<Transform>( skillObj.transform, "icon" );
 				ChangeIconImage( tr_icon, skill_list[ i ] );
 			}
 			// #select attach text
@@ -312,19 +311,19 @@ public partial class SceneLobby03 : MonoBehaviour {
 					text_level = ( slevel < smax_level ) ? GetPassiveSkillLevel_ForUI(hero_classid, skill_list[ i ]).ToString() : "MAX";
 				}
 				string text_panel = "skill_level_text";
-				Transform widget = FindWidget<Transform>( skillObj.transform, text_panel ) as Transform;
+				Transform widget = FindWidget<Transform>( skillObj.transform, text_panel );
 				ChangeWidgetText(widget, text_level);
 			}
 			// #select attach name text
 			{
 				string text_panel = "skill_name_text";
-				Transform widget = FindWidget<Transform>( skillObj.transform, text_panel ) as Transform;
+				Transform widget = FindWidget<Transform>( skillObj.transform, text_panel );
 				ChangeWidgetDBText(widget, skill_list[i], "name" + OptionLanguageSurfix);
 			}
 			// #select attach desc text
 			{
 				string text_panel = "skill_desc_text";
-				Transform widget = FindWidget<Transform>( skillObj.transform, text_panel ) as Transform;
+				Transform widget = FindWidget<Transform>( skillObj.transform, text_panel );
 				ChangeWidgetDBText(widget, skill_list[i], "description" + OptionLanguageSurfix);
 			}
 		}
@@ -363,8 +362,8 @@ public partial class SceneLobby03 : MonoBehaviour {
 	
 	IEnumerator ShowWindow_hero_skill_ui()
 	{
-		RectTransform rtr = FindWidget<RectTransform>( "btn_gamecenter" ) as RectTransform;
-		rtr.localScale = Vector3.zero;
+		RectTransform gamecenter = FindWidget<RectTransform>( "btn_gamecenter" );
+		gamecenter.localScale = Vector3.zero;
 		ReassembleHeroSkillUI();
 		
 		m_UI3DCamera.gameObject.SetActive ( true );
@@ -579,7 +578,7 @@ public partial class SceneLobby03 : MonoBehaviour {
 		}
 		
 		// #select show background image
-		RawImage raw_image = this.FindWidget <RawImage> ( m_Canvas.transform, "waiting_bg" ) as RawImage;
+		RawImage raw_image = this.FindWidget <RawImage> ( m_Canvas.transform, "waiting_bg" );
 		if ( raw_image != null ) {
 			raw_image.rectTransform.localScale = ( bShow ) ? Vector3.one : Vector3.zero;
 		}
