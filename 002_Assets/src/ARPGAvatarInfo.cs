@@ -10,22 +10,22 @@ public class ARPGAvatarInfo
     public int[] SkillClassID = new int[3];
     public string[] SkillIconPath = new string[3];
 
-    public ARPGAvatarInfo(int num, ARDBAccess2 DB)
+    public ARPGAvatarInfo(int avatarIndex, ARDBAccess2 DB)
     {
-        AvatarIndex = num;
+        AvatarIndex = avatarIndex;
 
-        ClassID = PlayerPrefs.HasKey("Hero" + num + "ClassID") ? PlayerPrefs.GetInt("Hero" + num + "ClassID") : 0;
+        ClassID = PlayerPrefs.HasKey("Hero" + avatarIndex + "ClassID") ? PlayerPrefs.GetInt("Hero" + avatarIndex + "ClassID") : 0;
         if (ClassID < 10000) { return; }
 
         Update(DB);
     }
 
-    public static ARPGAvatarInfo Create(int num, ARDBAccess2 DB)
+    public static ARPGAvatarInfo Create(int avatarIndex, ARDBAccess2 DB)
     {
-        int classID = PlayerPrefs.HasKey("Hero" + num + "ClassID") ? PlayerPrefs.GetInt("Hero" + num + "ClassID") : 0;
+        int classID = PlayerPrefs.HasKey("Hero" + avatarIndex + "ClassID") ? PlayerPrefs.GetInt("Hero" + avatarIndex + "ClassID") : 0;
         if (classID < 10000) { return null; }
 
-        return new ARPGAvatarInfo(num, DB);
+        return new ARPGAvatarInfo(avatarIndex, DB);
     }
 
     public void Update(ARDBAccess2 DB)
@@ -37,9 +37,9 @@ public class ARPGAvatarInfo
 
         Debug.Log("SelectedHero" + AvatarIndex + " - [" + ClassID + "], SkillClassID[0] : " + SkillClassID[0] + ", SkillClassID[1] : " + SkillClassID[1]);
 
-        IconPath = (string)DB.GetDBString(ClassID, "icon_id");
-        SkillIconPath[0] = (string)DB.GetDBString(SkillClassID[0], "game_icon_id");
-        SkillIconPath[1] = (string)DB.GetDBString(SkillClassID[1], "game_icon_id");
-        SkillIconPath[2] = (string)DB.GetDBString(SkillClassID[2], "game_icon_id");
+        IconPath = DB.GetDBString(ClassID, "icon_id");
+        SkillIconPath[0] = DB.GetDBString(SkillClassID[0], "game_icon_id");
+        SkillIconPath[1] = DB.GetDBString(SkillClassID[1], "game_icon_id");
+        SkillIconPath[2] = DB.GetDBString(SkillClassID[2], "game_icon_id");
     }
 }
