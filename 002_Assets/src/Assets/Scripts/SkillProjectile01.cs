@@ -366,7 +366,7 @@ public class SkillProjectile01 : MonoBehaviour {
 			string sobj = DB.GetDBString(skillid, "projectileobject");
 			GameObject skillobj;
 			if(string.IsNullOrEmpty(sobj))	skillobj = new GameObject("projectileobject");
-			else	skillobj = (GameObject)GameObject.Instantiate(ARPGObjectManager.GetManager().GetOriginalModel(sobj));
+			else	skillobj = GameObject.Instantiate(ARPGObjectManager.GetManager().GetOriginalModel(sobj));
 			
 			skillobj.transform.position = this.transform.position;
 			skillobj.transform.rotation = this.transform.rotation;
@@ -474,7 +474,7 @@ public class SkillProjectile01 : MonoBehaviour {
 			string sobj = DB.GetDBString(skillid, "projectileobject");
 			GameObject skillobj;
 			if(string.IsNullOrEmpty(sobj))	skillobj = new GameObject("projectileobject");
-			else	skillobj = (GameObject)GameObject.Instantiate(ARPGObjectManager.GetManager().GetOriginalModel(sobj));
+			else	skillobj = GameObject.Instantiate(ARPGObjectManager.GetManager().GetOriginalModel(sobj));
 			
 			CasterCharacter.HitChainedSkill(skillid);
 			
