@@ -362,7 +362,7 @@ public class Character01
 
     public static ARMaterialSwap CreateCharacter(GameObject original, string name)
     {
-        GameObject clone = GameObject.Instantiate(original) as GameObject;
+        GameObject clone = GameObject.Instantiate(original);
         clone.name = name;
         ARMaterialSwap matswap = clone.GetComponent<ARMaterialSwap>();
         if(null == matswap)
@@ -512,7 +512,7 @@ public class Character01
         string shadow_id    = (string)DB.GetDBValue(ClassID, "shadow_id");
         if(null != shadow_id && shadow_id.Length > 0)
         {
-            m_MainModelShadow = GameObject.Instantiate(ARPGObjectManager.GetManager().GetOriginalModel(shadow_id)) as GameObject;
+            m_MainModelShadow = GameObject.Instantiate(ARPGObjectManager.GetManager().GetOriginalModel(shadow_id));
         }
         else
         {   m_MainModelShadow = null;   }
