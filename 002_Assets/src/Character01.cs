@@ -710,11 +710,11 @@ public class Character01
             if (AISTATUS.INTERVAL == m_AIStatus && null != m_AITarget && IsTargetEnemy(m_AITarget))
             {
                 float minDistance           = Mathf.Max(1.0f, 0.5f * this.AIDistanceFar + 0.5f * this.AIDistanceNear + m_AITarget.GetSizeRadius());
-                Vector3 vec2                = m_AITarget.GetPosition() - this.GetPosition();
-                float dist                  = vec2.magnitude;
+                Vector3 toTarget            = m_AITarget.GetPosition() - this.GetPosition();
+                float dist                  = toTarget.magnitude;
                 float angle                 = 80 - 60 * Mathf.Clamp01(dist / minDistance);
-                bool rightEnemy             = Vector3.Dot(m_AITarget.m_MainModelTransform.right, vec2) > 0;
-                Vector3 hintTargetPosition  = Quaternion.Euler(0, (rightEnemy ? -angle : angle), 0) * vec2;
+                bool rightEnemy             = Vector3.Dot(m_AITarget.m_MainModelTransform.right, toTarget) > 0;
+                Vector3 hintTargetPosition  = Quaternion.Euler(0, (rightEnemy ? -angle : angle), 0) * toTarget;
 
                 if (minDistance > dist)
                 {
@@ -865,8 +865,8 @@ public class Character01
 
                 if ((IsPathwayFinished() || (RIGIDTYPE.NONE != IsRigid())) && !Manager.IsOpenPlace(m_Position))
                 {
-                    float angle1 = m_rotation;
-                    m_rotation = (((int)(angle1/90.0f+0.5f))*90 + 3600)%360;
+                    float oldrotation = m_rotation;
+                    m_rotation = (((int)(oldrotation/90.0f+0.5f))*90 + 3600)%360;
 
                     m_Position = oldpos + m_speed * MovingSpeedBonus * (Quaternion.Euler(0, m_rotation, 0) * Vector3.forward);
 
@@ -874,7 +874,7 @@ public class Character01
                     {
                         if (!Manager.IsOpenPlace(m_Position))
                         {
-                            m_rotation = (((int)(angle1 / 90.0f) + (m_RotationFlipOnWall ? 1 : -1)) * 90 + 3600) % 360;
+                            m_rotation = (((int)(oldrotation / 90.0f) + (m_RotationFlipOnWall ? 1 : -1)) * 90 + 3600) % 360;
                             m_Position = oldpos + m_speed * MovingSpeedBonus * (Quaternion.Euler(0, m_rotation, 0) * Vector3.forward);
 
                             if (IsPathwayFinished() || (RIGIDTYPE.NONE != IsRigid()))
@@ -882,7 +882,7 @@ public class Character01
                                 if (!Manager.IsOpenPlace(m_Position))
                                 {
                                     m_RotationFlipOnWall = !m_RotationFlipOnWall;
-                                    m_rotation = (((int)(angle1 / 90.0f) - (m_RotationFlipOnWall ? 1 : -1)) * 90 + 3600) % 360;
+                                    m_rotation = (((int)(oldrotation / 90.0f) - (m_RotationFlipOnWall ? 1 : -1)) * 90 + 3600) % 360;
                                     m_Position = oldpos + m_speed * MovingSpeedBonus * (Quaternion.Euler(0, m_rotation, 0) * Vector3.forward);
                                 }
                             }
@@ -1266,11 +1266,11 @@ public class Character01
                 Vector3 newDirection;
                 if (!m_PathNextGateAvailable)
                 {
-                    Vector3 newdir = Manager.GetPathNextGate(this.GetPosition(), pos);
-                    if (newdir.sqrMagnitude > 0)
+                    Vector3 nextGate = Manager.GetPathNextGate(this.GetPosition(), pos);
+                    if (nextGate.sqrMagnitude > 0)
                     {
                         m_PathNextGateAvailable = true;
-                        m_PathNextGate          = newdir;
+                        m_PathNextGate          = nextGate;
                         m_PathNextPrevPosition  = GetPosition();
                         newDirection = (m_PathNextGate - GetPosition()).normalized;
                     }
@@ -2091,7 +2091,7 @@ public class Character01
         }
         return centerBoneTransform;
     }
-    public static Transform GetHeadTransform(Transform MainModelTransform, Transform[] AllChildTransform=null, string bone_head = null, float alter_center_height = 2)
+    public static Transform GetHeadTransform(Transform MainModelTransform, Transform[] AllChildTransform=null, string bone_head = null, float alter_head_height = 2)
     {
         string[] bone_head_candidates       = {"Bip001 HeadNub", "Character1_Head"};
         Transform[] allTransform            = AllChildTransform != null ? AllChildTransform : MainModelTransform.GetComponentsInChildren<Transform>();
@@ -2105,7 +2105,7 @@ public class Character01
             headBoneTransform.parent            = MainModelTransform;
             headBoneTransform.localScale        = Vector3.one;
             headBoneTransform.localRotation     = Quaternion.identity;
-            headBoneTransform.localPosition     = new Vector3(0, alter_center_height, 0);
+            headBoneTransform.localPosition     = new Vector3(0, alter_head_height, 0);
         }
         return headBoneTransform;
     }
