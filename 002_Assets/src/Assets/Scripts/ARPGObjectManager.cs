@@ -110,7 +110,7 @@ public class ARPGObjectManager : MonoBehaviour
       return;
     Transform weapon = null;
     string modelname = DB.GetDBString(weaponmodelid, "model_id");
-    ARPGMotionEvent mLegacyMotion = ((GameObject)model.gameObject).GetComponent<ARPGMotionEvent>();
+    ARPGMotionEvent mLegacyMotion = model.gameObject.GetComponent<ARPGMotionEvent>();
     // if the skeleton contains weapons, one will be instantiated and attached to the model
     if (null != mLegacyMotion && mLegacyMotion.m_ListAttachmentObject.Count > 0)
     {
@@ -122,7 +122,7 @@ public class ARPGObjectManager : MonoBehaviour
       {
         if (name.ToLower().Contains(modelname))
         {
-          GameObject o = (GameObject)Instantiate(GetOriginalModel(name));
+          GameObject o = Instantiate(GetOriginalModel(name));
           if (null != o)
             weapon = o.transform;
           break;
@@ -183,7 +183,7 @@ public class ARPGObjectManager : MonoBehaviour
       item.LatestUsed = Time.time;
 
       GameObject original = ARResource.Load("BGPrefab/" + assetname, typeof(GameObject)) as GameObject;
-      item.BG = (GameObject)Instantiate(original);
+      item.BG = Instantiate(original);
       item.BG.name = "BG";
       item.BG.SetActive(true);
 
@@ -191,10 +191,10 @@ public class ARPGObjectManager : MonoBehaviour
 
       return item.BG;
     }
-    BGItem m_BGItem = m_BGList[assetname.ToLower()];
-    m_BGItem.LatestUsed = Time.time;
-    m_BGItem.BG.SetActive(true);
-    return m_BGItem.BG;
+    BGItem bgItem = m_BGList[assetname.ToLower()];
+    bgItem.LatestUsed = Time.time;
+    bgItem.BG.SetActive(true);
+    return bgItem.BG;
   }
 
   private void Awake()
