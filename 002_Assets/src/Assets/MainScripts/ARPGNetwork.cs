@@ -1253,7 +1253,7 @@ public class ARPGNetwork : MonoBehaviour {
 		m_FPSSumCount ++;
 		m_FPSElaspedTime += Time.deltaTime;
 		if (m_FPSElaspedTime > 5.0f) {
-			m_FPSLatestValue = (float)m_FPSSumCount / m_FPSElaspedTime;
+			m_FPSLatestValue = m_FPSSumCount / m_FPSElaspedTime;
 			m_FPSSumCount = 0;
 			m_FPSElaspedTime = 0.0f;
 		}
