@@ -1127,7 +1127,7 @@ public class ARPGCharacterManager
     /// </summary>
     public bool ContactDroppedItem(Character01 _char)
     {
-        List<int> remove_indexex = new List<int>();
+        List<int> remove_ids = new List<int>();
         foreach (Character01 dropitem in m_CharacterDropItem)
         {
 
@@ -1147,7 +1147,7 @@ public class ARPGCharacterManager
             // 드롭아이템의 스킬을 발동한다.
             int skillid_dropitem = DB.GetDBInteger(dropitem.ClassID, "gimmick_skill");
             InvokeSkill(DB, _char, skillid_dropitem, dropitem.GetPosition());
-            remove_indexex.Add(dropitem.ID);
+            remove_ids.Add(dropitem.ID);
 
             _char.PlaySoundClipRandom(DB.GetDBMultiString(dropitem.ClassID, "dead_sound", ";"));
 
@@ -1156,10 +1156,10 @@ public class ARPGCharacterManager
                 AREffect.CreateInstance(deadEffect, dropitem.GetPosition(), dropitem.GetRotation(), 0, false);
         }
 
-        foreach (int ID in remove_indexex)
+        foreach (int ID in remove_ids)
             Remove(ID);
 
-        return remove_indexex.Count > 0;
+        return remove_ids.Count > 0;
     }
 
 
