@@ -20,67 +20,65 @@ public class TestTerrainDetailCarrier : MonoBehaviour
 	{
 		Mesh mesh = new Mesh();
 		mesh.name = name;
-		int num = _terrainSizeX / 4;
-		int num2 = _terrainSizeZ / 4;
-		int num3 = num + 1;
-		int num4 = num2 + 1;
-		Vector3[] array = new Vector3[num3 * num4];
-		Vector3[] array2 = new Vector3[num3 * num4];
-		Vector2[] array3 = new Vector2[num3 * num4];
-		float num5 = Mathf.Max(num3, num4);
-		Color[] array4 = new Color[num3 * num4];
+		int cellsX = _terrainSizeX / 4;
+		int cellsZ = _terrainSizeZ / 4;
+		int vertsX = cellsX + 1;
+		int vertsZ = cellsZ + 1;
+		Vector3[] vertices = new Vector3[vertsX * vertsZ];
+		Vector3[] normals = new Vector3[vertsX * vertsZ];
+		Vector2[] uvs = new Vector2[vertsX * vertsZ];
+		float maxVerts = Mathf.Max(vertsX, vertsZ);
+		Color[] colors = new Color[vertsX * vertsZ];
 
-		Vector2 zero;
-		zero = new Vector2();
-		Vector2 zero2;
-		zero2 = new Vector2();
-		for (int i = 0; i < num4; i++)
+		Vector2 planePos = new Vector2();
+		Vector2 edgeRatio = new Vector2();
+		for (int i = 0; i < vertsZ; i++)
 		{
-			for (int j = 0; j < num3; j++)
+			for (int j = 0; j < vertsX; j++)
 			{
-				zero.x = 4f * ((float)j - (float)num * 0.5f);
-				zero.y = 4f * ((float)i - (float)num2 * 0.5f);
-				zero2.x = Mathf.Pow(Mathf.Abs(zero.x) / ((float)num * 0.5f) / 4f, 1.5f);
-				zero2.y = Mathf.Pow(Mathf.Abs(zero.y) / ((float)num2 * 0.5f) / 4f, 1.5f);
-				float num6 = (zero2.magnitude - 0.9f) * 10f;
-				num6 = ((!(edge_height >= 0f)) ? Mathf.Max(0f, num6) : Mathf.Clamp01(num6));
-				array[j + i * num3] = new Vector3(zero.x, edge_height * num6, zero.y);
-				array2[j + i * num3] = Vector3.up;
-				array3[j + i * num3] = new Vector2((float)j / num5, 1f - (float)i / num5);
-				array4[j + i * num3] = Color.white;
+				planePos.x = 4f * (j - cellsX * 0.5f);
+				planePos.y = 4f * (i - cellsZ * 0.5f);
+				edgeRatio.x = Mathf.Pow(Mathf.Abs(planePos.x) / (cellsX * 0.5f) / 4f, 1.5f);
+				edgeRatio.y = Mathf.Pow(Mathf.Abs(planePos.y) / (cellsZ * 0.5f) / 4f, 1.5f);
+				float edgeLift = (edgeRatio.magnitude - 0.9f) * 10f;
+				edgeLift = ((!(edge_height >= 0f)) ? Mathf.Max(0f, edgeLift) : Mathf.Clamp01(edgeLift));
+				vertices[j + i * vertsX] = new Vector3(planePos.x, edge_height * edgeLift, planePos.y);
+				normals[j + i * vertsX] = Vector3.up;
+				uvs[j + i * vertsX] = new Vector2(j / maxVerts, 1f - i / maxVerts);
+				colors[j + i * vertsX] = Color.white;
 			}
 		}
-		mesh.vertices = array;
-		mesh.normals = array2;
-		mesh.uv = array3;
-		mesh.colors = array4;
+		mesh.vertices = vertices;
+		mesh.normals = normals;
+		mesh.uv = uvs;
+		mesh.colors = colors;
 		mesh.subMeshCount = 1;
-		int[] array5 = new int[num * num2 * 6];
-		for (int k = 0; k < num4 - 1; k++)
+		int[] indices = new int[cellsX * cellsZ * 6];
+		for (int k = 0; k < vertsZ - 1; k++)
 		{
-			for (int l = 0; l < num3 - 1; l++)
+			for (int l = 0; l < vertsX - 1; l++)
 			{
 				if ((k + l) % 2 == 0)
 				{
-					array5[(l + k * num) * 6] = k * num3 + (l + 1);
-					array5[(l + k * num) * 6 + 1] = k * num3 + l;
-					array5[(l + k * num) * 6 + 2] = (k + 1) * num3 + l;
-					array5[(l + k * num) * 6 + 3] = k * num3 + (l + 1);
-					array5[(l + k * num) * 6 + 4] = (k + 1) * num3 + l;
-					array5[(l + k * num) * 6 + 5] = (k + 1) * num3 + (l + 1);
+					indices[(l + k * cellsX) * 6] = k * vertsX + (l + 1);
+					indices[(l + k * cellsX) * 6 + 1] = k * vertsX + l;
+					indices[(l + k * cellsX) * 6 + 2] = (k + 1) * vertsX + l;
+					indices[(l + k * cellsX) * 6 + 3] = k * vertsX + (l + 1);
+					indices[(l + k * cellsX) * 6 + 4] = (k + 1) * vertsX + l;
+					indices[(l + k * cellsX) * 6 + 5] = (k + 1) * vertsX + (l + 1);
 				}
 				else
 				{
-					array5[(l + k * num) * 6] = k * num3 + l;
-					array5[(l + k * num) * 6 + 1] = (k + 1) * num3 + l;
-					array5[(l + k * num) * 6 + 2] = (k + 1) * num3 + (l + 1);
-					array5[(l + k * num) * 6 + 3] = k * num3 + l;
-					array5[(l + k * num) * 6 + 4] = (k + 1) * num3 + (l + 1);
-					array5[(l + k * num) * 6 + 5] = k * num3 + (l + 1);
+					indices[(l + k * cellsX) * 6] = k * vertsX + l;
+					indices[(l + k * cellsX) * 6 + 1] = (k + 1) * vertsX + l;
+					indices[(l + k * cellsX) * 6 + 2] = (k + 1) * vertsX + (l + 1);
+					indices[(l + k * cellsX) * 6 + 3] = k * vertsX + l;
+					indices[(l + k * cellsX) * 6 + 4] = (k + 1) * vertsX + (l + 1);
+					indices[(l + k * cellsX) * 6 + 5] = k * vertsX + (l + 1);
 				}
 			}
 		}
-		mesh.SetIndices(array5, MeshTopology.Triangles, 0);
+		mesh.SetIndices(indices, MeshTopology.Triangles, 0);
 		mesh.RecalculateNormals();
 		return mesh;
 	}
@@ -91,8 +89,8 @@ public class TestTerrainDetailCarrier : MonoBehaviour
 		{
 			return;
 		}
-		TestStageInfo componentInParent = base.gameObject.GetComponentInParent<TestStageInfo>();
-		if (!(componentInParent == null))
+		TestStageInfo stageInfo = base.gameObject.GetComponentInParent<TestStageInfo>();
+		if (!(stageInfo == null))
 		{
 			if (m_Mesh != null)
 			{
@@ -105,7 +103,7 @@ public class TestTerrainDetailCarrier : MonoBehaviour
 					Object.DestroyImmediate(m_Mesh);
 				}
 			}
-			m_Mesh = CreateNewPlaneMeshAsset(base.name, componentInParent.TerrainSizeX, componentInParent.TerrainSizeZ, componentInParent.TerrainEdgeHeight);
+			m_Mesh = CreateNewPlaneMeshAsset(base.name, stageInfo.TerrainSizeX, stageInfo.TerrainSizeZ, stageInfo.TerrainEdgeHeight);
 			if (AsCooked)
 			{
 				if (m_TextureDetail != null)
@@ -119,7 +117,7 @@ public class TestTerrainDetailCarrier : MonoBehaviour
 						Object.DestroyImmediate(m_TextureDetail);
 					}
 				}
-				m_TextureDetail = new Texture2D(componentInParent.TerrainTextureWidth, componentInParent.TerrainTextureWidth, TextureFormat.RGB24, false);
+				m_TextureDetail = new Texture2D(stageInfo.TerrainTextureWidth, stageInfo.TerrainTextureWidth, TextureFormat.RGB24, false);
 				if (m_TextureDetailJPG != null)
 				{
 					m_TextureDetail.LoadImage(m_TextureDetailJPG);
@@ -151,7 +149,7 @@ public class TestTerrainDetailCarrier : MonoBehaviour
 				meshCollider.sharedMesh = m_Mesh;
 			}
 			Vector3 position = base.transform.position;
-			base.transform.position = new Vector3((float)componentInParent.GridSizeX * 0.5f, position.y, (float)componentInParent.GridSizeZ * 0.5f);
+			base.transform.position = new Vector3(stageInfo.GridSizeX * 0.5f, position.y, stageInfo.GridSizeZ * 0.5f);
 		}
 	}
 
