@@ -56,8 +56,8 @@ public class TestStageInfo : MonoBehaviour
 	public static Vector3 GetSnapPosition(Vector3 pos)
 	{
 		Vector3 result = new Vector3(pos.x, pos.y, pos.z);
-		result.x = (float)(int)(pos.x / 1f) * 1f;
-		result.z = (float)(int)(pos.z / 1f) * 1f;
+		result.x = (int)(pos.x / grid_snap_X_value) * grid_snap_X_value;
+		result.z = (int)(pos.z / grid_snap_Z_value) * grid_snap_Z_value;
 		return result;
 	}
 
@@ -74,20 +74,20 @@ public class TestStageInfo : MonoBehaviour
 
 	public void SetOpenPlace(Vector3 pos, bool set, int brush_width)
 	{
-		Vector2 zero = new Vector2(0f, 0f);
+		Vector2 offset = new Vector2(0f, 0f);
 		for (int i = 0; i <= brush_width * 2 + 1; i++)
 		{
 			for (int j = 0; j <= brush_width * 2 + 1; j++)
 			{
-				zero.x = (float)j - (float)brush_width;
-				zero.y = (float)i - (float)brush_width;
-				if (!(zero.magnitude > (float)brush_width * 0.5f))
+				offset.x = (float)j - (float)brush_width;
+				offset.y = (float)i - (float)brush_width;
+				if (!(offset.magnitude > brush_width * 0.5f))
 				{
-					int num = (int)(pos.x + (float)j - (float)brush_width);
-					int num2 = (int)(pos.z + (float)i - (float)brush_width);
-					if (num < GridSizeX && num2 < GridSizeZ && num >= 0 && num2 >= 0)
+					int gridX = (int)(pos.x + j - brush_width);
+					int gridZ = (int)(pos.z + i - brush_width);
+					if (gridX < GridSizeX && gridZ < GridSizeZ && gridX >= 0 && gridZ >= 0)
 					{
-						Grid[num2 * GridSizeX + num].m_Movable = set;
+						Grid[gridZ * GridSizeX + gridX].m_Movable = set;
 					}
 				}
 			}
@@ -106,53 +106,53 @@ public class TestStageInfo : MonoBehaviour
 
 	public bool IsOpenPlace(Vector3 pos)
 	{
-		bool flag = true;
-		int num = (int)pos.x;
-		int num2 = (int)pos.z;
-		if (num >= GridSizeX || num2 >= GridSizeZ)
+		bool movable = true;
+		int gridX = (int)pos.x;
+		int gridZ = (int)pos.z;
+		if (gridX >= GridSizeX || gridZ >= GridSizeZ)
 		{
 			return false;
 		}
-		if (num < 0 || num2 < 0)
+		if (gridX < 0 || gridZ < 0)
 		{
 			return false;
 		}
-		return Grid[num2 * GridSizeX + num].m_Movable == flag;
+		return Grid[gridZ * GridSizeX + gridX].m_Movable == movable;
 	}
 
 	public float GetNearestClosedPlace(Vector3 pos, int itcount = 5)
 	{
-		int num = (int)pos.x;
-		int num2 = (int)pos.z;
-		if (num >= GridSizeX || num2 >= GridSizeZ)
+		int gridX = (int)pos.x;
+		int gridZ = (int)pos.z;
+		if (gridX >= GridSizeX || gridZ >= GridSizeZ)
 		{
 			return 0f;
 		}
-		if (num < 0 || num2 < 0)
+		if (gridX < 0 || gridZ < 0)
 		{
 			return 0f;
 		}
-		Vector3 zero = Vector3.zero;
-		float num3 = Mathf.Sqrt((float)(itcount * itcount + itcount * itcount));
+		Vector3 cellCenter = Vector3.zero;
+		float nearest = Mathf.Sqrt(itcount * itcount + itcount * itcount);
 		for (int i = -itcount; i <= itcount; i++)
 		{
 			for (int j = -itcount; j <= itcount; j++)
 			{
-				zero.x = num + j;
-				zero.z = num2 + i;
-				zero.x += 0.5f;
-				zero.z += 0.5f;
-				if (!IsOpenPlace(zero))
+				cellCenter.x = gridX + j;
+				cellCenter.z = gridZ + i;
+				cellCenter.x += 0.5f;
+				cellCenter.z += 0.5f;
+				if (!IsOpenPlace(cellCenter))
 				{
-					float magnitude = (zero - pos).magnitude;
-					if (magnitude < num3)
+					float magnitude = (cellCenter - pos).magnitude;
+					if (magnitude < nearest)
 					{
-						num3 = magnitude;
+						nearest = magnitude;
 					}
 				}
 			}
 		}
-		return num3;
+		return nearest;
 	}
 
 	public void Reset()
@@ -170,33 +170,32 @@ public class TestStageInfo : MonoBehaviour
 				Grid[i] = new GridPathFinding.GridInfo();
 			}
 		}
-		TestPropertyCarrier[] componentsInChildren = base.gameObject.GetComponentsInChildren<TestPropertyCarrier>();
-		TestPropertyCarrier testPropertyCarrier = null;
-		TestPropertyCarrier[] array = componentsInChildren;
-		foreach (TestPropertyCarrier testPropertyCarrier2 in array)
+		TestPropertyCarrier[] carriers = base.gameObject.GetComponentsInChildren<TestPropertyCarrier>();
+		TestPropertyCarrier bottomCarrier = null;
+		foreach (TestPropertyCarrier carrier in carriers)
 		{
-			if (testPropertyCarrier2.m_Subject == TestPropertyCarrier.SUBJECT.BACKGROUNDBOTTOM)
+			if (carrier.m_Subject == TestPropertyCarrier.SUBJECT.BACKGROUNDBOTTOM)
 			{
-				testPropertyCarrier = testPropertyCarrier2;
-				MeshRenderer componentInChildren = testPropertyCarrier2.gameObject.GetComponentInChildren<MeshRenderer>();
-				MeshCollider meshCollider = componentInChildren.gameObject.GetComponent<MeshCollider>();
+				bottomCarrier = carrier;
+				MeshRenderer bottomRenderer = carrier.gameObject.GetComponentInChildren<MeshRenderer>();
+				MeshCollider meshCollider = bottomRenderer.gameObject.GetComponent<MeshCollider>();
 				if (meshCollider == null)
 				{
-					meshCollider = componentInChildren.gameObject.AddComponent<MeshCollider>();
+					meshCollider = bottomRenderer.gameObject.AddComponent<MeshCollider>();
 				}
 				meshCollider.enabled = true;
 			}
-			if (testPropertyCarrier2.m_Subject == TestPropertyCarrier.SUBJECT.PROP)
+			if (carrier.m_Subject == TestPropertyCarrier.SUBJECT.PROP)
 			{
-				MeshFilter componentInChildren2 = testPropertyCarrier2.gameObject.GetComponentInChildren<MeshFilter>();
-				if (componentInChildren2 != null)
+				MeshFilter propFilter = carrier.gameObject.GetComponentInChildren<MeshFilter>();
+				if (propFilter != null)
 				{
-					MeshCollider meshCollider2 = componentInChildren2.gameObject.GetComponent<MeshCollider>();
-					if (meshCollider2 == null)
+					MeshCollider propCollider = propFilter.gameObject.GetComponent<MeshCollider>();
+					if (propCollider == null)
 					{
-						meshCollider2 = componentInChildren2.gameObject.AddComponent<MeshCollider>();
+						propCollider = propFilter.gameObject.AddComponent<MeshCollider>();
 					}
-					meshCollider2.enabled = true;
+					propCollider.enabled = true;
 				}
 			}
 		}
@@ -207,36 +206,35 @@ public class TestStageInfo : MonoBehaviour
 				for (int k = 0; k < GridSizeX; k++)
 				{
 					Grid[j * GridSizeX + k] = new GridPathFinding.GridInfo();
-					Ray ray = new Ray(new Vector3((float)k + 0.5f, -0.1f, (float)j + 0.5f), Vector3.up);
-					Ray ray2 = new Ray(new Vector3((float)k + 0.5f, 999.9f, (float)j + 0.5f), Vector3.down);
+					Ray rayUp = new Ray(new Vector3(k + 0.5f, -0.1f, j + 0.5f), Vector3.up);
+					Ray rayDown = new Ray(new Vector3(k + 0.5f, 999.9f, j + 0.5f), Vector3.down);
 					Grid[j * GridSizeX + k].m_BlankGrid = false;
-					if (testPropertyCarrier != null)
+					if (bottomCarrier != null)
 					{
-						MeshRenderer componentInChildren3 = testPropertyCarrier.gameObject.GetComponentInChildren<MeshRenderer>();
-						MeshCollider component = componentInChildren3.gameObject.GetComponent<MeshCollider>();
+						MeshRenderer bottomRenderer = bottomCarrier.gameObject.GetComponentInChildren<MeshRenderer>();
+						MeshCollider bottomCollider = bottomRenderer.gameObject.GetComponent<MeshCollider>();
 						Grid[j * GridSizeX + k].m_BlankGrid = true;
 						RaycastHit hitInfo;
-						if (component.Raycast(ray, out hitInfo, 1000f) || component.Raycast(ray2, out hitInfo, 1000f))
+						if (bottomCollider.Raycast(rayUp, out hitInfo, 1000f) || bottomCollider.Raycast(rayDown, out hitInfo, 1000f))
 						{
 							Grid[j * GridSizeX + k].m_BlankGrid = false;
 						}
 					}
 					Grid[j * GridSizeX + k].m_Movable = ((!Grid[j * GridSizeX + k].m_BlankGrid) ? true : false);
-					TestPropertyCarrier[] array2 = componentsInChildren;
-					foreach (TestPropertyCarrier testPropertyCarrier3 in array2)
+					foreach (TestPropertyCarrier propCarrier in carriers)
 					{
-						if (testPropertyCarrier3.m_Subject == TestPropertyCarrier.SUBJECT.PROP)
+						if (propCarrier.m_Subject == TestPropertyCarrier.SUBJECT.PROP)
 						{
 							if (!Grid[j * GridSizeX + k].m_Movable)
 							{
 								break;
 							}
-							if (!testPropertyCarrier3.Contains("nocollision") || !(bool)testPropertyCarrier3.Get("nocollision"))
+							if (!propCarrier.Contains("nocollision") || !(bool)propCarrier.Get("nocollision"))
 							{
-								MeshRenderer componentInChildren4 = testPropertyCarrier3.gameObject.GetComponentInChildren<MeshRenderer>();
-								MeshCollider component2 = (componentInChildren4 != null) ? componentInChildren4.gameObject.GetComponent<MeshCollider>() : null;
-								RaycastHit hitInfo2;
-								if (component2 != null && (component2.Raycast(ray, out hitInfo2, 1000f) || component2.Raycast(ray2, out hitInfo2, 1000f)))
+								MeshRenderer propRenderer = propCarrier.gameObject.GetComponentInChildren<MeshRenderer>();
+								MeshCollider propCollider = (propRenderer != null) ? propRenderer.gameObject.GetComponent<MeshCollider>() : null;
+								RaycastHit propHitInfo;
+								if (propCollider != null && (propCollider.Raycast(rayUp, out propHitInfo, 1000f) || propCollider.Raycast(rayDown, out propHitInfo, 1000f)))
 								{
 									Grid[j * GridSizeX + k].m_Movable = false;
 								}
@@ -245,109 +243,108 @@ public class TestStageInfo : MonoBehaviour
 					}
 				}
 			}
-			GridPathFinding.GridInfo[] grid2 = Grid;
+			GridPathFinding.GridInfo[] rawGrid = Grid;
 			Grid = new GridPathFinding.GridInfo[GridSizeX * GridSizeZ];
 			for (int l = 0; l < GridSizeZ; l++)
 			{
 				for (int m = 0; m < GridSizeX; m++)
 				{
 					Grid[l * GridSizeX + m] = new GridPathFinding.GridInfo();
-					Grid[l * GridSizeX + m].m_BlankGrid = grid2[l * GridSizeX + m].m_BlankGrid;
-					Grid[l * GridSizeX + m].m_Movable = grid2[l * GridSizeX + m].m_Movable;
-					Grid[l * GridSizeX + m].m_OnPathway = grid2[l * GridSizeX + m].m_OnPathway;
+					Grid[l * GridSizeX + m].m_BlankGrid = rawGrid[l * GridSizeX + m].m_BlankGrid;
+					Grid[l * GridSizeX + m].m_Movable = rawGrid[l * GridSizeX + m].m_Movable;
+					Grid[l * GridSizeX + m].m_OnPathway = rawGrid[l * GridSizeX + m].m_OnPathway;
 				}
 			}
-			for (int n = 1; n < GridSizeZ - 1; n++)
+			for (int z = 1; z < GridSizeZ - 1; z++)
 			{
-				for (int num = 1; num < GridSizeX - 1; num++)
+				for (int x = 1; x < GridSizeX - 1; x++)
 				{
-					int num2 = 0;
-					if (!grid2[(n - 1) * GridSizeX + num].m_Movable)
+					int neighbourCount = 0;
+					if (!rawGrid[(z - 1) * GridSizeX + x].m_Movable)
 					{
-						num2++;
+						neighbourCount++;
 					}
-					if (!grid2[(n + 1) * GridSizeX + num].m_Movable)
+					if (!rawGrid[(z + 1) * GridSizeX + x].m_Movable)
 					{
-						num2++;
+						neighbourCount++;
 					}
-					if (!grid2[n * GridSizeX + (num - 1)].m_Movable)
+					if (!rawGrid[z * GridSizeX + (x - 1)].m_Movable)
 					{
-						num2++;
+						neighbourCount++;
 					}
-					if (!grid2[n * GridSizeX + (num + 1)].m_Movable)
+					if (!rawGrid[z * GridSizeX + (x + 1)].m_Movable)
 					{
-						num2++;
+						neighbourCount++;
 					}
-					if (num2 >= 2)
+					if (neighbourCount >= 2)
 					{
-						Grid[n * GridSizeX + num].m_Movable = false;
+						Grid[z * GridSizeX + x].m_Movable = false;
 					}
-					num2 = 0;
-					if (grid2[(n - 1) * GridSizeX + num].m_OnPathway)
+					neighbourCount = 0;
+					if (rawGrid[(z - 1) * GridSizeX + x].m_OnPathway)
 					{
-						num2++;
+						neighbourCount++;
 					}
-					if (grid2[(n + 1) * GridSizeX + num].m_OnPathway)
+					if (rawGrid[(z + 1) * GridSizeX + x].m_OnPathway)
 					{
-						num2++;
+						neighbourCount++;
 					}
-					if (grid2[n * GridSizeX + (num - 1)].m_OnPathway)
+					if (rawGrid[z * GridSizeX + (x - 1)].m_OnPathway)
 					{
-						num2++;
+						neighbourCount++;
 					}
-					if (grid2[n * GridSizeX + (num + 1)].m_OnPathway)
+					if (rawGrid[z * GridSizeX + (x + 1)].m_OnPathway)
 					{
-						num2++;
+						neighbourCount++;
 					}
-					if (num2 >= 2)
+					if (neighbourCount >= 2)
 					{
-						Grid[n * GridSizeX + num].m_OnPathway = true;
+						Grid[z * GridSizeX + x].m_OnPathway = true;
 					}
 				}
 			}
 		}
-		TestPropertyCarrier[] array3 = componentsInChildren;
-		foreach (TestPropertyCarrier testPropertyCarrier4 in array3)
+		foreach (TestPropertyCarrier carrier in carriers)
 		{
-			if (testPropertyCarrier4.m_Subject == TestPropertyCarrier.SUBJECT.BACKGROUNDBOTTOM)
+			if (carrier.m_Subject == TestPropertyCarrier.SUBJECT.BACKGROUNDBOTTOM)
 			{
-				testPropertyCarrier = testPropertyCarrier4;
-				MeshRenderer componentInChildren5 = testPropertyCarrier4.gameObject.GetComponentInChildren<MeshRenderer>();
-				MeshCollider component3 = componentInChildren5.gameObject.GetComponent<MeshCollider>();
-				if (!(component3 != null))
+				bottomCarrier = carrier;
+				MeshRenderer bottomRenderer = carrier.gameObject.GetComponentInChildren<MeshRenderer>();
+				MeshCollider bottomCollider = bottomRenderer.gameObject.GetComponent<MeshCollider>();
+				if (!(bottomCollider != null))
 				{
 					continue;
 				}
 				if (!Application.isPlaying)
 				{
-					component3.enabled = false;
+					bottomCollider.enabled = false;
 				}
 				else
 				{
-					UnityEngine.Object.Destroy(component3);
+					UnityEngine.Object.Destroy(bottomCollider);
 				}
 			}
-			if (testPropertyCarrier4.m_Subject != TestPropertyCarrier.SUBJECT.PROP)
+			if (carrier.m_Subject != TestPropertyCarrier.SUBJECT.PROP)
 			{
 				continue;
 			}
-			MeshFilter componentInChildren6 = testPropertyCarrier4.gameObject.GetComponentInChildren<MeshFilter>();
-			if (!(componentInChildren6 != null))
+			MeshFilter propFilter = carrier.gameObject.GetComponentInChildren<MeshFilter>();
+			if (!(propFilter != null))
 			{
 				continue;
 			}
-			MeshCollider component4 = componentInChildren6.gameObject.GetComponent<MeshCollider>();
-			if (!(component4 != null))
+			MeshCollider propCollider = propFilter.gameObject.GetComponent<MeshCollider>();
+			if (!(propCollider != null))
 			{
 				continue;
 			}
 			if (!Application.isPlaying)
 			{
-				component4.enabled = false;
+				propCollider.enabled = false;
 			}
 			else
 			{
-				UnityEngine.Object.Destroy(component4);
+				UnityEngine.Object.Destroy(propCollider);
 			}
 		}
 	}
