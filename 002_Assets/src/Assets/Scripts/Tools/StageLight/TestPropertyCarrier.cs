@@ -53,8 +53,7 @@ public class TestPropertyCarrier : MonoBehaviour
 		{
 			get
 			{
-				TYPE tYPE = type;
-				switch (tYPE)
+				switch (type)
 				{
 				case TYPE.INTEGER:
 					return data_int;
@@ -80,8 +79,7 @@ public class TestPropertyCarrier : MonoBehaviour
 			}
 			set
 			{
-				TYPE tYPE = type;
-				switch (tYPE)
+				switch (type)
 				{
 				case TYPE.INTEGER:
 					data_int = (int)value;
@@ -172,12 +170,12 @@ public class TestPropertyCarrier : MonoBehaviour
 			m_ItemCarrier.Add(item);
 			return;
 		}
-		foreach (Item item2 in m_ItemCarrier)
+		foreach (Item item in m_ItemCarrier)
 		{
-			if (item2.name == name)
+			if (item.name == name)
 			{
-				item2.type = type;
-				item2.value = obj;
+				item.type = type;
+				item.value = obj;
 				break;
 			}
 		}
