@@ -147,24 +147,24 @@ public class TestGameRuleCarrier : MonoBehaviour {
             serialized_object = new Dictionary<string, object>();
             var child = component.transform.GetChild(i);
 
-            var component1 = child.GetComponent<TestTriggerCarrier>();
-            if (component1 != null)
+            var trigger_carrier = child.GetComponent<TestTriggerCarrier>();
+            if (trigger_carrier != null)
             {
-                SerializeObject(serialized_object, component1, component1.transform);
+                SerializeObject(serialized_object, trigger_carrier, trigger_carrier.transform);
                 serialized_data.Add("trigger" + i, serialized_object);
             }
 
-            var component2 = child.GetComponent<TestPropertyCarrier>();
-            if (component2 != null)
+            var property_carrier = child.GetComponent<TestPropertyCarrier>();
+            if (property_carrier != null)
             {
-                SerializeObject(serialized_object, component2, component2.transform);
+                SerializeObject(serialized_object, property_carrier, property_carrier.transform);
                 serialized_data.Add("trigger" + i, serialized_object);
             }
 
-            var component3 = child.GetComponent<TestPathwayCarrier>();
-            if (component3 != null)
+            var pathway_carrier = child.GetComponent<TestPathwayCarrier>();
+            if (pathway_carrier != null)
             {
-                SerializeObject(serialized_object, component3, component3.transform);
+                SerializeObject(serialized_object, pathway_carrier, pathway_carrier.transform);
                 serialized_data.Add("trigger" + i, serialized_object);
             }
         }
@@ -183,20 +183,20 @@ public class TestGameRuleCarrier : MonoBehaviour {
         switch ((string)dict["type"])
         {
             case "TestGameRuleCarrier":
-                var comp2 = go.AddComponent<TestGameRuleCarrier>() as object;
-                ARSerialize.Deserialize(ref comp2, (Dictionary<string, object>)dict["object"]);
+                var gamerule = go.AddComponent<TestGameRuleCarrier>() as object;
+                ARSerialize.Deserialize(ref gamerule, (Dictionary<string, object>)dict["object"]);
                 break;
             case "TestTriggerCarrier":
-                var comp0 = go.AddComponent<TestTriggerCarrier>() as object;
-                ARSerialize.Deserialize(ref comp0, (Dictionary<string, object>)dict["object"]);
+                var trigger = go.AddComponent<TestTriggerCarrier>() as object;
+                ARSerialize.Deserialize(ref trigger, (Dictionary<string, object>)dict["object"]);
                 break;
             case "TestPropertyCarrier":
-                var comp1 = go.AddComponent<TestPropertyCarrier>() as object;
-                ARSerialize.Deserialize(ref comp1, (Dictionary<string, object>)dict["object"]);
+                var property = go.AddComponent<TestPropertyCarrier>() as object;
+                ARSerialize.Deserialize(ref property, (Dictionary<string, object>)dict["object"]);
                 break;
             case "TestPathwayCarrier":
-                var comp3 = go.AddComponent<TestPathwayCarrier>() as object;
-                ARSerialize.Deserialize(ref comp3, (Dictionary<string, object>)dict["object"]);
+                var pathway = go.AddComponent<TestPathwayCarrier>() as object;
+                ARSerialize.Deserialize(ref pathway, (Dictionary<string, object>)dict["object"]);
                 break;
             default:
                 Destroy(go);
