@@ -30,7 +30,7 @@ public class ARPGDropItem
         
         bool prev_active = original.gameObject.activeSelf;
         original.gameObject.SetActive(true);
-        GameObject obj = MonoBehaviour.Instantiate(original.gameObject) as GameObject;
+        GameObject obj = MonoBehaviour.Instantiate(original.gameObject);
         npi.ItemObject = obj.GetComponent<RectTransform>();
         npi.ItemObject.SetParent(original.parent);
         npi.ItemObject.localScale = Vector3.zero;
@@ -76,15 +76,15 @@ public class ARPGDropItem
         else if (PerformTime < (Duration_SEQ1 + Duration_SEQ2))
         {
             totaldist = (PerformTime - Duration_SEQ1) / Duration_SEQ2;
-            rot = 15.0f * Mathf.Sin(totaldist * 20.0f * 3.1415927f);
+            rot = 15.0f * Mathf.Sin(totaldist * 20.0f * Mathf.PI);
             FinishPosition = new Vector3(StartPosition.x, StartPosition.y, StartPosition.z);
-            ypos = 0.3f * Mathf.Sin(10.0f * totaldist * 3.1415927f);
+            ypos = 0.3f * Mathf.Sin(10.0f * totaldist * Mathf.PI);
         }
         else if (PerformTime < (Duration_SEQ1 + Duration_SEQ2 + Duration_SEQ3))
         {
             totaldist = (PerformTime - Duration_SEQ1 - Duration_SEQ2) / Duration_SEQ3;
             FinishPosition = avatar.GetHeadTransform().position;
-            ypos = 2.0f * Mathf.Sin(totaldist * totaldist * 3.1415927f) + 2.0f * (totaldist);
+            ypos = 2.0f * Mathf.Sin(totaldist * totaldist * Mathf.PI) + 2.0f * (totaldist);
         }
 
         Position = Vector3.Lerp(StartPosition, FinishPosition, totaldist * totaldist);
