@@ -10,7 +10,7 @@ public class ARPGCameraWorkItem
 	public static ARPGCameraWorkItem Create(Transform parent, string cam_anim, string bone_body, string bone_lookat)
 	{
 		ARPGCameraWorkItem item = new ARPGCameraWorkItem();
-		item.CameraAnimation = Object.Instantiate(ARPGObjectManager.GetManager().GetOriginalModel(cam_anim)) as GameObject;
+		item.CameraAnimation = Object.Instantiate(ARPGObjectManager.GetManager().GetOriginalModel(cam_anim));
 		Transform tr = item.CameraAnimation.transform;
 		tr.parent = parent;
 		tr.localPosition = Vector3.zero;
